@@ -1,0 +1,9 @@
+using Microsoft.AspNetCore.Components;
+
+namespace BlazorJavascriptIsolationExtensions {
+    public interface IAssemblyNameResolver {
+        string GetEntryAssembly();
+        string GetComponentAssembly<TComponent>() where TComponent : ComponentBase;
+        bool IsExternalAssembly<TComponent>() where TComponent : ComponentBase;
+    }
+}

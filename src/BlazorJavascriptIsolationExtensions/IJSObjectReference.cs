@@ -1,0 +1,8 @@
+using System;
+using Microsoft.AspNetCore.Components;
+
+namespace BlazorJavascriptIsolationExtensions {
+    public interface IJSObjectReference<T> : Microsoft.JSInterop.IJSObjectReference, IAsyncDisposable where T : ComponentBase {
+        object Exports { get; }
+    }
+}

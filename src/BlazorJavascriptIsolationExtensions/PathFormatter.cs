@@ -1,0 +1,3 @@
+namespace BlazorJavascriptIsolationExtensions {
+    public delegate string PathFormatter(string assemblyName, string componentName, bool isExternalAssembly);
+}

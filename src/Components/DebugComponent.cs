@@ -1,0 +1,62 @@
+using System;
+using System.Threading.Tasks;
+using Elvavex.Helpers;
+using Elvavex.Sites.Caching;
+using Elvavex.Sites.Services.AccessControl;
+using Elvavex.Web.Models;
+using Elvavex.Web.Services;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Web;
+using static Elvavex.Web.Components.Library.Enums;
+
+namespace Elvavex.Web.Components
+{
+	// Test komponenty
+	public class DebugComponent : FrontComponentBase, IDisposable
+	{
+		protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+		{
+			__builder.OpenElement(0, "div");
+			__builder.AddMarkupContent(1, "\r\n    Debug component\r\n    <br>\r\n    log: ");
+			__builder.OpenElement(2, "button");
+			__builder.AddAttribute(3, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, clearLog));
+			__builder.AddContent(4, "Clear");
+			__builder.CloseElement();
+			__builder.AddMarkupContent(5, "<br>\r\n    ");
+			// The log is inserted as raw markup with newlines turned into line breaks, so its HTML
+			// is not encoded.
+			__builder.AddContent(6, (MarkupString)DebugHelper.GetLog().Replace(Environment.NewLine, "<br />"));
+			__builder.CloseElement();
+		}
+
+		/// <summary>
+		/// This subscribes on every parameter set, so later sets add another handler for each call.
+		/// </summary>
+		public override Task SetParametersAsync(ParameterView parameters)
+		{
+			DebugHelper.OnLog += onlog;
+			return base.SetParametersAsync(parameters);
+		}
+
+		private void onlog(object sender, EventArgs e)
+		{
+			// The log event can fire from any thread, so the re-render is marshalled through
+			// InvokeAsync.
+			InvokeAsync(StateHasChanged);
+		}
+
+		private void clearLog()
+		{
+			DebugHelper.ClearLog();
+			// This entry is written right after the clear, so the log never shows empty after
+			// Clear.
+			DebugHelper.Debug(this, "Log cleared.");
+		}
+
+		public override void Dispose()
+		{
+			base.Dispose();
+			DebugHelper.OnLog -= onlog;
+		}
+	}
+}

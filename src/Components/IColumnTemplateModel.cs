@@ -1,0 +1,5 @@
+namespace Elvavex.Web.Components {
+    public interface IColumnTemplateModel {
+        T GetItem<T>() where T : class;
+    }
+}

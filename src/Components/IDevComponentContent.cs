@@ -1,0 +1,5 @@
+namespace Elvavex.Web.Components {
+    public interface IDevComponentContent<TModel> : IDevComponentContent {
+        TModel Model { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+using Microsoft.AspNetCore.Components;
+
+namespace Elvavex.Web.Components {
+    public interface IDevComponentItem<TItem> : IDevComponentItem {
+        RenderFragment<TItem> RenderFragment { get; }
+    }
+}

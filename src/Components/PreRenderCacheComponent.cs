@@ -1,0 +1,14 @@
+using Elvavex.Web.Services;
+using Microsoft.AspNetCore.Components.Rendering;
+
+namespace Elvavex.Web.Components;
+
+/// <summary>
+/// Renders nothing.
+/// </summary>
+public class PreRenderCacheComponent : Microsoft.AspNetCore.Components.ComponentBase
+{
+    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Elvavex.Web {
+    public enum ModalDisplaySize {
+        Default = 0,
+        Maximum = 1,
+    }
+}

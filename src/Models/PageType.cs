@@ -1,0 +1,13 @@
+namespace Elvavex.Web.Models
+{
+    /// <summary>
+    /// Chooses how a page is served.
+    /// </summary>
+    public enum PageType
+    {
+        None,
+        Razor,
+        Dynamic,
+        Internal,
+    }
+}

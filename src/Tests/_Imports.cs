@@ -1,0 +1,10 @@
+using Xunit;
+using Elvavex.Services;
+using Elvavex.Contents.Testing;
+using Elvavex.Structures;
+using Elvavex.Services.Validation;
+using Elvavex.Environments;
+using Elvavex.Config;
+using Elvavex.Helpers;
+using Elvavex.Web.Models;
+namespace Elvavex.Web.Tests;
