@@ -1,0 +1,10 @@
+namespace Elvavex.Common
+{
+    /// <summary>
+    /// An object with a comparable identity (grid rows).
+    /// </summary>
+    public interface IIdentifiable
+    {
+        object Id { get; }
+    }
+}

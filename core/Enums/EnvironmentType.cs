@@ -1,0 +1,9 @@
+namespace Elvavex.Enums
+{
+    public enum EnvironmentType
+    {
+        Development,
+        Testing,
+        Live
+    }
+}

@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Serialization;
+
+namespace Elvavex.Sites
+{
+    /// <summary>
+    /// A hierarchical site item (a page): FullName is the path of names from the top item,
+    /// joined by PathDelimiter, e.g. "news/2024".
+    /// </summary>
+    public abstract class SitePersistableWithParent<T> : SitePersistableBase where T : SitePersistableWithParent<T>
+    {
+        string fullName;
+
+        protected SitePersistableWithParent() { }
+
+        protected SitePersistableWithParent(Site site, string name, T parent) : base(site, name)
+        {
+            Parent = parent;
+            FullName = parent == null ? name : CombineFullName(parent.FullName, name);
+        }
+
+        /// <summary>
+        /// The item given by its full name; UUID is the last name and Parent is built from the
+        /// names before it.
+        /// </summary>
+        protected SitePersistableWithParent(Site site, string fullName) : base(site, fullName)
+        {
+            FullName = fullName;
+            if (fullName == null) return;
+
+            var paths = fullName.Split(PathDelimiter);
+            UUID = paths.Last();
+            if (paths.Length > 1)
+                Parent = getParentFromPaths(paths.Take(paths.Length - 1));
+        }
+
+        [JsonIgnore]
+        public T Parent { get; set; }
+
+        /// <summary>
+        /// A top item without a stored full name has its own name as the full name.
+        /// </summary>
+        public string FullName { get => fullName ?? UUID; set => fullName = value; }
+
+        [JsonIgnore]
+        public virtual string PathDelimiter => "/";
+
+        public override string GetRelativePath() => CombineFullName(GetRelativePaths().ToArray());
+
+        /// <summary>
+        /// The parent item given by the names of its path.
+        /// </summary>
+        protected abstract T getParentFromPaths(IEnumerable<string> paths);
+
+        /// <summary>
+        /// The names from the top item down to this one. Without Parent they come from FullName.
+        /// </summary>
+        public IEnumerable<string> GetRelativePaths()
+        {
+            List<string> paths;
+            if (Parent != null)
+                paths = Parent.GetRelativePaths().ToList();
+            else if (fullName != null && UUID != null && fullName.EndsWith(PathDelimiter + UUID))
+                paths = fullName.Substring(0, fullName.Length - UUID.Length - PathDelimiter.Length).Split(PathDelimiter).ToList();
+            else
+                paths = new List<string>();
+
+            paths.Add(UUID);
+            return paths;
+        }
+
+        public void SetFullName()
+        {
+            FullName = CombineFullName(GetRelativePaths().ToArray());
+        }
+
+        public string CombineFullName(params string[] parts)
+        {
+            return string.Join(PathDelimiter, parts.Where(it => !string.IsNullOrEmpty(it)));
+        }
+
+        /// <summary>
+        /// A shallow copy.
+        /// </summary>
+        public T Clone()
+        {
+            return (T)MemberwiseClone();
+        }
+    }
+}
