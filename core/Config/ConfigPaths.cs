@@ -68,6 +68,7 @@ namespace Elvavex.Config
             services.TryAddSingleton<IDatabaseHelper, DatabaseHelper>();
             services.TryAddTransient<IPersistableService<Elvavex.Contents.Repository>, RepositoryPersistableService>();
             services.TryAddTransient<IPersistableService<Elvavex.Contents.Schema>, RepositorySchemaPersistableService>();
+            services.TryAddSingleton(new RepositoryContextPersistableOptions());
         }
     }
 }
