@@ -56,9 +56,21 @@ namespace Elvavex.Helpers
         }
 
         /// <summary>
+        /// The value under key converted to type, or null when it is missing or null.
+        /// </summary>
+        /// <remarks>
+        /// A separate overload rather than a default for defaultValue: with a default,
+        /// GetValue(key, type) would bind to GetValue&lt;Type&gt; above.
+        /// </remarks>
+        public static object GetValue(this IDictionary<string, object> dictionary, string key, Type type)
+        {
+            return GetValue(dictionary, key, type, null);
+        }
+
+        /// <summary>
         /// The value under key converted to type, or defaultValue when it is missing or null.
         /// </summary>
-        public static object GetValue(this IDictionary<string, object> dictionary, string key, Type type, object defaultValue = null)
+        public static object GetValue(this IDictionary<string, object> dictionary, string key, Type type, object defaultValue)
         {
             if (!dictionary.TryGetValue(key, out var value) || value == null)
                 return defaultValue;
