@@ -1,3 +1,4 @@
+// Stands in for the BlazorJavascriptIsolationExtensions package (not served by any registry): its IJSObjectReference (kept from the first commit).
 using System;
 using Microsoft.AspNetCore.Components;
 

@@ -1,0 +1,10 @@
+// Stands in for the EventAggregator.Blazor package (not served by any registry): its options class.
+namespace EventAggregator.Blazor
+{
+    /// <summary>
+    /// Options of the event aggregator; the callers set none.
+    /// </summary>
+    public class EventAggregatorOptions
+    {
+    }
+}

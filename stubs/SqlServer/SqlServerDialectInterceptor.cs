@@ -1,0 +1,90 @@
+// Stands in for SQL Server itself (not on these machines): adapts the T-SQL that the code sends
+// as written (the seed INSERTs of AccountDbContextVersions) to SQLite when it is executed.
+using System.Data.Common;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.EntityFrameworkCore.Diagnostics;
+
+namespace Elvavex.Stubs.SqlServer
+{
+    /// <summary>
+    /// An EF Core command interceptor that rewrites, outside string literals, only the T-SQL
+    /// features the given statements use:
+    /// <list type="bullet">
+    /// <item><c>[dbo].</c> schema prefix: dropped (a SQLite database has no dbo schema);</item>
+    /// <item><c>INSERT [table]</c> without INTO: becomes <c>INSERT INTO [table]</c>;</item>
+    /// <item><c>N'...'</c> Unicode literals: the N is dropped (SQLite text is Unicode);</item>
+    /// <item><c>CAST(N'2018-05-24T11:42:45.22' AS DateTime2)</c>: becomes the text
+    /// <c>'2018-05-24 11:42:45.22'</c>, the form EF Core's SQLite provider stores DateTime in.</item>
+    /// </list>
+    /// Square-bracket names are left alone: SQLite reads them as quoted names. SQL written for
+    /// SQLite (EF Core's own) has none of these and passes unchanged.
+    /// </summary>
+    public class SqlServerDialectInterceptor : DbCommandInterceptor
+    {
+        // String literals are matched as a whole first, so nothing inside them is rewritten.
+        private static readonly Regex dialect = new Regex(
+            @"(?<cast>\bCAST\(\s*N?'(?<date>[^']*)'\s+AS\s+DateTime2\s*\))" +
+            @"|\bN(?<unicode>'(?:[^']|'')*')" +
+            @"|(?<literal>'(?:[^']|'')*')" +
+            @"|(?<dbo>\[dbo\]\.)" +
+            @"|(?<insert>\bINSERT(?>\s+))(?!INTO\b)",
+            RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+
+        /// <summary>
+        /// The SQLite form of a T-SQL statement.
+        /// </summary>
+        public static string Rewrite(string sql)
+        {
+            return dialect.Replace(sql, m =>
+            {
+                if (m.Groups["cast"].Success)
+                    return "'" + m.Groups["date"].Value.Replace('T', ' ') + "'";
+                if (m.Groups["unicode"].Success)
+                    return m.Groups["unicode"].Value;
+                if (m.Groups["literal"].Success)
+                    return m.Value;
+                if (m.Groups["dbo"].Success)
+                    return "";
+                return m.Value + "INTO ";
+            });
+        }
+
+        public override InterceptionResult<int> NonQueryExecuting(DbCommand command, CommandEventData eventData, InterceptionResult<int> result)
+        {
+            command.CommandText = Rewrite(command.CommandText);
+            return result;
+        }
+
+        public override ValueTask<InterceptionResult<int>> NonQueryExecutingAsync(DbCommand command, CommandEventData eventData, InterceptionResult<int> result, CancellationToken cancellationToken = default)
+        {
+            command.CommandText = Rewrite(command.CommandText);
+            return ValueTask.FromResult(result);
+        }
+
+        public override InterceptionResult<DbDataReader> ReaderExecuting(DbCommand command, CommandEventData eventData, InterceptionResult<DbDataReader> result)
+        {
+            command.CommandText = Rewrite(command.CommandText);
+            return result;
+        }
+
+        public override ValueTask<InterceptionResult<DbDataReader>> ReaderExecutingAsync(DbCommand command, CommandEventData eventData, InterceptionResult<DbDataReader> result, CancellationToken cancellationToken = default)
+        {
+            command.CommandText = Rewrite(command.CommandText);
+            return ValueTask.FromResult(result);
+        }
+
+        public override InterceptionResult<object> ScalarExecuting(DbCommand command, CommandEventData eventData, InterceptionResult<object> result)
+        {
+            command.CommandText = Rewrite(command.CommandText);
+            return result;
+        }
+
+        public override ValueTask<InterceptionResult<object>> ScalarExecutingAsync(DbCommand command, CommandEventData eventData, InterceptionResult<object> result, CancellationToken cancellationToken = default)
+        {
+            command.CommandText = Rewrite(command.CommandText);
+            return ValueTask.FromResult(result);
+        }
+    }
+}
