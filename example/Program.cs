@@ -1,5 +1,51 @@
+using Elvavex.Config;
+using Elvavex.Enums;
+using Elvavex.Environments;
+using Elvavex.Example;
+using Elvavex.Helpers;
+using Elvavex.Web;
+using Elvavex.Web.Services.DynamicPage;
+using Elvavex.Stubs.SqlServer;
+using Microsoft.EntityFrameworkCore.Diagnostics;
+
 var builder = WebApplication.CreateBuilder(args);
+// The web layer's scripts under /_content/Elvavex.Core.Web/, also when run from the build output.
+builder.WebHost.UseStaticWebAssets();
+
+// The CMS environment: Cms_Data under the content root, so its Razor views are found.
+var contentRoot = builder.Environment.ContentRootPath;
+var environment = new WebEnvironment(contentRoot, builder.Environment.WebRootPath, Path.Combine(contentRoot, "Cms_Data"),
+    builder.Configuration.GetValue("Elvavex:EnvironmentType", EnvironmentType.Development), builder.Configuration.GetValue("Elvavex:AllowDebug", false));
+Elvavex.Environment.SetEnvironment(environment);
+
+var options = builder.Configuration.GetSection("Elvavex:Web").Get<ElvavexWebOptions>() ?? new ElvavexWebOptions();
+options.Environment = environment;
+
+ConfigPaths.RegisterServices(builder.Services);
+// The given T-SQL of the account seed reaches SQLite through the SQL Server stand-in.
+builder.Services.AddSingleton<IInterceptor, SqlServerDialectInterceptor>();
+builder.Services.AddElvavexIdentity(options);
+builder.Services.AddElvavexWeb(options);
+builder.Services.AddPerfStats();
+builder.Services.AddRazorPages().AddRazorRuntimeCompilation();
+builder.Services.AddServerSideBlazor();
+builder.Services.AddScoped<IPageItemFactory, ExamplePageItemFactory>();
+
 var app = builder.Build();
+Elvavex.Environment.Init(app.Services, environment);
+
+app.UseElvavexWeb();
+app.UseStaticFiles();
+app.UseElvavexCms(app.Services);
+app.UseRouting();
+app.UseAuthentication();
+app.UseAuthorization();
+app.MapControllerRoute("areas", "{area:exists}/{controller}/{action}");
+app.MapControllers();
+app.MapRazorPages();
+app.MapBlazorHub();
+app.AddDynamicRazorPages();
+
 app.Run();
 
 public partial class Program { }

@@ -52,7 +52,7 @@ namespace Elvavex.Web
                                 // A second matching route pattern on the same selector is a
                                 // configuration error, so startup fails rather than registering
                                 // duplicate routes.
-                                if (conventions.Any(it => pageService.ComparePattern(it.RoutePattern, page, site)))
+                                if (conventions.Any(it => pageService.ComparePattern(it.RoutePattern, page, site, null)))
                                     throw new Exception("Route conventions alredy contains " + routePattern.RawText);
 
                                 selector.AttributeRouteModel.Template = routePattern.RawText;

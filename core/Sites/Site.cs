@@ -57,6 +57,11 @@ namespace Elvavex.Sites
 
         public string Theme { get; set; }
 
+        /// <summary>
+        /// The language code of the site, e.g. "cs".
+        /// </summary>
+        public string Language { get; set; }
+
         public string[] Domains { get; set; }
 
         [JsonIgnore]

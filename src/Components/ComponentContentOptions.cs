@@ -3,12 +3,10 @@ using Elvavex.Sites.Database;
 using Elvavex.Sites.IO;
 using Elvavex.Web.Models;
 using Elvavex.Web.Services;
-using Elvavex.Web.Services.HtmlFormat;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
-using static Elvavex.Web.Components.Library.Enums;
 
 namespace Elvavex.Web.Components
 {

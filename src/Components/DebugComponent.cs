@@ -7,7 +7,6 @@ using Elvavex.Web.Models;
 using Elvavex.Web.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
-using static Elvavex.Web.Components.Library.Enums;
 
 namespace Elvavex.Web.Components
 {
@@ -25,7 +24,7 @@ namespace Elvavex.Web.Components
 			__builder.AddMarkupContent(5, "<br>\r\n    ");
 			// The log is inserted as raw markup with newlines turned into line breaks, so its HTML
 			// is not encoded.
-			__builder.AddContent(6, (MarkupString)DebugHelper.GetLog().Replace(Environment.NewLine, "<br />"));
+			__builder.AddContent(6, (MarkupString)DebugHelper.GetLog().Replace(System.Environment.NewLine, "<br />"));
 			__builder.CloseElement();
 		}
 

@@ -66,7 +66,7 @@ namespace Elvavex.Web.Components
         {
             // NewDescendat is invoked without a null check, so it has to be set whenever the grid
             // uses a tree style.
-            if (Grid.TreeStyle != DevGridTreeStyle.Default)
+            if (Grid.TreeStyle != GridTree.None)
             {
                 builder2.OpenElement(0, "button");
                 builder2.AddAttribute(1, "class", "btn float-right btn-sm");

@@ -1,3 +1,4 @@
+using Elvavex.Helpers;
 using Elvavex.Web.Models;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;

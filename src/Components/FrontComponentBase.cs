@@ -1,3 +1,4 @@
+using Elvavex.Helpers;
 using Elvavex.Services.Files;
 using Elvavex.Web.Services;
 using Microsoft.AspNetCore.Components;
@@ -7,7 +8,7 @@ using System.Text.RegularExpressions;
 namespace Elvavex.Web.Components
 {
 	using Helpers;
-	using Models;
+	using Elvavex.Web.Models;
 	using Persistency;
 	using Sites;
 

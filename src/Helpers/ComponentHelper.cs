@@ -1,5 +1,7 @@
 using Elvavex.Helpers;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Forms;
+using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Caching.Memory;
 
 namespace Elvavex.Web.Helpers
@@ -21,6 +23,17 @@ namespace Elvavex.Web.Helpers
             string name = ReflectionHelper.GetPropertyName(property);
             V val = parameters.Get(name, nullValue);
             ReflectionHelper.SetPropertyValue(property, target, val);
+        }
+
+        /// <summary>
+        /// Adds a ValidationMessage for the field given by forExpression (sequence opens the
+        /// component, sequence2 sets For).
+        /// </summary>
+        public static void CreateValidationMessage<T>(this RenderTreeBuilder builder, int sequence, int sequence2, System.Linq.Expressions.Expression<Func<T>> forExpression)
+        {
+            builder.OpenComponent<ValidationMessage<T>>(sequence);
+            builder.AddComponentParameter(sequence2, nameof(ValidationMessage<T>.For), forExpression);
+            builder.CloseComponent();
         }
 
         public static T GetValueOrCreate<T>(this IMemoryCache cache, object key, Func<MemoryCacheEntryOptions, T> create, bool forceRefresh = false)

@@ -8,7 +8,7 @@ namespace Elvavex.Web.Helpers
     public static class SessionHelpers
     {
         public const string MEMORY_SESSION_COOKIE = "MEMORY_SESSION_COOKIE";
-        internal static string GetOrCreateSessionCookie(this HttpContext context, ref bool isNewSessionKey)
+        internal static string GetOrCreateSessionCookie(this HttpContext context, out bool isNewSessionKey)
         {
             isNewSessionKey = false;
             string sessionKey = context.Request.Cookies[MEMORY_SESSION_COOKIE];

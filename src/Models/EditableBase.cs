@@ -33,5 +33,23 @@ namespace Elvavex.Web.Models
       public virtual void RefreshTarget(EditableContext context) { }
 
       public virtual Task OnEvent(EditableEventArgs e) { return Task.CompletedTask; }
+
+      /// <summary>
+      /// A field for the property the lambda reads.
+      /// </summary>
+      protected EditableFieldInfo Field(Expression<Func<T, object>> property) => EditableHelper.CreateField(property);
+
+      /// <summary>
+      /// A field of another editable's type (hides the `using static EditableHelpers` one).
+      /// </summary>
+      protected static EditableFieldInfo Field<TX>(IEditable<TX> editable, Expression<Func<TX, object>> property) => EditableHelper.CreateField(property);
+
+      /// <summary>
+      /// A field without a property, read and written by the given delegates.
+      /// </summary>
+      protected EditableFieldInfo Field(string name, EditFieldType type, Func<EditableFieldInfo, object, object> getValue, Action<EditableFieldInfo, object, object> setValue)
+      {
+         return new EditableFieldInfo() { Name = name, EditFieldType = type, OnGetValue = getValue, OnSetValue = setValue };
+      }
    }
 }

@@ -1,18 +1,5 @@
 namespace Elvavex.Web.Models
 {
-    /// <summary>
-    /// Save, Delete and Create each have an After counterpart.
-    /// </summary>
-    public enum EditableEventType
-    {
-        Save,
-        Delete,
-        Create,
-        AfterSave,
-        AfterDelete,
-        AfterCreate
-    }
-
     public class EditableEventArgs
     {
         public EditableEventType EventType { get; set; }

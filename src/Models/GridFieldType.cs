@@ -14,5 +14,9 @@ namespace Elvavex.Web.Models
         Check,
         Template,
         EditLink,
+        /// <summary>
+        /// Left out of the list grid.
+        /// </summary>
+        NoGrid,
     }
 }

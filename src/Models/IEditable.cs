@@ -59,4 +59,11 @@ namespace Elvavex.Web.Models
         /// <returns></returns>
         Task OnEvent(EditableEventArgs e);
     }
+
+    /// <summary>
+    /// Editing definition of T; registered in DI under this type.
+    /// </summary>
+    public interface IEditable<T> : IEditable
+    {
+    }
 }

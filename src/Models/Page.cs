@@ -1,9 +1,7 @@
 using Elvavex.ComponentModel;
-using Elvavex.Configuration;
 using Elvavex.Helpers;
 using Elvavex.Persistency;
 using Elvavex.Sites;
-using Elvavex.Web.Models.Database;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;

@@ -9,7 +9,7 @@ namespace Elvavex.Web.Models
       {
          // The name is the key, so it can be edited only while creating; after that it is
          // read-only.
-         yield return this.Field(it => it.UUID).WithTitle("Name").WithEditor(context.ForCreate ? EditFieldType.Text : EditFieldType.Readonly);
+         yield return this.Field(it => it.UUID).WithTitle("Name").WithEditor(context.ForCreate ? EditFieldType.TextBox : EditFieldType.Display);
          yield return this.Field(it => it.SiteName).WithTitle("Site").WithEditor(EditFieldType.Display);
          yield return this.Field(it => it.ModelType).WithTitle("Model type");
          // Entered as raw JSON text and not checked here.

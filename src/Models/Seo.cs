@@ -6,7 +6,6 @@ using Elvavex.Sites;
 using System;
 using System.Linq;
 using Elvavex.Persistency;
-using Page = Elvavex.Sites.Page;
 
 namespace Elvavex.Web.Models
 {

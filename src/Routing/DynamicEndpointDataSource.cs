@@ -14,6 +14,7 @@ using System.Collections.Generic;
 using System.Dynamic;
 using System.Linq;
 using System.Threading;
+using Page = Elvavex.Web.Models.Page;
 
 namespace Elvavex.Web.Routing;
 
@@ -93,8 +94,9 @@ public class DynamicEndpointDataSource : EndpointDataSource {
       }
       builder.Metadata.Add(new FrontRequestMetadata(routePattern, site, page));
       // Restricts matching to the site's domains, which keeps the same URL on different sites
-      // apart.
-      builder.Metadata.Add(new HostAttribute(site.Domains));
+      // apart. A site without domains answers on any host.
+      if (site.Domains?.Length > 0)
+        builder.Metadata.Add(new HostAttribute(site.Domains));
       var subEp = new RouteEndpoint(builder.RequestDelegate, builder.RoutePattern, builder.Order,
                                   new EndpointMetadataCollection(builder.Metadata), builder.DisplayName);
       endpoints.Add(subEp);
@@ -223,10 +225,11 @@ public class DynamicEndpointDataSource : EndpointDataSource {
       var changedEps = withFRMeta.Where(it => it.meta != null && it.meta.Site?.FullName == site.FullName && it.meta.Page?.FullName == page.FullName);
       foreach(var cheps in changedEps.ToList()) {
         // Every endpoint for this site and page is removed before one fresh endpoint, built from
-        // DynamicPage, is added.
+        // DynamicPage, is added for a published page.
         eps.Remove(cheps.ep);
       }
-      addEndpoint(eps, site, page);
+      if (page.IsPublished)
+        addEndpoint(eps, site, page);
     });
 
   }

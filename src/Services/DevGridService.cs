@@ -11,7 +11,6 @@ using Elvavex.Generic;
 using Elvavex.Helpers;
 using Elvavex.Logging;
 using Elvavex.Persistency;
-using Elvavex.Web.Builders.Admin;
 using Elvavex.Web.Components;
 using Elvavex.Web.Helpers;
 using Elvavex.Web.Models;
@@ -64,7 +63,7 @@ public class DevGridService
             {
                 query = dataCtx.Direction == ListSortDirection.Ascending ? query.OrderBy(dataCtx.Sort.Property) : query.OrderByDescending(dataCtx.Sort.Property);
             }
-            var sql = query.GetSql();
+            var sql = query.ToQueryString();
             sql.ToString();
             // A PageSize of zero loads the whole result. Any other value returns only the
             // requested page.

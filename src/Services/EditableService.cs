@@ -130,7 +130,7 @@ namespace Elvavex.Web.Services
 
             // The label is looked up, or created with the default text when absent, before
             // rendering, so first use stores it.
-            Sites.Label lbl = new(new Sites.Site(siteName), category, key, value).AsActualOrCreate();
+            Sites.Label lbl = new Sites.Label(new Sites.Site(siteName), category, key, value).AsActualOrCreate();
             var service = registeredControls.GetKeyService("Label");
             if (service == null)
                 throw new Exception($"Editor 'Label' is not registered.");
@@ -232,7 +232,7 @@ namespace Elvavex.Web.Services
             // A false result from OnCreateDummy cancels creation and no dialog is opened.
             if (await editable.CallEvent(EditableEventType.OnCreateDummy, editableContext, modalService))
             {
-                await modalService.EditableAsync(
+                await modalService.EditableAsync<T>(
                     $"Nový záznam", target: null, editableContext: editableContext, onCloseAsync: async (b, u) =>
                     {
                         if (b)
@@ -301,7 +301,7 @@ namespace Elvavex.Web.Services
         {
             // Unlike creation, errors are shown and true is still returned, so the dialog closes
             // even when saving failed.
-            return modalService.EditableAsync(
+            return modalService.EditableAsync<T>(
                 $"Upravit záznam", target: null, editableContext: editableContext, onCloseAsync: async (b, u) =>
                 {
                     if (b)

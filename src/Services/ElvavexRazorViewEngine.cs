@@ -1,7 +1,5 @@
 using Elvavex.Models;
 using Elvavex.Web.Components;
-using Elvavex.Web.Components.Layout;
-using Elvavex.Web.Components.Templates;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Razor;
 using Microsoft.AspNetCore.Mvc.ViewEngines;

@@ -30,7 +30,6 @@ using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Threading.Tasks;
-using Elvavex.Web.Configurations;
 using Elvavex.Web.Services.Editable;
 using Microsoft.AspNetCore.Http.Extensions;
 using Elvavex.Web.Services.Mvc;
@@ -352,7 +351,7 @@ namespace Elvavex.Web.Services
 
             var frontState = this.FrontRequestInfoService.GetState();
 
-            IHtmlContent debug = DebugHelper.IsEnabled && DebugHelper.DebugService != null ? await DebugHelper.DebugService.RenderScripts(html) : null;
+            IHtmlContent debug = DebugHelper.IsEnabled && DebugHelper.DebugService != null ? (IHtmlContent)await DebugHelper.DebugService.RenderScripts(html) : null;
 
             TagHelperOutput persistTagOutput = null;
             // The persist-component-state tag is only produced for the body location and when an
@@ -459,8 +458,8 @@ namespace Elvavex.Web.Services
 
         public string AbsoluteUrl(string path)
         {
-            // Already absolute input comes back unchanged.
-            if (Uri.TryCreate(path, UriKind.Absolute, out var uri))
+            // Already absolute (http or https) input comes back unchanged.
+            if (Uri.TryCreate(path, UriKind.Absolute, out var uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
                 return path;
             var context = this.HttpContextService.GetContext();
             if (context == null) throw new Exception("HttpContext cannot be resolved.");

@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Reflection.Emit;
 using System.Text.Json.Serialization;
-using Localization = Elvavex.Web.Models.Admin.Localization;
 
 namespace Elvavex.Web.Services;
 

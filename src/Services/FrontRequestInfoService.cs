@@ -15,7 +15,6 @@ using System.Reflection.Emit;
 using System.Text.Json.Serialization;
 using System.Threading;
 using System.Threading.Tasks;
-using Localization = Elvavex.Web.Models.Admin.Localization;
 
 namespace Elvavex.Web.Services;
 

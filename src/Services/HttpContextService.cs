@@ -187,7 +187,7 @@ namespace Elvavex.Web.Services
                 {
                     if (retryCount == 4)
                     {
-                        ex.LogException<HttpContextService>();
+                        ExceptionHelper.LogException<HttpContextService>(ex);
                         throw;
                     }
                     else
@@ -286,7 +286,7 @@ namespace Elvavex.Web.Services
             var info = GetRequestInfo();
             if(info == null && contextAccessor?.HttpContext != null)
             {
-                info = new FrontRequestInfo(site);
+                info = new FrontRequestInfo(site, null);
                 initInfo(info, contextAccessor.HttpContext);
             }
             else if (info != null) info.SiteName = site.FullName;

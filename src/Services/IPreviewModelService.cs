@@ -9,4 +9,12 @@ namespace Elvavex.Web.Services
     {
         object GetPreviewModel(ViewContext viewContext);
     }
+
+    /// <summary>
+    /// The preview model service of views whose model is TModel (found by MailService by the view's
+    /// model type).
+    /// </summary>
+    public interface IPreviewModelService<TModel> : IPreviewModelService
+    {
+    }
 }

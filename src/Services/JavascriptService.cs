@@ -1,6 +1,5 @@
 using Microsoft.Extensions.Logging;
 using Microsoft.JSInterop;
-using Elvavex.Web.Extensions;
 using Elvavex.Web.Helpers;
 using System;
 using System.Text.Json;
@@ -160,7 +159,7 @@ namespace Elvavex.Web.Services
             return InvokeVoidWithTimeoutAsync(jsScript, null, throwError, pars); ;
         }
         private ILogger<JavascriptService> logger;
-        public Task AfterComponentRender(string componentName, string moduleKey)
+        public Task AfterComponentRender(string componentName, string moduleKey = null)
         {
             return InvokeVoidWithCheckAsync("webTools.afterRender", null, false, componentName, moduleKey);
         }

@@ -8,7 +8,6 @@ using Elvavex.Sites;
 using Elvavex.Web.Config;
 using Elvavex.Web.Helpers;
 using Elvavex.Web.Models.Contents;
-using JsonTree;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Mvc.Infrastructure;
 using Microsoft.AspNetCore.Mvc.Razor;

@@ -1,7 +1,7 @@
 using Elvavex.Helpers;
 using Elvavex.Sites;
 using NetVips;
-using NetVips.Enums;
+using static NetVips.Enums;
 
 namespace Elvavex.Web.Services
 {

@@ -1,9 +1,7 @@
 using Elvavex.Sites;
 using Elvavex.Web.Config;
-using Elvavex.Web.Engines;
 using Elvavex.Web.Models;
 using Elvavex.Web.Services.Sitemap;
-using Elvavex.Web.Services.Translate;
 
 namespace Elvavex.Web.Services;
 

@@ -111,7 +111,7 @@ namespace Elvavex.Helpers
 
             services.AddTransient<ISeoModelService<HtmlBlock>, SeoModelService<HtmlBlock>>(provider => new SeoModelService<HtmlBlock>
             (
-                getScribe: m => StringHelper.RemoveHtml(m.Body ?? "")
+                descExpr: m => StringHelper.RemoveHtml(m.Body ?? "")
             ));
             // The page's HtmlTitle is used when it is present. Otherwise it falls back to
             // PageTitle, and a null HtmlMeta counts as an empty title.
@@ -179,12 +179,13 @@ namespace Elvavex.Helpers
             if (isNotTesting)
             {
                 AccountDbContextVersions.RepositoryName = devOptions.AccountRepository;
-                services.AddDbContext<AccountDbContext>(null, ServiceLifetime.Scoped, ServiceLifetime.Scoped);
+                services.AddDbContext<AccountDbContext>(ServiceLifetime.Scoped, ServiceLifetime.Scoped);
                 services.AddIdentity<AccountUser, IdentityRole>(options => { 
                     options.SignIn.RequireConfirmedAccount = true;
                     options.Password.RequireNonAlphanumeric = false;
                 })
                     .AddSignInManager()
+                    .AddDefaultTokenProviders()
                     .AddEntityFrameworkStores<AccountDbContext>();
                 services.AddScoped<AccountDbContextVersions>();
                 services.AddScoped<IElvavexAuthService, ElvavexAuthService<AccountUser>>();
@@ -368,6 +369,7 @@ namespace Elvavex.Helpers
 
             services.AddTransient<TemplateService>();
             services.AddTransient<DevGridService>();
+            services.AddScoped<IModalService, ModalService>();
 
 
             services.AddImageService();

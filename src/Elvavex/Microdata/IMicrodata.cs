@@ -3,6 +3,13 @@ using System.Text.Json.Serialization;
 
 namespace Elvavex.Microdata
 {
+	/// <summary>
+	/// A schema.org JSON-LD item of a page; FrontHtmlService writes all of them into one @graph.
+	/// </summary>
+	public interface IMicrodata
+	{
+	}
+
 	public sealed class GeoCoordinatesJsonLd : JsonLdEntity
 	{
 		protected override string Type => "GeoCoordinates";

@@ -13,7 +13,7 @@ namespace Elvavex.Web.Models.Contents
       /// The gaps of 10 between values are stored as ints, so existing values must not be
       /// renumbered.
       /// </summary>
-      public enum StatusEnum { Unknown = 0, New = 10, Processing = 20, Sended = 30, Error = 40 }
+      public enum StatusEnum { Unknown = 0, New = 10, Waiting = 15, Processing = 20, SendingFailed = 25, Sended = 30, Error = 40 }
       /// <summary>
       /// A null Status is read as Unknown.
       /// </summary>

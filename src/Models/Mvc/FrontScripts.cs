@@ -16,8 +16,7 @@ namespace Elvavex.Web.Models.Mvc
 
       public override string Render(bool addVersion)
       {
-         // The whole URL is lowercased, query included.
-         var url = Url.ToLower();
+         var url = Url;
          if (addVersion && LastModification.HasValue)
             url += (url.Contains("?") ? "&" : "?") + $"v={LastModification:yyyyMMdd}";
 

@@ -61,7 +61,7 @@ namespace Elvavex.Web.Models.Mvc
          {
             // Each line is "key=value" and replaces any tag with the same key. A line without '='
             // gives index -1 and Substring throws.
-            foreach (var meta in SeoContent.Meta.Split(Environment.NewLine.ToCharArray(), StringSplitOptions.RemoveEmptyEntries))
+            foreach (var meta in SeoContent.Meta.Split(System.Environment.NewLine.ToCharArray(), StringSplitOptions.RemoveEmptyEntries))
             {
                var index = meta.IndexOf('=');
                var mt = new MetaTag(meta.Substring(0, index), meta.Substring(index + 1));

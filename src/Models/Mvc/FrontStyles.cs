@@ -10,7 +10,7 @@ namespace Elvavex.Web.Models.Mvc
       /// </summary>
       public override string Render(bool addVersion)
       {
-         var url = Url.ToLower();
+         var url = Url;
          if (addVersion && LastModification.HasValue)
             url += (url.Contains("?") ? "&" : "?") + $"v={LastModification:yyyyMMdd}";
 

@@ -3,7 +3,6 @@ using Elvavex.Authentication;
 using Elvavex.Common;
 using Elvavex.Helpers;
 using Elvavex.Web.Components;
-using Elvavex.Web.Extensions;
 using Elvavex.Web.Models;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;

@@ -11,14 +11,6 @@ using Microsoft.Extensions.Logging;
 
 namespace Elvavex.Web.Services.DynamicPage;
 
-public interface IPageItemFactory {
-	Type DynamicPageHeadComponentType { get; }
-	Type DynamicPageEditorComponentType { get; }
-
-	IPageItemService CreateService(Page page, DynamicPageItem item);
-}
-
-
 public interface IPageItemKeyService : IPageItemService, IKeyService<string> {
 }
 

@@ -1,7 +1,6 @@
 using Elvavex.Contents;
 using Elvavex.Sites;
 using Elvavex.Web.Models;
-using Elvavex.Web.Models.Front;
 
 using Microsoft.AspNetCore.Components.RenderTree;
 

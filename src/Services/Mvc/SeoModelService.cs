@@ -17,7 +17,7 @@ public class SeoModelService<T> : ISeoModelService<T>
     /// <summary>
     /// Expressions are compiled once here, not on each request.
     /// </summary>
-    public SeoModelService(Expression<Func<T, string>>? titleExpr, Expression<Func<T, string>>? descExpr, Expression<Func<T, string>> imageExpr = null, Dictionary<string, Expression<Func<T, string>>>? customExpr = null)
+    public SeoModelService(Expression<Func<T, string>>? titleExpr = null, Expression<Func<T, string>>? descExpr = null, Expression<Func<T, string>> imageExpr = null, Dictionary<string, Expression<Func<T, string>>>? customExpr = null)
     {
         this.titleExpr = titleExpr?.Compile();
         this.descExpr = descExpr?.Compile();

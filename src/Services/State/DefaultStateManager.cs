@@ -12,7 +12,7 @@ using System.Security.Claims;
 using System.Security.Cryptography;
 using System.Text.Json;
 using System.Threading.Tasks;
-using Elvavex.Helpers.AsyncHelper;
+using static Elvavex.Helpers.AsyncHelper;
 using System.Threading;
 using Elvavex.Web.Services.State;
 

@@ -27,11 +27,11 @@ namespace Elvavex.Web.Services.State
                 await creator.CheckSessionAsync(httpContext);
             await _next(httpContext);
 
-            if (Helpers.DebugHelper.IsEnabled)
+            if (DebugHelper.IsEnabled)
             {
                 var pg = httpContext.GetPage();
 
-                Helpers.DebugHelper.Debug(this, $"SessionKeyMiddleware request: {httpContext?.Request?.GetDisplayUrl() ?? "unknown"} Page: {pg?.FullName}");
+                DebugHelper.Debug(this, $"SessionKeyMiddleware request: {httpContext?.Request?.GetDisplayUrl() ?? "unknown"} Page: {pg?.FullName}");
             }
         }
 

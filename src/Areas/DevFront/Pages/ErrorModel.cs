@@ -36,7 +36,7 @@ namespace Elvavex.Web.Areas.DevFront.Pages {
 
         public void OnGet() {
             Code ??= 500;
-            if (HttpContext.Features.Get<IStatusCodePagesFeature>() is StatusCodePagesFeature statusCodeFeature) {
+            if (HttpContext.Features.Get<IStatusCodePagesFeature>() is Elvavex.Web.Error.StatusCodePagesFeature statusCodeFeature) {
                 statusCodeFeature.Handled = true;
             }
 

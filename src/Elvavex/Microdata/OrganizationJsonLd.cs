@@ -1,0 +1,7 @@
+namespace Elvavex.Microdata
+{
+    public class OrganizationJsonLd : JsonLdBase
+    {
+        protected override string Type => "Organization";
+    }
+}

@@ -1,0 +1,12 @@
+using System.Text.Json.Serialization;
+
+namespace Elvavex.Microdata
+{
+    public class PersonJsonLd : JsonLdEntity
+    {
+        protected override string Type => "Person";
+
+        [JsonPropertyName("name")]
+        public string Name { get; set; }
+    }
+}

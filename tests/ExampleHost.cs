@@ -1,0 +1,51 @@
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Xunit;
+
+namespace Elvavex.Web.Tests
+{
+    /// <summary>
+    /// The example host on a copy of its settings and Cms_Data in a temporary content root, so tests can change
+    /// pages and databases freely. The web layer keeps static state, so one host serves all tests.
+    /// </summary>
+    public class ExampleHost : WebApplicationFactory<Program>
+    {
+        public string Root { get; } = Path.Combine(Path.GetTempPath(), "elvavex-tests-" + Guid.NewGuid().ToString("N"));
+
+        public string CmsData => Path.Combine(Root, "Cms_Data");
+
+        public ExampleHost()
+        {
+            var example = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../example"));
+            Copy(Path.Combine(example, "Cms_Data"), CmsData);
+            File.Copy(Path.Combine(example, "appsettings.json"), Path.Combine(Root, "appsettings.json"));
+        }
+
+        protected override void ConfigureWebHost(IWebHostBuilder builder)
+        {
+            builder.UseContentRoot(Root);
+            // As `dotnet run` starts it: the locator resolves some scoped services from the root.
+            builder.UseEnvironment("Production");
+        }
+
+        static void Copy(string from, string to)
+        {
+            Directory.CreateDirectory(to);
+            foreach (var file in Directory.GetFiles(from))
+                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+            foreach (var dir in Directory.GetDirectories(from))
+                Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            base.Dispose(disposing);
+            try { Directory.Delete(Root, true); } catch (IOException) { }
+        }
+    }
+
+    [CollectionDefinition("host")]
+    public class HostCollection : ICollectionFixture<ExampleHost>
+    {
+    }
+}

@@ -1,0 +1,94 @@
+using System.Net;
+using Elvavex.Web.Models;
+using Microsoft.AspNetCore.Identity;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace Elvavex.Web.Tests
+{
+    /// <summary>
+    /// Jobs J1-J4 and J6 through the example host, as a browser reaches them.
+    /// </summary>
+    [Collection("host")]
+    public class HostTests
+    {
+        private readonly ExampleHost host;
+
+        public HostTests(ExampleHost host)
+        {
+            this.host = host;
+        }
+
+        [Fact]
+        public async Task Start_SeedsAccountRolesAndServesHome()
+        {
+            var response = await host.CreateClient().GetAsync("/");
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+
+            using var scope = host.Services.CreateScope();
+            var roles = scope.ServiceProvider.GetRequiredService<RoleManager<IdentityRole>>();
+            Assert.NotNull(await roles.FindByNameAsync(AccountDbContextVersions.SytemAdminRole));
+            Assert.NotNull(await roles.FindByNameAsync(AccountDbContextVersions.AdminRole));
+        }
+
+        [Fact]
+        public async Task CmsStaticFiles_ServeThemeFilesButNotJson()
+        {
+            var client = host.CreateClient();
+            var css = await client.GetAsync("/Cms_Data/Sites/base/Themes/default/site.css");
+            Assert.Equal(HttpStatusCode.OK, css.StatusCode);
+            Assert.Equal("text/css", css.Content.Headers.ContentType.MediaType);
+
+            var json = await client.GetAsync("/Cms_Data/Sites/base/Themes/default/theme.json");
+            Assert.Equal(HttpStatusCode.NotFound, json.StatusCode);
+        }
+
+        [Fact]
+        public async Task DynamicPage_RendersLayoutHeadAndTemplateViewBlock()
+        {
+            var html = await host.CreateClient().GetStringAsync("/");
+            Assert.Contains("<title>", html);
+            Assert.Contains("Welcome to the example site.", html);
+            Assert.Contains("dynamic-page-block-TemplateView", html);
+            Assert.Contains("<link rel=\"stylesheet\" href=\"/Cms_Data/~contents/bundles/", html);
+        }
+
+        [Fact]
+        public async Task ChildSite_AnswersOnItsOwnDomain()
+        {
+            var client = host.CreateClient();
+            var request = new HttpRequestMessage(HttpMethod.Get, "/");
+            request.Headers.Host = "en.example.test";
+            var response = await client.SendAsync(request);
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            Assert.Contains("Welcome", await response.Content.ReadAsStringAsync());
+        }
+
+        [Fact]
+        public async Task UnknownUrl_ReExecutesErrorPage()
+        {
+            var response = await host.CreateClient().GetAsync("/no-such-page");
+            Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
+            Assert.Contains("NEBYLA NALEZENA", await response.Content.ReadAsStringAsync());
+        }
+
+        [Fact]
+        public async Task Login_WithWrongPasswordRedirectsWithError_AndWithRightOneLogsIn()
+        {
+            using (var scope = host.Services.CreateScope())
+            {
+                var auth = scope.ServiceProvider.GetRequiredService<Elvavex.Authentication.IElvavexAuthService>();
+                await auth.CreateUserAsync("tester", "tester@example.test", "Tester", "Secret123", admin: true, roleNames: new[] { AccountDbContextVersions.AdminRole });
+            }
+            var client = host.CreateClient(new Microsoft.AspNetCore.Mvc.Testing.WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+
+            var wrong = await client.PostAsync("/post-login", new FormUrlEncodedContent(new Dictionary<string, string> { ["username"] = "tester", ["password"] = "bad" }));
+            Assert.Equal(HttpStatusCode.Redirect, wrong.StatusCode);
+            Assert.Contains("loginError=1", wrong.Headers.Location.ToString());
+
+            var right = await client.PostAsync("/post-login?redirect=/auth/info", new FormUrlEncodedContent(new Dictionary<string, string> { ["username"] = "tester", ["password"] = "Secret123" }));
+            Assert.Equal(HttpStatusCode.Redirect, right.StatusCode);
+            Assert.Equal("/auth/info", right.Headers.Location.ToString());
+        }
+    }
+}
