@@ -54,6 +54,30 @@ namespace Elvavex.Web.Tests
         }
 
         [Fact]
+        public async Task PageHead_WritesSeoBreadcrumbsAndBundledScripts()
+        {
+            var client = host.CreateClient();
+            var html = await client.GetStringAsync("/about");
+            Assert.Contains("<title>About us</title>", html);
+            Assert.Contains("<meta name=\"description\" content=\"About the example site\" />", html);
+            Assert.Contains("<link rel=\"canonical\" href=\"https://www.example.test/about\" />", html);
+            Assert.Contains("\"@type\": \"BreadcrumbList\"", html);
+            Assert.Contains("\"item\": \"https://www.example.test/\"", html);
+            Assert.DoesNotContain("\"@type\": \"WebSite\"", html);
+
+            var bundle = System.Text.RegularExpressions.Regex.Match(html, "/Cms_Data/~contents/bundles/[^\"]+\\.js").Value;
+            Assert.Equal("window.exampleSite={started:!0};", (await client.GetStringAsync(bundle)).Trim());
+        }
+
+        [Fact]
+        public void MicrodataClasses_SerializeWithTheirSchemaTypes()
+        {
+            var json = System.Text.Json.JsonSerializer.Serialize(new Elvavex.Microdata.ProductJsonLd { Name = "Chair", Brand = new Elvavex.Microdata.BrandJsonLd { Name = "Oak" } });
+            Assert.Contains("\"@type\":\"Product\"", json);
+            Assert.Contains("\"@type\":\"Brand\"", json);
+        }
+
+        [Fact]
         public async Task ChildSite_AnswersOnItsOwnDomain()
         {
             var client = host.CreateClient();

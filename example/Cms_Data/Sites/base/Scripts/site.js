@@ -1,0 +1,1 @@
+window.exampleSite = { started: true };

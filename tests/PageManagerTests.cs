@@ -1,0 +1,73 @@
+using System.Net;
+using Elvavex.Helpers;
+using Elvavex.Sites;
+using Elvavex.Web.Models;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace Elvavex.Web.Tests
+{
+    /// <summary>
+    /// J5, the file page store, through the IPageManager the example registers.
+    /// </summary>
+    [Collection("host")]
+    public class PageManagerTests
+    {
+        private readonly ExampleHost host;
+
+        public PageManagerTests(ExampleHost host)
+        {
+            this.host = host;
+        }
+
+        private T Service<T>() => host.Services.CreateScope().ServiceProvider.GetRequiredService<T>();
+
+        [Fact]
+        public async Task CreateNewPage_StoresKeyedPageRoutesItAndUnpublishRemovesTheRoute()
+        {
+            var client = host.CreateClient();
+            var pages = Service<IPageManager>();
+            var site = new Site("base");
+
+            var page = pages.CreateNewPage(new Page(site, null, null) { PageTitle = "Naše služby", PageType = PageType.Dynamic });
+
+            Assert.Equal("nase-sluzby", page.Name);
+            Assert.Equal("BaseLayout", page.Layout);
+            Assert.True(File.Exists(Path.Combine(host.CmsData, "Sites/base/Pages/nase-sluzby/page.json")));
+            Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("/nase-sluzby")).StatusCode);
+
+            pages.Unpublish(page);
+            Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync("/nase-sluzby")).StatusCode);
+
+            var ex = Assert.Throws<Exception>(() => pages.CreateNewPage(new Page(site, null, null) { PageTitle = "Naše služby" }));
+            Assert.Contains("již existuje", ex.Message);
+        }
+
+        [Fact]
+        public void SubPages_ListChildrenAndChildSiteInheritsParentPages()
+        {
+            var pages = Service<IPageManager>();
+            var site = new Site("base");
+            var about = new Page(site, "about").AsActual();
+            pages.CreateNewPage(new Page(site, "team", about) { PageTitle = "Team" });
+
+            Assert.Equal(new[] { "about/team" }, pages.SubPages(site, about).Select(it => it.FullName));
+
+            var inherited = pages.AllPages(new Site("base~en")).Single(it => it.FullName == "about");
+            Assert.Equal("base", inherited.OriginalSite);
+            Assert.Equal("base~en", inherited.SiteName);
+            Assert.DoesNotContain(pages.AllPages(new Site("base~en")), it => it.FullName == "home" && it.OriginalSite == "base");
+        }
+
+        [Fact]
+        public void CreateSubPages_GeneratesTheSubPageLayoutOnce()
+        {
+            var pages = Service<IPageManager>();
+            var page = pages.CreateSubPages(new Page(new Site("base"), null, null) { PageTitle = "Produkty" });
+
+            Assert.Equal(PageManager.SubPageLayoutPrefix + "produkty", page.Layout);
+            var layoutFile = Path.Combine(host.CmsData, "Sites/base/Layouts/SubPages_produkty/SubPages_produkty.cshtml");
+            Assert.Contains("Layout = \"BaseLayout\"", File.ReadAllText(layoutFile));
+        }
+    }
+}
