@@ -1,0 +1,77 @@
+using System.Net;
+using Elvavex.Authentication;
+using Elvavex.Web.Models;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace Elvavex.Web.Tests
+{
+    /// <summary>
+    /// J6 (auth info, logout, create admin) and J21 (system endpoints) through the example host.
+    /// </summary>
+    [Collection("host")]
+    public class AccountTests
+    {
+        private readonly ExampleHost host;
+
+        public AccountTests(ExampleHost host)
+        {
+            this.host = host;
+        }
+
+        private async Task<HttpClient> LoginAsync(string userName, params string[] roles)
+        {
+            using (var scope = host.Services.CreateScope())
+            {
+                var auth = scope.ServiceProvider.GetRequiredService<IElvavexAuthService>();
+                await auth.CreateUserAsync(userName, userName + "@example.test", userName, "Secret123", admin: true, roleNames: roles);
+            }
+            var client = host.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+            var login = await client.PostAsync("/post-login", new FormUrlEncodedContent(new Dictionary<string, string> { ["username"] = userName, ["password"] = "Secret123" }));
+            Assert.Equal("/", login.Headers.Location.ToString());
+            return client;
+        }
+
+        [Fact]
+        public async Task Info_ShowsTheLoggedUserUntilLogout()
+        {
+            var client = await LoginAsync("info.user", AccountDbContextVersions.AdminRole);
+            var info = await client.GetStringAsync("/auth/info");
+            Assert.Contains("Auth.IsLogged: True", info);
+            Assert.Contains("Auth.IsAdmin: True", info);
+            Assert.Contains("Auth.Username: info.user", info);
+
+            var logout = await client.GetAsync("/logout");
+            Assert.Equal("/", logout.Headers.Location.ToString());
+            Assert.Contains("Auth.IsLogged: False", await client.GetStringAsync("/auth/info"));
+        }
+
+        [Fact]
+        public async Task CreateAdmin_NeedsSystemAdminAndAllParameters()
+        {
+            var web = await LoginAsync("web.admin", AccountDbContextVersions.AdminRole);
+            var denied = await web.GetAsync("/auth/createadmin?username=x&email=x@example.test&name=X&password=Secret123");
+            Assert.NotEqual(HttpStatusCode.OK, denied.StatusCode);
+
+            var sys = await LoginAsync("sys.admin", AccountDbContextVersions.SytemAdminRole);
+            var created = await sys.GetStringAsync("/auth/createadmin?username=new.admin&email=new@example.test&name=New&password=Secret123");
+            Assert.Equal("User created.", created);
+            var missing = await Assert.ThrowsAsync<ArgumentException>(() => sys.GetAsync("/auth/createadmin?username=only"));
+            Assert.Equal("All parameters are required.", missing.Message);
+
+            var fresh = host.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+            var login = await fresh.PostAsync("/post-login", new FormUrlEncodedContent(new Dictionary<string, string> { ["username"] = "new.admin", ["password"] = "Secret123" }));
+            Assert.Equal("/", login.Headers.Location.ToString());
+        }
+
+        [Fact]
+        public async Task SystemEndpoints_AnswerRefreshInfoAndTasks()
+        {
+            var client = host.CreateClient();
+            Assert.Equal("Ok.", await client.GetStringAsync("/system-refresh"));
+            Assert.Contains("Environment: Development (Production)", await client.GetStringAsync("/system-info"));
+            Assert.Equal("Task scheduler started.", await client.GetStringAsync("/system-tasks"));
+        }
+    }
+}
