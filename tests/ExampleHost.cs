@@ -18,6 +18,8 @@ namespace Elvavex.Web.Tests
         {
             var example = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../example"));
             Copy(Path.Combine(example, "Cms_Data"), CmsData);
+            // The web root's /files (not a cache a run of the example may have left in it).
+            Copy(Path.Combine(example, "wwwroot", "files"), Path.Combine(Root, "wwwroot", "files"));
             File.Copy(Path.Combine(example, "appsettings.json"), Path.Combine(Root, "appsettings.json"));
         }
 

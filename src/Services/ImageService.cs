@@ -158,7 +158,8 @@ namespace Elvavex.Web.Services
                 Format = format,
                 Quality = o.Quality
             };
-            ResizeImage(img);
+            ResizeImage(img, (processor, i, pRef) => processor.Save(i, pRef));
+            resultStream.Position = 0;
 
             return resultStream;
         }
