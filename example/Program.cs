@@ -30,6 +30,8 @@ builder.Services.AddPerfStats();
 builder.Services.AddRazorPages().AddRazorRuntimeCompilation();
 builder.Services.AddServerSideBlazor();
 builder.Services.AddScoped<IPageItemFactory, ExamplePageItemFactory>();
+// The PDF writer of reports: a plain stand-in.
+builder.Services.AddTransient<Elvavex.Web.Services.IReportService, Elvavex.Stubs.Reports.PlainPdfReportService>();
 
 var app = builder.Build();
 Elvavex.Environment.Init(app.Services, environment);

@@ -1,6 +1,7 @@
 using Elvavex.Authentication;
 using Elvavex.Authentication.NoAuth;
 using Elvavex.Config;
+using Elvavex.Contents;
 using Elvavex.Contents.Testing;
 using Elvavex.Edit;
 using Elvavex.Environments;
@@ -11,7 +12,6 @@ using Elvavex.Services.Media;
 using Elvavex.Web.Helpers;
 using Elvavex.Web.Models;
 using Elvavex.Web.Models.Contents;
-using Elvavex.Web.Models.Features;
 using Elvavex.Web.Services;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Html;
@@ -37,7 +37,7 @@ public abstract class TestWebBase : ContentTestBase
         // Base services are registered first so the registrations below can build on the content
         // test setup.
         base.registerServices(services, env);
-        Config.ConfigPaths.RegisterServices(services);
+        Elvavex.Config.ConfigPaths.RegisterServices(services);
         // Schemas embedded in the web assembly under the "Elvavex.Web.Schemas." prefix are made
         // visible to the tests.
         services.Configure<SchemaResourceOptions>(opts => opts.Add(typeof(CoreWebHelper).Assembly, "Elvavex.Web.Schemas.", 1));

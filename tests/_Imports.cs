@@ -1,8 +1,6 @@
 using Xunit;
 using Elvavex.Services;
 using Elvavex.Contents.Testing;
-using Elvavex.Structures;
-using Elvavex.Services.Validation;
 using Elvavex.Environments;
 using Elvavex.Config;
 using Elvavex.Helpers;

@@ -9,6 +9,7 @@ using Microsoft.EntityFrameworkCore.Diagnostics;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.EntityFrameworkCore.Storage;
+using Microsoft.EntityFrameworkCore.ValueGeneration;
 
 namespace Elvavex.Contents
 {
@@ -93,6 +94,8 @@ namespace Elvavex.Contents
                     continue;
                 b.ToTable(ContentHelper.GetSchemaName(type));
                 b.HasKey(nameof(ContentBase.UUID));
+                // Rows added straight to a set (Set<T>().Add) get a UUID like Save gives them.
+                b.Property<string>(nameof(ContentBase.UUID)).HasValueGenerator<StringValueGenerator>();
                 b.Property<string>(nameof(ContentBase.DynamicValues));
             }
         }

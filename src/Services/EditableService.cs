@@ -325,11 +325,13 @@ namespace Elvavex.Web.Services
 
         public virtual Task SaveAsync<T>(IEditable<T> itemEditable, EditableContext context)
         {
-            // Content types are saved through ContentBase; other targets must implement
-            // IPersistable, else saving throws. The work is synchronous and a completed task is
-            // returned.
+            // Content types are saved through ContentBase, SEO through its Seo record; other
+            // targets must implement IPersistable, else saving throws. The work is synchronous and
+            // a completed task is returned.
             if (typeof(T).IsAssignableTo(typeof(ContentBase)))
                 (context.Target as ContentBase).Save();
+            else if (context.Target is Models.Mvc.FrontSeo seo)
+                Seo.Save(seo);
             else if (context.Target is IPersistable p)
                 p.Save();
             else

@@ -26,13 +26,19 @@ namespace Elvavex.Web.Services
         }
 
         /// <summary>
-        /// Only WriteLine(string) raises the event; other Write overloads fall back to TextWriter
-        /// defaults.
+        /// WriteLine(string) and Write(string) raise the event; other Write overloads fall back to
+        /// TextWriter defaults.
         /// </summary>
         public override void WriteLine(string value)
         {
             OnException?.Invoke(this, value);
             _decorated.WriteLine(value);
+        }
+
+        public override void Write(string value)
+        {
+            OnException?.Invoke(this, value);
+            _decorated.Write(value);
         }
     }
 }

@@ -425,8 +425,8 @@ namespace Elvavex.Web.Services
         }
 
         /// <summary>
-        /// Sets the status on the in-memory message and then on the stored row; a failed database
-        /// update is only logged, so sending can continue.
+        /// Sets the status on the in-memory message and then stores the message's state in its row;
+        /// a failed database update is only logged, so sending can continue.
         /// </summary>
         private void saveState(Models.Contents.Message msg, Models.Contents.Message.StatusEnum state)
         {
@@ -438,7 +438,8 @@ namespace Elvavex.Web.Services
                     var dbMsg = ctx.Set<Models.Contents.Message>().FirstOrDefault(it => it.UUID == msg.UUID);
                     if (dbMsg != null)
                     {
-                        dbMsg.Status = (int)state;
+                        // The whole state: status, sent time, retry count and error.
+                        ctx.Entry(dbMsg).CurrentValues.SetValues(msg);
                         ctx.Save(dbMsg);
                     }
 

@@ -97,12 +97,34 @@ namespace Elvavex.Web.Services
         /// </summary>
         public async Task CloseAsync(ModalWindow window, ModalButtonType button)
         {
+            if (button == ModalButtonType.Ok && window.editable != null && !await validateAsync(window))
+                return;
             if (window.Result == null || await window.Result(button, window.TargetModel))
             {
                 Windows.Remove(window);
                 if (OnChange != null)
                     await OnChange();
             }
+        }
+
+        /// <summary>
+        /// Runs the validations of the editor's fields and the context's own check; the messages
+        /// of the failed ones are shown and the editor stays open.
+        /// </summary>
+        private async Task<bool> validateAsync(ModalWindow window)
+        {
+            var target = window.context.Target;
+            var errors = new List<string>();
+            foreach (var field in window.editable.GetFields(window.context))
+                foreach (var validation in field.Validations)
+                    if (!await validation.Validate(field, field.GetValue(target), target))
+                        errors.Add(validation.ErrorMessage);
+            if (errors.Any())
+            {
+                await ShowMessageAsync(MessageLevel.Error, string.Join("\n", errors));
+                return false;
+            }
+            return await window.context.Validate();
         }
     }
 }

@@ -69,15 +69,14 @@ namespace Elvavex.Web.Services
         }
 
         /// <summary>
-        /// Always writes to the "base" repository, whatever repository the translated object lives
-        /// in.
+        /// Writes to the translation's repository, the one of the translated object.
         /// </summary>
         public virtual void SaveTranslation(LangTranslation translation)
         {
             if (translation == null)
                 throw new ArgumentNullException();
 
-            using (var context = RepositoryDbContext.Create("base"))
+            using (var context = RepositoryDbContext.Create(translation.Repository ?? "base"))
             {
                 context.Set<LangTranslation>().Add(translation);
                 context.SaveChanges();
@@ -94,12 +93,11 @@ namespace Elvavex.Web.Services
             if (lang == null)
                 throw new Exception($"Language with code {langCode} not found.");
 
-            // Deletion uses the target's repository but the new row is saved to "base", so for
-            // content outside "base" old rows are looked up elsewhere than new ones are stored.
             this.RemoveTranslation(target, langCode, propertyName);
 
             var transl = new LangTranslation()
             {
+                Repository = target.Repository ?? "base",
                 ObjectName = target.SchemaName,
                 ObjectUUID = target.UUID,
                 LanguageUUID = lang.UUID,

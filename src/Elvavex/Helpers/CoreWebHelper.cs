@@ -223,6 +223,7 @@ namespace Elvavex.Helpers
             var isNotTesting = devOptions.Environment == null || !(devOptions.Environment is Environments.TestingEnvironment);
 
             services.AddSingleton<IExceptionNotificationService, ExceptionNotificationService>();
+            services.AddSingleton<IDebugService, DebugService>();
 
             RegisterWebServices(services);
 
@@ -347,6 +348,7 @@ namespace Elvavex.Helpers
             services.AddTransient<IEditable<HtmlBlock>, HtmlBlockEditable>();
             services.AddTransient<IEditable<Label>, LabelEditable>();
             services.AddTransient<IEditable<Page>, PageEditable>();
+            services.AddTransient<IEditable<Site>, SiteEditable>();
             services.AddTransient<IEditable<DynamicPageItem>, DynamicPageItemEditable>();
 
             services.AddTransient<IEditable<MailConfig>, MailConfigEditable>();
@@ -375,6 +377,7 @@ namespace Elvavex.Helpers
             services.AddImageService();
 
             services.AddTransient<KeyDependencyFactory<ICustomEditableControl, string>>();
+            services.AddTransient<ICustomEditableControl, LabelEditorControl>();
 
 
             services.AddTransient<AdminPageService>();
@@ -513,6 +516,9 @@ namespace Elvavex.Helpers
 
         public static IApplicationBuilder UseElvavexWeb(this IApplicationBuilder app)
         {
+            // Creating the notifier hooks standard error (it replaces Console.Error).
+            app.ApplicationServices.GetService<IExceptionNotificationService>();
+
             if (app is IWebHostBuilder webHostBuilder)
                 webHostBuilder.UseStaticWebAssets();
 

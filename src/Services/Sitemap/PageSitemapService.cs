@@ -14,10 +14,10 @@ public class PageSitemapService : ISitemapItemService
 
     public void UpdateSitemap(SitemapModel sitemap)
     {
-        // Only static pages go in; dynamic URLs have no single address.
+        // Only published static pages go in; dynamic URLs have no single address.
         pageManager.AllPages(sitemap.Site).ToList().ForEach(p =>
         {
-            if (p.PageUrlType == PageUrlType.Static)
+            if (p.PageUrlType == PageUrlType.Static && p.IsPublished)
             {
                 var url = p.GetPageUrl(sitemap.Site);
                 // A URL with a single "{" still holds a placeholder and is skipped; "{{" is masked

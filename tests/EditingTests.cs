@@ -1,0 +1,165 @@
+using Bunit;
+using Elvavex.Contents;
+using Elvavex.Helpers;
+using Elvavex.Sites;
+using Elvavex.Web.Components;
+using Elvavex.Web.Models;
+using Elvavex.Web.Models.Mvc;
+using Elvavex.Web.Services;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+using Page = Elvavex.Web.Models.Page;
+
+namespace Elvavex.Web.Tests
+{
+    /// <summary>
+    /// J16, content editing in the modal editor (ModalHost), with the services the example registers.
+    /// </summary>
+    [Collection("host")]
+    public class EditingTests : IDisposable
+    {
+        private readonly ExampleHost host;
+        private readonly IServiceScope scope;
+        private readonly BunitContext bunit = new BunitContext();
+        private readonly IRenderedComponent<ModalHost> modal;
+
+        public EditingTests(ExampleHost host)
+        {
+            this.host = host;
+            host.CreateClient();
+            scope = host.Services.CreateScope();
+            bunit.Services.AddFallbackServiceProvider(scope.ServiceProvider);
+            modal = bunit.Render<ModalHost>();
+        }
+
+        public void Dispose()
+        {
+            bunit.Dispose();
+            scope.Dispose();
+        }
+
+        private EditableService editables => bunit.Services.GetRequiredService<EditableService>();
+
+        private IModalService modalService => bunit.Services.GetRequiredService<IModalService>();
+
+        private void press(string title) => modal.FindAll("button").Last(b => b.TextContent == title).Click();
+
+        private static Language storedLanguage(string code)
+        {
+            using var ctx = RepositoryDbContext.Create("base");
+            return ctx.GetByUUID<Language>(code);
+        }
+
+        [Fact]
+        public async Task EditAndSave_LanguageInModal_SavesTheChangedField()
+        {
+            var lang = new Language { UUID = "de", LanguageName = "German" };
+            lang.Save();
+
+            await modal.InvokeAsync(() => editables.EditAndSaveAsync(modalService, lang));
+            modal.Find("input[name=LanguageName]").Change("Deutsch");
+            press("Potvrdit");
+
+            Assert.Empty(modal.FindAll(".modal-window"));
+            Assert.Equal("Deutsch", storedLanguage("de").LanguageName);
+        }
+
+        [Fact]
+        public async Task CreateAndSave_PageInModal_StoresThePage_AndAnEmptyNameIsRefused()
+        {
+            await modal.InvokeAsync(() => editables.CreateAndSaveAsync<Page>(modalService, onCreate: p => { p.SiteName = "base"; return p; }));
+            modal.Find("input[name=PageTitle]").Change("Kontakt");
+            press("Potvrdit");
+
+            Assert.Contains("Název stránky musí být zadán", modal.Find(".modal-error").TextContent);
+            press("Zavřít");
+            modal.Find("input[name=UUID]").Change("kontakt");
+            press("Potvrdit");
+
+            Assert.Empty(modal.FindAll(".modal-window"));
+            Assert.Equal("Kontakt", new Page(new Site("base"), "kontakt").AsActual().PageTitle);
+        }
+
+        [Fact]
+        public async Task Label_AdminEditsItInPlace_AndVisitorsSeeTheNewText()
+        {
+            var label = bunit.Render(editables.Label("greeting", "Ahoj", "base", "front"));
+            Assert.Equal("Ahoj", label.Find(".editable-label").TextContent);
+
+            label.Find(".editable-label").Click();
+            modal.Find("input[name=Value]").Change("Dobrý den");
+            press("Potvrdit");
+
+            Assert.Equal("Dobrý den", label.Find(".editable-label").TextContent);
+            Assert.Equal("Dobrý den", editables.LabelValue("greeting", "Ahoj", "base", "front"));
+        }
+
+        [Fact]
+        public async Task EditAndSave_PageSeo_StoresItsSeoRecord()
+        {
+            var page = new Page(new Site("base"), "about").AsActual();
+
+            await modal.InvokeAsync(() => editables.EditAndSaveAsync(modalService, new FrontSeo { SetterModel = page }));
+            modal.Find("input[name='SeoContent.Title']").Change("O nás");
+            press("Potvrdit");
+
+            Assert.Empty(modal.FindAll(".modal-window"));
+            Assert.Equal("O nás", Seo.Get(page, null).Title);
+        }
+
+        [Fact]
+        public async Task BeforeSaveVeto_KeepsTheItemUnsaved()
+        {
+            var lang = new Language { UUID = "it", LanguageName = "Italian" };
+            lang.Save();
+
+            await modal.InvokeAsync(() => editables.EditAsync<Language>(new VetoEditable(), new EditableContext(lang), modalService, l => editables.SaveAsync(new VetoEditable(), new EditableContext(l))));
+            modal.Find("input[name=LanguageName]").Change("Italiano");
+            press("Potvrdit");
+
+            Assert.Empty(modal.FindAll(".modal-window"));
+            Assert.Equal("Italian", storedLanguage("it").LanguageName);
+        }
+
+        [Fact]
+        public async Task EditAndSave_TypeWithoutEditable_Throws()
+        {
+            var ex = await Assert.ThrowsAsync<Exception>(() => editables.EditAndSaveAsync(modalService, new Theme()));
+            Assert.Equal("Editable service for type 'Theme' is not registered.", ex.Message);
+        }
+
+        [Fact]
+        public async Task FailedCreate_ShowsTheErrorAndKeepsTheDialogOpen()
+        {
+            var editable = new VetoEditable { Veto = false };
+            await modal.InvokeAsync(() => editables.CreateAsync<Language>(editable, new EditableContext(new Language(), null, true), modalService,
+                (l, ok) => ok ? throw new Exception("disk full") : Task.CompletedTask));
+            modal.Find("input[name=LanguageName]").Change("Polish");
+            press("Potvrdit");
+
+            Assert.Contains("Nebylo možné přidat záznam", modal.Find(".modal-error").TextContent);
+            press("Zavřít");
+            Assert.Equal("Polish", modal.Find("input[name=LanguageName]").GetAttribute("value"));
+        }
+
+        /// <summary>
+        /// An editable of Language whose BeforeSave handler vetoes saving.
+        /// </summary>
+        private class VetoEditable : EditableBase<Language>
+        {
+            public bool Veto { get; set; } = true;
+
+            public override IEnumerable<EditableFieldInfo> GetFields(EditableContext context)
+            {
+                yield return Field(it => it.LanguageName);
+            }
+
+            public override Task OnEvent(EditableEventArgs e)
+            {
+                e.Cancel = Veto && e.EventType == EditableEventType.BeforeSave;
+                return Task.CompletedTask;
+            }
+        }
+    }
+}
