@@ -3,6 +3,7 @@ using Elvavex.Contents;
 using Elvavex.Helpers;
 using Elvavex.Sites;
 using Elvavex.Web.Components;
+using Elvavex.Web.Config;
 using Elvavex.Web.Models;
 using Elvavex.Web.Models.Mvc;
 using Elvavex.Web.Services;
@@ -106,6 +107,31 @@ namespace Elvavex.Web.Tests
 
             Assert.Empty(modal.FindAll(".modal-window"));
             Assert.Equal("O nás", Seo.Get(page, null).Title);
+        }
+
+        [Fact]
+        public async Task CreatePageBlock_OffersTheTemplateViewTypeWithItsParameter()
+        {
+            DynamicPageItem created = null;
+            var editable = bunit.Services.GetRequiredService<IEditable<DynamicPageItem>>();
+
+            await modal.InvokeAsync(() => editables.CreateAsync<DynamicPageItem>(editable, new EditableContext(new DynamicPageItem(), null, true), modalService,
+                (item, ok) => { created = ok ? item : null; return Task.CompletedTask; }));
+            modal.Find("select[name=TypeName]").Change("TemplateView");
+            modal.Find("input[name=Par_ViewName]").Change("Welcome");
+            press("Potvrdit");
+
+            Assert.Equal("TemplateView", created.TypeName);
+            Assert.Equal("Welcome", created.Parameters["ViewName"]?.ToString());
+        }
+
+        [Fact]
+        public async Task MailConfigEditor_LooksUpTheSitesAndTheTemplatesOfItsSite()
+        {
+            await modal.InvokeAsync(() => editables.CreateAndSaveAsync<MailConfig>(modalService, onCreate: m => { m.SiteName = "base"; return m; }));
+
+            Assert.Contains("base", modal.FindAll("select[name=SiteName] option").Select(o => o.TextContent));
+            Assert.Contains("Welcome", modal.FindAll("select[name=MailViewName] option").Select(o => o.TextContent));
         }
 
         [Fact]

@@ -555,7 +555,12 @@ namespace Elvavex.Web.Components
                     builder.AddAttribute(84, "class", "dev-grid-col-" + col.GetName());
                     if (col.ColumnTemplate == null)
                     {
-                        builder.AddContent(85, col.RenderValue(item.Item));
+                        // The default value is already encoded markup.
+                        var value = col.RenderValue(item.Item);
+                        if (value is MarkupString markup)
+                            builder.AddContent(85, markup);
+                        else
+                            builder.AddContent(85, value);
                     }
                     else
                     {

@@ -47,7 +47,7 @@ namespace Elvavex.Web.Components
                 // The grid refreshes only when AfterAction is unset or returns true. Returning
                 // false leaves the grid as it is after the edit.
                 if (AfterAction is null || await AfterAction(context, ColumnActionType.Edit))
-                    await Grid.RefreshAsync();
+                    await Grid.RefreshAsync(true);
             });
         }
 
@@ -58,7 +58,7 @@ namespace Elvavex.Web.Components
             await devGridService.Delete<TItem>(new EditableContext(context.Item, null, null, null), async () =>
             {
                 if (AfterAction is null || await AfterAction(context, ColumnActionType.Delete))
-                    await Grid.RefreshAsync();
+                    await Grid.RefreshAsync(true);
             }, null, null);
         }
 

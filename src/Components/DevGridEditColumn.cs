@@ -48,18 +48,18 @@ namespace Elvavex.Web.Components
             // nothing.
             switch (ReloadGridAction)
             {
-                case GridReloadAction.RefreshData: await model.Grid.RefreshAsync(); break;
+                case GridReloadAction.RefreshData: await model.Grid.RefreshAsync(true); break;
                 case GridReloadAction.StateChange: await model.Grid.ChangeStateAsync(); break;
             }
         }
 
         /// <summary>
-        /// Without a caller template, the formatted value goes into a "string" element followed by
+        /// Without a caller template, the formatted value goes into a "strong" element followed by
         /// a space.
         /// </summary>
         protected RenderFragment renderValue(ColumnTemplateModel<TItem> model) => base.ColumnTemplate == null ? (b) =>
         {
-            b.OpenElement(0, "string");
+            b.OpenElement(0, "strong");
             b.AddContent(1, getValue(model.Item));
             b.CloseElement();
             b.AddContent(2, " ");

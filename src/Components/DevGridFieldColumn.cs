@@ -44,7 +44,7 @@ namespace Elvavex.Web.Components
         {
             switch (ReloadGridAction)
             {
-                case GridReloadAction.RefreshData: await model.Grid.RefreshAsync(); break;
+                case GridReloadAction.RefreshData: await model.Grid.RefreshAsync(true); break;
                 case GridReloadAction.StateChange: await model.Grid.ChangeStateAsync(); break;
             }
         }

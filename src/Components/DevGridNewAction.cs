@@ -42,7 +42,7 @@ namespace Elvavex.Web.Components
                     // The record is saved before the refresh so the new record shows in the
                     // reloaded data.
                     model.Save();
-                    await g.RefreshAsync();
+                    await g.RefreshAsync(true);
                 }
                 return true;
             });

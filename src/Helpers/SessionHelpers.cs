@@ -12,6 +12,9 @@ namespace Elvavex.Web.Helpers
         {
             isNewSessionKey = false;
             string sessionKey = context.Request.Cookies[MEMORY_SESSION_COOKIE];
+            // A key created earlier in this request is reused, so the response sets one cookie.
+            if (string.IsNullOrEmpty(sessionKey))
+                sessionKey = context.Items[MEMORY_SESSION_COOKIE] as string;
             if (string.IsNullOrEmpty(sessionKey))
             {
                 isNewSessionKey = true;

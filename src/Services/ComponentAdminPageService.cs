@@ -18,10 +18,10 @@ public class ComponentAdminPageService<T> : IAdminPageService, IKeyService<strin
     protected AdminPageBase? adminPage = null;
 
     /// <summary>
-    /// Filled by injection after construction. PageContext therefore reads it lazily through a
+    /// Given by the registration (a plain service gets no [Inject]); PageContext reads it through a
     /// delegate.
     /// </summary>
-    [Inject] protected IElvavexAuthService? authService { get; set; }
+    protected IElvavexAuthService? authService { get; set; }
 
 
     public virtual int Priority { get; set; } = 1;
@@ -29,9 +29,10 @@ public class ComponentAdminPageService<T> : IAdminPageService, IKeyService<strin
 
     public AdminPageContext PageContext { get; set; }
 
-    public ComponentAdminPageService(string key, string pageTitle)
+    public ComponentAdminPageService(string key, string pageTitle, IElvavexAuthService? authService = null)
     {
         _DependencyKey = key;
+        this.authService = authService;
         PageContext = new AdminPageContext(() => authService) { PageTitle = pageTitle };
         this.Body = (RenderTreeBuilder b) =>
         {

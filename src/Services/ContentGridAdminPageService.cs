@@ -25,7 +25,7 @@ public class ContentGridAdminPageService<TContent> : IAdminPageService, IKeyServ
 {
     protected GridAdminPage<TContent>? gridAdminPage;
     protected PageAdminOptions<TContent> options;
-    [Inject] protected IElvavexAuthService? authService { get; set; }
+    protected IElvavexAuthService? authService { get; set; }
 
     public IEditable<TContent> Editable { get; private set; }
     public AdminPageContext PageContext { get; set; }
@@ -44,8 +44,10 @@ public class ContentGridAdminPageService<TContent> : IAdminPageService, IKeyServ
         // GetRequiredService throws when no IEditable<TContent> is registered, so the null check
         // below never skips.
         this.Editable = p.GetRequiredService<IEditable<TContent>>();
+        authService = p.GetService<IElvavexAuthService>();
         PageContext = new AdminPageContext(() => authService)
         {
+            ModuleKey = options.ModuleKey,
             Editable = this.Editable,
             ControlInterface = this
         };

@@ -58,16 +58,19 @@ public class DevGridService
           
                 
             // Sorting comes after CustomQuery, so this ordering replaces any order the custom
-            // query set.
-            if (dataCtx.Sort?.Property != null)
+            // query set. A column's own sort wins over its property.
+            var customSorted = dataCtx.Sort == null ? null : CustomSort(query, ctx, dataCtx.Sort, dataCtx.Direction);
+            if (customSorted != null)
+                query = customSorted;
+            else if (dataCtx.Sort?.Property != null)
             {
                 query = dataCtx.Direction == ListSortDirection.Ascending ? query.OrderBy(dataCtx.Sort.Property) : query.OrderByDescending(dataCtx.Sort.Property);
             }
             var sql = query.ToQueryString();
             sql.ToString();
             // A PageSize of zero loads the whole result. Any other value returns only the
-            // requested page.
-            return dataCtx.PageSize==0 ? query.ToList() : new PagedList<T>(query, dataCtx.Page, dataCtx.PageSize);
+            // requested page; the children of a tree row start at their first page.
+            return dataCtx.PageSize==0 ? query.ToList() : new PagedList<T>(query, dataCtx.Parent == null ? dataCtx.Page : 0, dataCtx.PageSize);
 
         }
         catch (Exception e)

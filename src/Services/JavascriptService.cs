@@ -34,8 +34,6 @@ namespace Elvavex.Web.Services
                 {
                     string def = await JsTypeOfAsync(variable);
                     await jsRuntime.InvokeVoidAsync("console.debug", $"Checking variable '{variable}'. Def: '{def}' Retry: {retry} timeout: {timeToWait}ms");
-                    // JsTypeOfAsync returns null for a name without dots, and null differs from
-                    // "undefined", so such a name always counts as defined.
                     if (def != UndefinedType) return true;
                     if (DateTime.Now>retryDate)
                     {
@@ -63,16 +61,15 @@ namespace Elvavex.Web.Services
             return false;
         }
         /// <summary>
-        /// Checks each prefix of the dotted path except the last segment. For "a.b.c" it evaluates
-        /// typeof(a), then typeof(a.b), and stops at the first "undefined". The final member itself
-        /// is not tested.
+        /// Checks each prefix of the dotted path. For "a.b.c" it evaluates typeof(a), then
+        /// typeof(a.b), then typeof(a.b.c), and stops at the first "undefined".
         /// </summary>
         public async Task<string> JsTypeOfAsync(string variable)
         {
             var vars = variable.Split('.');
             string v = "";
             string? def = null;
-            for (int i = 0; i < vars.Length-1; i++)
+            for (int i = 0; i < vars.Length; i++)
             {
                 v += (string.IsNullOrEmpty(v) ? "" : ".") + vars[i];
                 def = await jsRuntime.InvokeAsync<string>("window.eval", TimeSpan.FromMilliseconds(WaitForScriptDefaultTimeout), ["typeof(" + v + ")"]);

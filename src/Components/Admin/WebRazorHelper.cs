@@ -17,7 +17,13 @@ using Elvavex.Web.Services;
 
 public class WebRazorHelper : ComponentBase
 {
-    [Inject] ImageService imageService { get; set; } = null!;
+    ImageService imageService;
+
+    public WebRazorHelper(ImageService imageService)
+    {
+        this.imageService = imageService;
+    }
+
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
     }

@@ -241,6 +241,7 @@ namespace Elvavex.Helpers
 
             services.AddTransient<ViewPageItemService>();
             services.AddTransient<IPageItemKeyService, ViewPageItemService>();
+            DynamicPageItemEditable.AddPageType(ViewPageItemService.ServiceKey, "Šablona");
             services.AddTransient<KeyDependencyFactory<IPageItemKeyService, string>>();
 
             // Several IPageItemKeyService implementations are registered. Resolving the enumerable

@@ -1,4 +1,6 @@
 using System.Threading.Tasks;
+using Microsoft.AspNetCore.Hosting.Server;
+using Microsoft.AspNetCore.Hosting.Server.Features;
 
 namespace Elvavex.Web.Services.Background;
 
@@ -9,7 +11,8 @@ public class SiteRunWorker : IStartupTaskWorker
         // Errors are swallowed, so a failed call never shows up in the runner's log.
         try
         {
-            string url = Environment.Current.MapVirtualPath("/");
+            // The server's own address, where the site answers.
+            string url = Environment.GetService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
             Elvavex.Helpers.WebHelper.RecieveUrl(url);
         }
         catch (Exception ex)

@@ -44,12 +44,9 @@ namespace Elvavex.Web.Services.State
                var id = SessionHelpers.GetOrCreateSessionCookie(httpContext, out var isNewSessionKey);
 
                 
-                // The load runs on the thread pool and is not awaited here, so holder.Session is
-                // assigned before LoadAsync finishes.
-                loadTask = Task.Run(async () =>
-                {
-                    await updateHolder(isNewSessionKey, id);
-                });
+                // holder.Session is assigned before this returns; the load is not awaited here, so
+                // LoadAsync may finish later.
+                loadTask = updateHolder(isNewSessionKey, id);
 
             }
             

@@ -1,0 +1,132 @@
+using Bunit;
+using Elvavex.Authentication;
+using Elvavex.Common;
+using Elvavex.Contents;
+using Elvavex.Web.Components;
+using Elvavex.Web.Components.Admin;
+using Elvavex.Web.Models;
+using Elvavex.Web.Models.Contents;
+using Elvavex.Web.Models.SideBar;
+using Elvavex.Web.Services;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace Elvavex.Web.Tests
+{
+    /// <summary>
+    /// J19, admin pages found by their key and the sidebar, beside the example's services. The test
+    /// registers the pages as a host would.
+    /// </summary>
+    [Collection("host")]
+    public class AdminTests : IDisposable
+    {
+        private readonly ExampleHost host;
+        private readonly IServiceScope scope;
+        private readonly BunitContext bunit = new BunitContext();
+        private readonly IRenderedComponent<ModalHost> modal;
+
+        public AdminTests(ExampleHost host)
+        {
+            this.host = host;
+            host.CreateClient();
+            scope = host.Services.CreateScope();
+            bunit.Services.AddFallbackServiceProvider(scope.ServiceProvider);
+            bunit.Services.AddTransient<AdminPageService>();
+            bunit.Services.AddTransient<KeyDependencyFactory<IAdminPageService, string>>();
+            // The pages take the example's services (the fallback is not seen by factories).
+            var services = scope.ServiceProvider;
+            bunit.Services.AddTransient<IAdminPageService>(p => new ContentGridAdminPageService<Message>(services, "messages", "mail"));
+            bunit.Services.AddTransient<IAdminPageService>(p => new ContentGridAdminPageService<Language>(services, "languages", "languages"));
+            bunit.Services.AddTransient<IAdminPageService>(p => new ComponentAdminPageService<GreetingPage>("greeting", "Pozdrav", services.GetService<IElvavexAuthService>()));
+            modal = bunit.Render<ModalHost>();
+        }
+
+        public void Dispose()
+        {
+            bunit.Dispose();
+            scope.Dispose();
+        }
+
+        private IAdminPageService page(string key) => bunit.Services.GetRequiredService<AdminPageService>().GetPageService(key);
+
+        [Fact]
+        public void ContentGridPage_OpensByKeyWithItsGridTitleAndNewButton()
+        {
+            new Message { UUID = "ad-msg-1", Subject = "Vítejte" }.Save();
+            var messages = page("messages");
+
+            var body = bunit.Render(messages.Body);
+            var head = bunit.Render(messages.Head);
+
+            Assert.Contains(body.FindAll("tbody td"), td => td.TextContent.Trim() == "Vítejte");
+            Assert.Equal("Message", head.Find("h1").TextContent);
+            Assert.Equal(new[] { "Nový záznam" }, head.FindAll(".admin-page-buttons button").Select(b => b.TextContent.Trim()));
+        }
+
+        [Fact]
+        public void ContentGridPage_DeletesTheSelectedRows()
+        {
+            new Language { UUID = "ad-1", LanguageName = "Islandština" }.Save();
+            var languages = page("languages");
+            var body = bunit.Render(languages.Body);
+            var head = bunit.Render(languages.Head);
+            Assert.Empty(head.FindAll(".admin-page-buttons button"));
+
+            body.FindAll("tbody tr").Single(tr => tr.TextContent.Contains("Islandština")).QuerySelector("input[type=checkbox]").Change(true);
+            head.Find(".admin-page-button-delete").Click();
+            modal.FindAll("button").First(b => b.TextContent == "Ano").Click();
+
+            using var ctx = RepositoryDbContext.Create("base");
+            Assert.Null(ctx.GetByUUID<Language>("ad-1"));
+            Assert.DoesNotContain("Islandština", body.Markup);
+        }
+
+        [Fact]
+        public void ComponentPage_OpensByKeyWithItsHeadAndBody()
+        {
+            var greeting = page("greeting");
+            greeting.RequestParameters = new[] { "a", "b" };
+
+            var body = bunit.Render(greeting.Body);
+            var head = bunit.Render(greeting.Head);
+
+            Assert.Equal("a/b", body.Find(".greeting").TextContent);
+            Assert.Equal("Pozdrav", head.Find("h1").TextContent);
+            Assert.NotNull(greeting.PageContext.AuthService());
+        }
+
+        [Fact]
+        public void Sidebar_ListsTheItemsOfItsServicesInTheirOrder()
+        {
+            var first = new SideBarItemService(-1, new SidebarItem { Text = "Obsah" });
+            var last = new SideBarItemService(5, new SidebarItem { Text = "Nastavení" }, new SidebarItem { Text = "Uživatelé" });
+            SidebarService.ItemServices.Add(last);
+            SidebarService.ItemServices.Add(first);
+            try
+            {
+                var items = host.Services.GetRequiredService<SidebarService>().GetSidebarItems().Select(it => it.Text);
+                Assert.Equal(new[] { "Obsah", "Jít na stránky", "Dashboard", "Správce souborů", "Nastavení", "Uživatelé" }, items);
+            }
+            finally
+            {
+                SidebarService.ItemServices.Remove(first);
+                SidebarService.ItemServices.Remove(last);
+            }
+        }
+
+        /// <summary>
+        /// An admin page that shows its request parameters.
+        /// </summary>
+        public class GreetingPage : AdminPageBase
+        {
+            protected override void BuildRenderTree(RenderTreeBuilder builder)
+            {
+                builder.OpenElement(0, "p");
+                builder.AddAttribute(1, "class", "greeting");
+                builder.AddContent(2, string.Join("/", RequestParameters ?? Array.Empty<string>()));
+                builder.CloseElement();
+            }
+        }
+    }
+}

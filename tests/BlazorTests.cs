@@ -1,0 +1,199 @@
+using System.Net;
+using Bunit;
+using Elvavex.Authentication;
+using Elvavex.Web.Components;
+using Elvavex.Web.Components.Admin;
+using Elvavex.Web.Models;
+using Elvavex.Web.Services;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
+using Xunit;
+
+namespace Elvavex.Web.Tests
+{
+    /// <summary>
+    /// J18, the front components: prerendered on the example's components page, and in bunit with the
+    /// services the example registers.
+    /// </summary>
+    [Collection("host")]
+    public class BlazorTests : IDisposable
+    {
+        private readonly ExampleHost host;
+        private readonly IServiceScope scope;
+        private readonly BunitContext bunit = new BunitContext();
+
+        public BlazorTests(ExampleHost host)
+        {
+            this.host = host;
+            host.CreateClient();
+            scope = host.Services.CreateScope();
+            bunit.Services.AddFallbackServiceProvider(scope.ServiceProvider);
+            bunit.JSInterop.Mode = JSRuntimeMode.Loose;
+        }
+
+        public void Dispose()
+        {
+            bunit.Dispose();
+            scope.Dispose();
+        }
+
+        /// <summary>
+        /// The circuit's request state, as the app component hands it to FrontRequestInfoService.
+        /// </summary>
+        private FrontRequestInfo requestInfo(bool admin = false)
+        {
+            var info = new FrontRequestInfo { SiteName = "base", PageName = "components", IsAdmin = admin };
+            scope.ServiceProvider.GetRequiredService<FrontRequestInfoService>().ForceState(info);
+            return info;
+        }
+
+        [Fact]
+        public async Task ComponentsPage_PrerendersTheFrontComponents_AndServesTheBlazorScript()
+        {
+            var client = host.CreateClient();
+            var html = await client.GetStringAsync("/components");
+
+            Assert.Contains("<a class=\"nav-item symbol-home\" href=\"/\">Home</a><span class=\"nav-odd\">&nbsp;&gt;&nbsp;</span><a class=\"nav-item symbol-page\" href=\"/components\">Components</a>", html);
+            Assert.Contains("class=\"site-base active\"", html);
+            Assert.Contains("<span>Example site (English)</span>", html);
+            Assert.Contains("<dev-html-editor class=\"dev-html-editor    edit-hover\"><p>Edit me</p></dev-html-editor>", html);
+            Assert.Contains("<div class=\"templated-admin-page templated-admin-page-Welcome\"><section class=\"welcome\">", html);
+            Assert.DoesNotContain("Site: base", html);
+            Assert.Contains("<!--Blazor:{\"type\":\"server\"", html);
+            Assert.Contains("<!--Blazor-Server-Component-State:", html);
+
+            Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("/_framework/blazor.server.js")).StatusCode);
+        }
+
+        [Fact]
+        public async Task ComponentsPage_ForASysadmin_ShowsFrontInfoAndTheEditorMenu()
+        {
+            using (var s = host.Services.CreateScope())
+            {
+                var auth = s.ServiceProvider.GetRequiredService<IElvavexAuthService>();
+                await auth.CreateUserAsync("h9sys", "h9sys@example.test", "Sysadmin", "Secret123", admin: true, roleNames: new[] { AccountDbContextVersions.SytemAdminRole });
+            }
+            var client = host.CreateClient(new WebApplicationFactoryClientOptions { HandleCookies = true });
+            await client.PostAsync("/post-login", new FormUrlEncodedContent(new Dictionary<string, string> { ["username"] = "h9sys", ["password"] = "Secret123" }));
+
+            var html = await client.GetStringAsync("/components");
+
+            Assert.Contains("Site: base", html);
+            Assert.Contains("Page: components", html);
+            Assert.Contains("<component-a class=\"edit\" title=\"Upravit\"", html);
+        }
+
+        [Fact]
+        public void HtmlEditor_ForAnAdmin_EditsAndHandsTheSavedValueToItsOwner()
+        {
+            string saved = null;
+            var editor = bunit.Render<HtmlEditor>(p => p
+                .Add(it => it.RequestInfo, requestInfo(admin: true))
+                .Add(it => it.Value, "<p>Old</p>")
+                .Add(it => it.ValueChanged, (string v) => saved = v));
+
+            editor.Find("component-a.edit").Click();
+            editor.Find("textarea.tinymce-editor").Change("<p>New</p>");
+            editor.Find("component-a.save").Click();
+
+            Assert.Equal("<p>New</p>", saved);
+            Assert.Empty(editor.FindAll("dev-editting"));
+            Assert.Contains("<p>New</p>", editor.Find("dev-html-editor").InnerHtml);
+        }
+
+        [Fact]
+        public void HtmlEditor_ForAVisitor_ShowsTheValueWithoutMenu()
+        {
+            var editor = bunit.Render<HtmlEditor>(p => p
+                .Add(it => it.RequestInfo, requestInfo())
+                .Add(it => it.Value, "<p>Text</p>"));
+
+            Assert.Empty(editor.FindAll("component-a"));
+            Assert.Equal("<p>Text</p>", editor.Find("dev-html-editor").InnerHtml);
+        }
+
+        [Fact]
+        public void TemplatedAdminPage_TakesTheHostTemplate_ElseTheView_ElseTheChildContent()
+        {
+            RenderFragment child = b => b.AddMarkupContent(0, "<p>child</p>");
+
+            var host = bunit.Render<TemplatedAdminPage>(p => p.Add(it => it.CodeName, nameof(Elvavex.Components.HostTemplate)).Add(it => it.ChildContent, child));
+            var view = bunit.Render<TemplatedAdminPage>(p => p.Add(it => it.CodeName, "Welcome").Add(it => it.SiteName, "base").Add(it => it.ChildContent, child));
+            var none = bunit.Render<TemplatedAdminPage>(p => p.Add(it => it.CodeName, "NoSuchView").Add(it => it.SiteName, "base").Add(it => it.ChildContent, child));
+
+            Assert.Contains("host template of HostTemplate", host.Markup);
+            Assert.Contains("Welcome to the example site.", view.Markup);
+            Assert.Contains("<p>child</p>", none.Markup);
+        }
+
+        [Fact]
+        public void DevViewComponent_WithoutTheView_RendersItsChildContent()
+        {
+            var view = bunit.Render<DevViewComponent>(p => p
+                .Add(it => it.ViewName, "NoSuchView")
+                .Add(it => it.SiteName, "base")
+                .Add(it => it.ChildContent, (RenderFragment)(b => b.AddMarkupContent(0, "<p>fallback</p>"))));
+
+            view.MarkupMatches("<dev-view><p>fallback</p></dev-view>");
+        }
+
+        [Fact]
+        public async Task JavascriptService_ChecksEverySegmentOfAPath()
+        {
+            bunit.JSInterop.Setup<string>("window.eval", "typeof(webTools)").SetResult("object");
+            bunit.JSInterop.Setup<string>("window.eval", "typeof(webTools.afterRender)").SetResult("undefined");
+            var js = new JavascriptService(bunit.JSInterop.JSRuntime, NullLogger<JavascriptService>.Instance);
+
+            Assert.False(await js.CheckIsDefined("webTools.afterRender"));
+            Assert.True(await js.CheckIsDefined("webTools"));
+        }
+
+        [Fact]
+        public void DebugComponent_ShowsTheDebugLog_AndClearsIt()
+        {
+            var debug = (DebugService)Elvavex.Helpers.DebugHelper.DebugService;
+            debug.IsEnabled = true;
+            try
+            {
+                Elvavex.Helpers.DebugHelper.Debug(this, "h9 probe entry");
+                var component = bunit.Render<DebugComponent>(p => p.Add(it => it.RequestInfo, requestInfo()));
+                Assert.Contains("h9 probe entry", component.Markup);
+
+                component.Find("button").Click();
+
+                Assert.DoesNotContain("h9 probe entry", component.Markup);
+                Assert.Contains("Log cleared.", component.Markup);
+            }
+            finally
+            {
+                debug.IsEnabled = false;
+            }
+        }
+    }
+
+    /// <summary>
+    /// A host with a Startup class, whose TemplatedAdminPage host templates live in "{root}.Components".
+    /// </summary>
+    public class Startup
+    {
+    }
+}
+
+namespace Elvavex.Components
+{
+    /// <summary>
+    /// A host template of TemplatedAdminPage (the tests' Startup is in the Elvavex root namespace).
+    /// </summary>
+    public class HostTemplate : Microsoft.AspNetCore.Components.ComponentBase
+    {
+        [Microsoft.AspNetCore.Components.Parameter]
+        public Elvavex.Web.Components.Admin.TemplatedAdminPage AdminPage { get; set; }
+
+        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
+        {
+            builder.AddContent(0, "host template of " + AdminPage.CodeName);
+        }
+    }
+}

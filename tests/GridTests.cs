@@ -1,0 +1,175 @@
+using System.ComponentModel;
+using System.Linq.Expressions;
+using Bunit;
+using Elvavex.Contents;
+using Elvavex.Web.Components;
+using Elvavex.Web.Models;
+using Microsoft.AspNetCore.Components;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace Elvavex.Web.Tests
+{
+    /// <summary>
+    /// J17, the content grid over the example's base repository, with the modal editor beside it.
+    /// Each test lists only its own languages (by UUID prefix).
+    /// </summary>
+    [Collection("host")]
+    public class GridTests : IDisposable
+    {
+        private readonly IServiceScope scope;
+        private readonly BunitContext bunit = new BunitContext();
+        private readonly IRenderedComponent<ModalHost> modal;
+
+        public GridTests(ExampleHost host)
+        {
+            host.CreateClient();
+            scope = host.Services.CreateScope();
+            bunit.Services.AddFallbackServiceProvider(scope.ServiceProvider);
+            modal = bunit.Render<ModalHost>();
+        }
+
+        public void Dispose()
+        {
+            bunit.Dispose();
+            scope.Dispose();
+        }
+
+        private static void seed(params (string code, string name, string parent)[] languages)
+        {
+            foreach (var (code, name, parent) in languages)
+                new Language { UUID = code, LanguageName = name, ParentUUID = parent }.Save();
+        }
+
+        private static Language stored(string code)
+        {
+            using var ctx = RepositoryDbContext.Create("base");
+            return ctx.GetByUUID<Language>(code);
+        }
+
+        private static RenderFragment column<TColumn>(Expression<Func<Language, object>> property, ListSortDirection? initialSort = null) where TColumn : DevGridColumn<Language> => b =>
+        {
+            b.OpenComponent<TColumn>(0);
+            b.AddComponentParameter(1, nameof(DevGridColumn<Language>.Property), property);
+            b.AddComponentParameter(2, nameof(DevGridColumn<Language>.Title), "Název");
+            b.AddComponentParameter(3, nameof(DevGridColumn<Language>.InitialSort), initialSort);
+            b.CloseComponent();
+        };
+
+        private IRenderedComponent<DevContentGrid<Language>> grid(string prefix, RenderFragment columns, int pageSize = 50, GridTree tree = GridTree.None, RenderFragment actions = null)
+        {
+            return bunit.Render<DevContentGrid<Language>>(p => p
+                .Add(g => g.CustomFilter, (q, db) => q.Where(l => l.UUID.StartsWith(prefix)))
+                .Add(g => g.PageSize, pageSize)
+                .Add(g => g.PagingType, GridPaging.Paging)
+                .Add(g => g.TreeStyle, tree)
+                .Add(g => g.Columns, columns)
+                .Add(g => g.Actions, actions));
+        }
+
+        private static string[] cells(IRenderedComponent<DevContentGrid<Language>> grid, string column = "LanguageName") =>
+            grid.FindAll("tbody td.dev-grid-col-" + column).Select(td => td.TextContent.Trim()).ToArray();
+
+        [Fact]
+        public void Grid_SortsByAColumnAndPages()
+        {
+            seed(("gs-1", "Baskičtina & spol.", null), ("gs-2", "Angličtina", null), ("gs-3", "Dánština", null));
+            var g = grid("gs-", column<DevGridColumn<Language>>(l => l.LanguageName), pageSize: 2);
+
+            g.Find("th a").Click();
+            Assert.Equal(new[] { "Angličtina", "Baskičtina & spol." }, cells(g));
+            Assert.Equal("1 - 2 z 3", g.Find(".page-stats").TextContent);
+
+            g.Find(".page-next").Click();
+            Assert.Equal(new[] { "Dánština" }, cells(g));
+
+            g.Find("th a").Click();
+            Assert.Equal(new[] { "Dánština", "Baskičtina & spol." }, cells(g));
+        }
+
+        [Fact]
+        public void ColumnWithItsOwnSort_OrdersTheRowsByIt()
+        {
+            seed(("gc-1", "Zulu", null), ("gc-2", "Alfa", null));
+            RenderFragment columns = b =>
+            {
+                b.OpenComponent<DevGridColumn<Language>>(0);
+                b.AddComponentParameter(1, nameof(DevGridColumn<Language>.Property), (Expression<Func<Language, object>>)(l => l.LanguageName));
+                b.AddComponentParameter(2, nameof(DevGridColumn<Language>.CustomSort), (Func<IQueryable<Language>, DbContext, ListSortDirection, IQueryable<Language>>)((q, db, dir) => q.OrderBy(l => l.UUID)));
+                b.CloseComponent();
+            };
+            var g = grid("gc-", columns);
+
+            g.Find("th a").Click();
+
+            Assert.Equal(new[] { "Zulu", "Alfa" }, cells(g));
+        }
+
+        [Fact]
+        public void TreeRow_OnALaterPage_LoadsItsChildRows()
+        {
+            seed(("gt-a", "A", null), ("gt-b", "B", null), ("gt-c", "C", null), ("gt-c1", "C1", "gt-c"), ("gt-c2", "C2", "gt-c"));
+            var g = grid("gt-", column<DevGridColumn<Language>>(l => l.UUID, ListSortDirection.Ascending), pageSize: 2, tree: GridTree.Expand);
+            Assert.Equal(new[] { "gt-a", "gt-b" }, cells(g, "UUID"));
+
+            g.Find(".page-next").Click();
+            g.Find("td.dev-grid-tree button").Click();
+
+            Assert.Equal(new[] { "gt-c", "gt-c1", "gt-c2" }, cells(g, "UUID"));
+        }
+
+        [Fact]
+        public void EditColumn_EditsTheRowInTheModal()
+        {
+            seed(("ge-1", "Slovenstina", null));
+            var g = grid("ge-", column<DevGridEditColumn<Language>>(l => l.LanguageName));
+            Assert.Equal("Slovenstina", g.Find("td strong").TextContent);
+
+            g.Find("td a").Click();
+            modal.Find("input[name=LanguageName]").Change("Slovenčina");
+            modal.FindAll("button").First(b => b.TextContent == "Potvrdit").Click();
+
+            Assert.Equal("Slovenčina", stored("ge-1").LanguageName);
+            Assert.Equal(new[] { "Slovenčina" }, cells(g));
+        }
+
+        [Fact]
+        public void ActionColumn_DeletesTheRowAfterConfirmation()
+        {
+            seed(("gd-1", "Maďarština", null), ("gd-2", "Finština", null));
+            RenderFragment columns = b =>
+            {
+                b.AddContent(0, column<DevGridColumn<Language>>(l => l.UUID, ListSortDirection.Ascending));
+                b.AddContent(1, column<DevGridActionColumn<Language>>(l => l.LanguageName));
+            };
+            var g = grid("gd-", columns);
+
+            g.Find("i.fa-trash").ParentElement.Click();
+            Assert.Contains("Opravdu chcete smazat", modal.Find(".modal-description").TextContent);
+            modal.FindAll("button").First(b => b.TextContent == "Ano").Click();
+
+            Assert.Null(stored("gd-1"));
+            Assert.Equal(new[] { "gd-2" }, cells(g, "UUID"));
+        }
+
+        [Fact]
+        public void NewAction_AddsARecord()
+        {
+            RenderFragment actions = b =>
+            {
+                b.OpenComponent<DevGridNewAction<Language>>(0);
+                b.AddComponentParameter(1, nameof(DevGridNewAction<Language>.OnInit), (Func<Language>)(() => new Language { UUID = "gn-1" }));
+                b.CloseComponent();
+            };
+            var g = grid("gn-", column<DevGridColumn<Language>>(l => l.LanguageName), actions: actions);
+
+            g.Find(".dev-grid-actions button").Click();
+            modal.Find("input[name=LanguageName]").Change("Norština");
+            modal.FindAll("button").First(b => b.TextContent == "Potvrdit").Click();
+
+            Assert.Equal("Norština", stored("gn-1").LanguageName);
+            Assert.Equal(new[] { "Norština" }, cells(g));
+        }
+    }
+}

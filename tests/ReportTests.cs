@@ -1,0 +1,38 @@
+using Elvavex.Web.Services;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace Elvavex.Web.Tests
+{
+    /// <summary>
+    /// Job J11: the example's report (Sites/base/Reports/Invoice) as HTML and as a PDF file written by the
+    /// PDF writer the example hands in.
+    /// </summary>
+    [Collection("host")]
+    public class ReportTests
+    {
+        private readonly ExampleHost host;
+
+        public ReportTests(ExampleHost host)
+        {
+            this.host = host;
+        }
+
+        [Fact]
+        public async Task Report_RendersAsHtmlAndAsPdfFile()
+        {
+            using var scope = host.Services.CreateScope();
+            var reports = scope.ServiceProvider.GetRequiredService<ReportService>();
+            var cfg = reports.Get("Invoice");
+            var model = new Dictionary<string, object> { ["Number"] = "2024-17", ["Customer"] = "ACME", ["Total"] = "1250" };
+
+            Assert.Contains("<p>Customer: ACME</p>", await reports.GetAsHtml(cfg, model, false));
+
+            var file = await reports.GetAsPdfFile(cfg, model);
+            Assert.StartsWith("/tmp/", file);
+            var pdf = File.ReadAllText(Elvavex.Environment.Current.MapVirtualPath(file));
+            Assert.StartsWith("%PDF-1.4", pdf);
+            Assert.Contains("(Customer: ACME) Tj", pdf);
+        }
+    }
+}

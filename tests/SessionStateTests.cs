@@ -1,0 +1,153 @@
+using Bunit;
+using Elvavex.Example.Components;
+using Elvavex.Helpers;
+using Elvavex.Sites;
+using Elvavex.Web.Components;
+using Elvavex.Web.EventBus;
+using Elvavex.Web.Helpers;
+using Elvavex.Web.Models;
+using Elvavex.Web.Services;
+using Elvavex.Web.Services.State;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Authorization;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Server.ProtectedBrowserStorage;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Http.Features;
+using Microsoft.Extensions.Caching.Memory;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
+using Moq;
+using Xunit;
+using Page = Elvavex.Web.Models.Page;
+
+namespace Elvavex.Web.Tests
+{
+    /// <summary>
+    /// J8, session and per-user state across requests and into the circuit.
+    /// </summary>
+    [Collection("host")]
+    public class SessionStateTests
+    {
+        private readonly ExampleHost host;
+
+        public SessionStateTests(ExampleHost host)
+        {
+            this.host = host;
+            host.CreateClient();
+        }
+
+        [Fact]
+        public async Task SessionValue_SetInOneRequest_IsReadInTheNextRequestAndInTheCircuit()
+        {
+            // A site view that sets the value from the query and shows it.
+            var dir = Directory.CreateDirectory(Path.Combine(host.CmsData, "Sites/base/Views/SessionValue")).FullName;
+            File.WriteAllText(Path.Combine(dir, "view.json"), "{ \"UUID\": \"SessionValue\" }");
+            File.WriteAllText(Path.Combine(dir, "SessionValue.cshtml"),
+                "@inject Elvavex.Web.Services.State.SessionStateService Session\n" +
+                "@{ if (Context.Request.Query.ContainsKey(\"set\")) await Session.SetValueAsync(\"color\", (string)Context.Request.Query[\"set\"]); }\n" +
+                "<p id=\"color\">@(Session.GetValue<string>(\"color\"))</p>");
+            using (var s = host.Services.CreateScope())
+            {
+                var page = new Page(new Site("base"), null, null) { PageTitle = "Session value", PageType = PageType.Dynamic };
+                page.DynamicItems.Add(new DynamicPageItem { UUID = "color1", Order = 1, TypeName = "TemplateView", Parameters = { ["ViewName"] = "SessionValue" } });
+                s.ServiceProvider.GetRequiredService<IPageManager>().CreateNewPage(page);
+            }
+            var client = host.CreateClient();
+
+            var first = await client.GetAsync("/session-value?set=blue");
+            var key = Assert.Single(first.Headers.GetValues("Set-Cookie"), it => it.StartsWith(SessionHelpers.MEMORY_SESSION_COOKIE + "="));
+            Assert.Contains("<p id=\"color\">blue</p>", await first.Content.ReadAsStringAsync());
+            Assert.Contains("<p id=\"color\">blue</p>", await client.GetStringAsync("/session-value"));
+
+            // The circuit: its own scope, where the app component opens the session of the cookie's key.
+            using var circuit = host.Services.CreateScope();
+            using var bunit = new BunitContext();
+            bunit.Services.AddFallbackServiceProvider(circuit.ServiceProvider);
+            bunit.JSInterop.Mode = JSRuntimeMode.Loose;
+            bunit.Render<ExampleApp>(p => p.Add(it => it.SessionKey, key.Split(';')[0].Split('=')[1]));
+            Assert.Equal("blue", circuit.ServiceProvider.GetRequiredService<SessionStateService>().GetValue<string>("color"));
+        }
+
+        [Fact]
+        public void StateComponent_ShowsAStateSetByAnotherComponent()
+        {
+            using var scope = host.Services.CreateScope();
+            using var bunit = new BunitContext();
+            bunit.Services.AddFallbackServiceProvider(scope.ServiceProvider);
+            var view = bunit.Render<ColorView>();
+            var picker = bunit.Render<ColorPicker>(p => p.Add(it => it.Color, "green"));
+
+            picker.Find("button").Click();
+
+            Assert.Equal("<span>green</span>", view.Markup);
+        }
+
+        [Fact]
+        public async Task DefaultStateManager_SetsCookiesOnThePrerenderResponse_AndInTheCircuitThroughWebTools()
+        {
+            using var scope = host.Services.CreateScope();
+            using var bunit = new BunitContext();
+            bunit.JSInterop.Mode = JSRuntimeMode.Loose;
+            var prerender = new DefaultHttpContext();
+            var circuit = new DefaultHttpContext();
+            circuit.Features.Set<IHttpResponseFeature>(new StartedResponse());
+
+            await stateManager(scope, prerender, bunit).SetCookieAsync("theme", "dark");
+            await stateManager(scope, circuit, bunit).SetCookieAsync("theme", "light");
+
+            Assert.StartsWith("theme=dark;", prerender.Response.Headers.SetCookie.ToString());
+            var call = Assert.Single(bunit.JSInterop.Invocations, it => it.Identifier == "webTools.Cookies.setCookie");
+            Assert.Equal(new object[] { "theme", "light" }, call.Arguments.Take(2));
+        }
+
+        private static DefaultStateManager stateManager(IServiceScope scope, HttpContext context, BunitContext bunit)
+        {
+            var sp = scope.ServiceProvider;
+            var accessor = new Mock<IHttpContextAccessor>();
+            accessor.Setup(it => it.HttpContext).Returns(context);
+            return new DefaultStateManager(sp.GetRequiredService<IMemoryCache>(), accessor.Object, sp.GetRequiredService<AuthenticationStateProvider>(),
+                sp.GetRequiredService<ProtectedLocalStorage>(), sp.GetRequiredService<IScopedEventBus>(),
+                new JavascriptService(bunit.JSInterop.JSRuntime, NullLogger<JavascriptService>.Instance), sp.GetRequiredService<FrontRequestInfoService>());
+        }
+
+        private class StartedResponse : HttpResponseFeature
+        {
+            public override bool HasStarted => true;
+        }
+
+        public class ColorState
+        {
+            public string Color { get; set; } = "none";
+        }
+
+        /// <summary>
+        /// Shows the shared state.
+        /// </summary>
+        public class ColorView : StateComponent<ColorState>
+        {
+            protected override void BuildRenderTree(RenderTreeBuilder builder)
+            {
+                builder.OpenElement(0, "span");
+                builder.AddContent(1, State.Color);
+                builder.CloseElement();
+            }
+        }
+
+        /// <summary>
+        /// Sets the shared state.
+        /// </summary>
+        public class ColorPicker : StateComponent<ColorState>
+        {
+            [Parameter]
+            public string Color { get; set; }
+
+            protected override void BuildRenderTree(RenderTreeBuilder builder)
+            {
+                builder.OpenElement(0, "button");
+                builder.AddAttribute(1, "onclick", EventCallback.Factory.Create(this, () => ChangeState(new ColorState { Color = Color })));
+                builder.CloseElement();
+            }
+        }
+    }
+}

@@ -1,0 +1,54 @@
+using System.Net;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace Elvavex.Web.Tests
+{
+    /// <summary>
+    /// Job J10: GET /DevAdmin/Template/PreviewTemplate renders a site's template view for a logged-in user.
+    /// </summary>
+    [Collection("host")]
+    public class TemplateTests
+    {
+        const string Preview = "/DevAdmin/Template/PreviewTemplate?siteName=base&templateName=";
+
+        private readonly ExampleHost host;
+
+        public TemplateTests(ExampleHost host)
+        {
+            this.host = host;
+        }
+
+        async Task<HttpClient> loggedInClient()
+        {
+            var userName = "previewer" + Guid.NewGuid().ToString("N");
+            using (var scope = host.Services.CreateScope())
+                await scope.ServiceProvider.GetRequiredService<Elvavex.Authentication.IElvavexAuthService>()
+                    .CreateUserAsync(userName, userName + "@example.test", "Previewer", "Secret123", admin: true, roleNames: new string[0]);
+            var client = host.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+            await client.PostAsync("/post-login", new FormUrlEncodedContent(new Dictionary<string, string> { ["username"] = userName, ["password"] = "Secret123" }));
+            return client;
+        }
+
+        [Fact]
+        public async Task PreviewTemplate_SendsAnonymousToLogin_AndRendersTheViewForAUser()
+        {
+            var anonymous = await host.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false }).GetAsync(Preview + "Welcome");
+            Assert.Equal(HttpStatusCode.Redirect, anonymous.StatusCode);
+            Assert.StartsWith("/auth/login", anonymous.Headers.Location.AbsolutePath);
+
+            var response = await (await loggedInClient()).GetAsync(Preview + "Welcome");
+            Assert.Equal("text/html", response.Content.Headers.ContentType.MediaType);
+            Assert.Contains("<p>Welcome to the example site.</p>", await response.Content.ReadAsStringAsync());
+        }
+
+        [Fact]
+        public async Task PreviewTemplate_UnknownTemplate_Throws()
+        {
+            var client = await loggedInClient();
+            var ex = await Assert.ThrowsAsync<ArgumentNullException>(() => client.GetAsync(Preview + "NoSuchView"));
+            Assert.Contains("NoSuchView does not match any available view", ex.Message);
+        }
+    }
+}
