@@ -97,6 +97,18 @@ namespace Elvavex.Web.Tests
         }
 
         [Fact]
+        public async Task CreateSite_WithATakenNameIsRefused()
+        {
+            var parent = new Site("base").AsActual();
+
+            await modal.InvokeAsync(() => editables.CreateAndSaveAsync<Site>(modalService, onCreate: s => { s.Parent = parent; return s; }));
+            modal.Find("input[name=Name]").Change("en");
+            press("Potvrdit");
+
+            Assert.Contains("Site name must be unique.", modal.Find(".modal-error").TextContent);
+        }
+
+        [Fact]
         public async Task EditAndSave_PageSeo_StoresItsSeoRecord()
         {
             var page = new Page(new Site("base"), "about").AsActual();
@@ -139,8 +151,9 @@ namespace Elvavex.Web.Tests
         {
             var lang = new Language { UUID = "it", LanguageName = "Italian" };
             lang.Save();
+            var editable = new LanguageNameEditable { VetoSave = true };
 
-            await modal.InvokeAsync(() => editables.EditAsync<Language>(new VetoEditable(), new EditableContext(lang), modalService, l => editables.SaveAsync(new VetoEditable(), new EditableContext(l))));
+            await modal.InvokeAsync(() => editables.EditAsync<Language>(editable, new EditableContext(lang), modalService, l => editables.SaveAsync(editable, new EditableContext(l))));
             modal.Find("input[name=LanguageName]").Change("Italiano");
             press("Potvrdit");
 
@@ -158,7 +171,7 @@ namespace Elvavex.Web.Tests
         [Fact]
         public async Task FailedCreate_ShowsTheErrorAndKeepsTheDialogOpen()
         {
-            var editable = new VetoEditable { Veto = false };
+            var editable = new LanguageNameEditable();
             await modal.InvokeAsync(() => editables.CreateAsync<Language>(editable, new EditableContext(new Language(), null, true), modalService,
                 (l, ok) => ok ? throw new Exception("disk full") : Task.CompletedTask));
             modal.Find("input[name=LanguageName]").Change("Polish");
@@ -170,11 +183,11 @@ namespace Elvavex.Web.Tests
         }
 
         /// <summary>
-        /// An editable of Language whose BeforeSave handler vetoes saving.
+        /// An editable of the language name whose BeforeSave handler can veto saving.
         /// </summary>
-        private class VetoEditable : EditableBase<Language>
+        private class LanguageNameEditable : EditableBase<Language>
         {
-            public bool Veto { get; set; } = true;
+            public bool VetoSave { get; set; }
 
             public override IEnumerable<EditableFieldInfo> GetFields(EditableContext context)
             {
@@ -183,7 +196,7 @@ namespace Elvavex.Web.Tests
 
             public override Task OnEvent(EditableEventArgs e)
             {
-                e.Cancel = Veto && e.EventType == EditableEventType.BeforeSave;
+                e.Cancel = VetoSave && e.EventType == EditableEventType.BeforeSave;
                 return Task.CompletedTask;
             }
         }
