@@ -29,6 +29,9 @@ namespace Elvavex.Web.Tests
             var roles = scope.ServiceProvider.GetRequiredService<RoleManager<IdentityRole>>();
             Assert.NotNull(await roles.FindByNameAsync(AccountDbContextVersions.SytemAdminRole));
             Assert.NotNull(await roles.FindByNameAsync(AccountDbContextVersions.AdminRole));
+            var users = scope.ServiceProvider.GetRequiredService<UserManager<AccountUser>>();
+            var seeded = await users.FindByNameAsync("admin.one");
+            Assert.True(await users.IsInRoleAsync(seeded, AccountDbContextVersions.SytemAdminRole));
         }
 
         [Fact]

@@ -44,6 +44,9 @@ namespace Elvavex.Persistency
             }
         }
 
+        /// <summary>
+        /// The matching rows of the repository a new T belongs to.
+        /// </summary>
         public virtual IEnumerable<B> All(Expression<Func<B, bool>> predicate)
         {
             using (var ctx = RepositoryDbContext.Create(ContentBase.Create<T>().Repository ?? "base"))

@@ -1,78 +1,12 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
-using System.Linq.Expressions;
 using Elvavex.Contents;
 
 namespace Elvavex.Persistency
 {
     /// <summary>
     /// Stores content rows of T through RepositoryDbContext, in the item's Repository ("base" when
-    /// not set).
+    /// not set): the descendant service where the stored type is T itself.
     /// </summary>
-    public class RepositoryContextPersistableService<T> : IPersistableService<T> where T : ContentBase
+    public class RepositoryContextPersistableService<T> : RepositoryContextPersistableDescendantService<T, T> where T : ContentBase
     {
-        public virtual T Get(T dummy, bool throwIfNotExist = false)
-        {
-            using (var ctx = RepositoryDbContext.Create(dummy.Repository ?? "base"))
-            {
-                var item = ctx.Set<T>().FirstOrDefault(it => it.UUID == dummy.UUID);
-                if (item == null)
-                {
-                    if (throwIfNotExist)
-                        throw new Exception($"{typeof(T).Name} '{dummy.UUID}' not found in repository '{ctx.RepositoryName}'.");
-                    return null;
-                }
-                item.Init(dummy);
-                return item;
-            }
-        }
-
-        /// <summary>
-        /// All rows of the filter's repository when its UUID is empty or "*", else the row with that
-        /// UUID.
-        /// </summary>
-        public virtual IEnumerable<T> All(T filter)
-        {
-            using (var ctx = RepositoryDbContext.Create(filter.Repository ?? "base"))
-            {
-                IQueryable<T> query = ctx.Set<T>();
-                if (!string.IsNullOrEmpty(filter.UUID) && filter.UUID != "*")
-                    query = query.Where(it => it.UUID == filter.UUID);
-                return query.ToList();
-            }
-        }
-
-        /// <summary>
-        /// The matching rows of the repository a new T belongs to.
-        /// </summary>
-        public virtual IEnumerable<T> All(Expression<Func<T, bool>> predicate)
-        {
-            using (var ctx = RepositoryDbContext.Create(ContentBase.Create<T>().Repository ?? "base"))
-            {
-                return ctx.Set<T>().Where(predicate).ToList();
-            }
-        }
-
-        public virtual void Save(T item)
-        {
-            using (var ctx = RepositoryDbContext.Create(item.Repository ?? "base"))
-            {
-                ctx.Save(item);
-            }
-        }
-
-        public virtual void Delete(T item)
-        {
-            using (var ctx = RepositoryDbContext.Create(item.Repository ?? "base"))
-            {
-                var row = ctx.Set<T>().FirstOrDefault(it => it.UUID == item.UUID);
-                if (row != null)
-                {
-                    ctx.Remove(row);
-                    ctx.SaveChanges();
-                }
-            }
-        }
     }
 }

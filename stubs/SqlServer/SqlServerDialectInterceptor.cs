@@ -51,40 +51,14 @@ namespace Elvavex.Stubs.SqlServer
             });
         }
 
-        public override InterceptionResult<int> NonQueryExecuting(DbCommand command, CommandEventData eventData, InterceptionResult<int> result)
+        /// <summary>
+        /// Every command EF Core builds (reader, non-query, scalar; sync and async) passes here once
+        /// its text is set.
+        /// </summary>
+        public override DbCommand CommandInitialized(CommandEndEventData eventData, DbCommand result)
         {
-            command.CommandText = Rewrite(command.CommandText);
+            result.CommandText = Rewrite(result.CommandText);
             return result;
-        }
-
-        public override ValueTask<InterceptionResult<int>> NonQueryExecutingAsync(DbCommand command, CommandEventData eventData, InterceptionResult<int> result, CancellationToken cancellationToken = default)
-        {
-            command.CommandText = Rewrite(command.CommandText);
-            return ValueTask.FromResult(result);
-        }
-
-        public override InterceptionResult<DbDataReader> ReaderExecuting(DbCommand command, CommandEventData eventData, InterceptionResult<DbDataReader> result)
-        {
-            command.CommandText = Rewrite(command.CommandText);
-            return result;
-        }
-
-        public override ValueTask<InterceptionResult<DbDataReader>> ReaderExecutingAsync(DbCommand command, CommandEventData eventData, InterceptionResult<DbDataReader> result, CancellationToken cancellationToken = default)
-        {
-            command.CommandText = Rewrite(command.CommandText);
-            return ValueTask.FromResult(result);
-        }
-
-        public override InterceptionResult<object> ScalarExecuting(DbCommand command, CommandEventData eventData, InterceptionResult<object> result)
-        {
-            command.CommandText = Rewrite(command.CommandText);
-            return result;
-        }
-
-        public override ValueTask<InterceptionResult<object>> ScalarExecutingAsync(DbCommand command, CommandEventData eventData, InterceptionResult<object> result, CancellationToken cancellationToken = default)
-        {
-            command.CommandText = Rewrite(command.CommandText);
-            return ValueTask.FromResult(result);
         }
     }
 }
