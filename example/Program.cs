@@ -36,6 +36,8 @@ builder.Services.AddTransient<Elvavex.Web.Services.IReportService, Elvavex.Stubs
 var app = builder.Build();
 Elvavex.Environment.Init(app.Services, environment);
 
+// A page that throws is answered by the error page (its code defaults to 500).
+app.UseExceptionHandler("/error");
 app.UseElvavexWeb();
 app.UseStaticFiles();
 app.UseElvavexCms(app.Services);

@@ -57,8 +57,9 @@ namespace Elvavex.Web.Tests
             var sys = await LoginAsync("sys.admin", AccountDbContextVersions.SytemAdminRole);
             var created = await sys.GetStringAsync("/auth/createadmin?username=new.admin&email=new@example.test&name=New&password=Secret123");
             Assert.Equal("User created.", created);
-            var missing = await Assert.ThrowsAsync<ArgumentException>(() => sys.GetAsync("/auth/createadmin?username=only"));
-            Assert.Equal("All parameters are required.", missing.Message);
+            var missing = await sys.GetAsync("/auth/createadmin?username=only");
+            Assert.Equal(HttpStatusCode.InternalServerError, missing.StatusCode);
+            Assert.Contains("All parameters are required.", await missing.Content.ReadAsStringAsync());
 
             var fresh = host.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
             var login = await fresh.PostAsync("/post-login", new FormUrlEncodedContent(new Dictionary<string, string> { ["username"] = "new.admin", ["password"] = "Secret123" }));

@@ -57,19 +57,26 @@ namespace Elvavex.Web.Tests
         }
 
         [Fact]
-        public async Task PageHead_WritesSeoBreadcrumbsAndBundledScripts()
+        public async Task PageHead_WritesSeoWebSiteAndBundledScripts_AndSubPageBreadcrumbsFromTheRoot()
         {
             var client = host.CreateClient();
-            var html = await client.GetStringAsync("/about");
-            Assert.Contains("<title>About us</title>", html);
-            Assert.Contains("<meta name=\"description\" content=\"About the example site\" />", html);
-            Assert.Contains("<link rel=\"canonical\" href=\"https://www.example.test/about\" />", html);
-            Assert.Contains("\"@type\": \"BreadcrumbList\"", html);
-            Assert.Contains("\"item\": \"https://www.example.test/\"", html);
-            Assert.DoesNotContain("\"@type\": \"WebSite\"", html);
-
-            var bundle = System.Text.RegularExpressions.Regex.Match(html, "/Cms_Data/~contents/bundles/[^\"]+\\.js").Value;
+            var home = await client.GetStringAsync("/");
+            Assert.Contains("<title>Home</title>", home);
+            Assert.Contains("<link rel=\"canonical\" href=\"https://www.example.test/\" />", home);
+            Assert.Contains("\"@type\": \"WebSite\"", home);
+            Assert.DoesNotContain("BreadcrumbList", home);
+            var bundle = System.Text.RegularExpressions.Regex.Match(home, "/Cms_Data/~contents/bundles/[^\"]+\\.js").Value;
             Assert.Equal("window.exampleSite={started:!0};", (await client.GetStringAsync(bundle)).Trim());
+
+            var about = await client.GetStringAsync("/about");
+            Assert.Contains("<meta name=\"description\" content=\"About the example site\" />", about);
+
+            var team = System.Text.RegularExpressions.Regex.Replace(await client.GetStringAsync("/about/team"), "\\s+", " ");
+            Assert.Contains("\"@type\": \"BreadcrumbList\"", team);
+            Assert.Contains("\"position\": 1, \"name\": \"Home\", \"item\": \"https://www.example.test/\"", team);
+            Assert.Contains("\"position\": 2, \"name\": \"About us\", \"item\": \"https://www.example.test/about\"", team);
+            Assert.Contains("\"position\": 3, \"name\": \"Our team\", \"item\": \"https://www.example.test/about/team\"", team);
+            Assert.DoesNotContain("\"@type\": \"WebSite\"", team);
         }
 
         [Fact]
@@ -92,11 +99,22 @@ namespace Elvavex.Web.Tests
         }
 
         [Fact]
-        public async Task UnknownUrl_ReExecutesErrorPage()
+        public async Task ErrorPages_UnknownUrlAnswers404_AndAThrowingPage500()
         {
-            var response = await host.CreateClient().GetAsync("/no-such-page");
+            var client = host.CreateClient();
+            var response = await client.GetAsync("/no-such-page");
             Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
             Assert.Contains("NEBYLA NALEZENA", await response.Content.ReadAsStringAsync());
+
+            using (var scope = host.Services.CreateScope())
+            {
+                var broken = new Page(new Elvavex.Sites.Site("base"), "broken") { PageType = PageType.Dynamic, Layout = "BaseLayout" };
+                broken.DynamicItems.Add(new DynamicPageItem { TypeName = "NoSuchBlock" });
+                scope.ServiceProvider.GetRequiredService<IPageManager>().Save(broken);
+            }
+            var failed = await client.GetAsync("/broken");
+            Assert.Equal(HttpStatusCode.InternalServerError, failed.StatusCode);
+            Assert.Contains("CHYBA STRÁNKY", await failed.Content.ReadAsStringAsync());
         }
 
         [Fact]

@@ -49,9 +49,9 @@ namespace Elvavex.Web.Tests
             var pages = Service<IPageManager>();
             var site = new Site("base");
             var about = new Page(site, "about").AsActual();
-            pages.CreateNewPage(new Page(site, "team", about) { PageTitle = "Team" });
+            pages.CreateNewPage(new Page(site, "history", about) { PageTitle = "History" });
 
-            Assert.Equal(new[] { "about/team" }, pages.SubPages(site, about).Select(it => it.FullName));
+            Assert.Equal(new[] { "about/history", "about/team" }, pages.SubPages(site, about).Select(it => it.FullName).OrderBy(it => it));
 
             var inherited = pages.AllPages(new Site("base~en")).Single(it => it.FullName == "about");
             Assert.Equal("base", inherited.OriginalSite);

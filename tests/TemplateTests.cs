@@ -44,11 +44,12 @@ namespace Elvavex.Web.Tests
         }
 
         [Fact]
-        public async Task PreviewTemplate_UnknownTemplate_Throws()
+        public async Task PreviewTemplate_UnknownTemplate_AnswersTheErrorPage()
         {
             var client = await loggedInClient();
-            var ex = await Assert.ThrowsAsync<ArgumentNullException>(() => client.GetAsync(Preview + "NoSuchView"));
-            Assert.Contains("NoSuchView does not match any available view", ex.Message);
+            var response = await client.GetAsync(Preview + "NoSuchView");
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, response.StatusCode);
+            Assert.Contains("NoSuchView does not match any available view", System.Net.WebUtility.HtmlDecode(await response.Content.ReadAsStringAsync()));
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Serialization;
+using Elvavex.Helpers;
 
 namespace Elvavex.Sites
 {
@@ -36,8 +37,26 @@ namespace Elvavex.Sites
                 Parent = getParentFromPaths(paths.Take(paths.Length - 1));
         }
 
+        T parent;
+
+        /// <summary>
+        /// The parent item. An item read from storage gets the stored parent named by its
+        /// FullName when first asked.
+        /// </summary>
         [JsonIgnore]
-        public T Parent { get; set; }
+        public T Parent
+        {
+            get
+            {
+                if (parent == null && fullName != null && UUID != null && fullName.EndsWith(PathDelimiter + UUID))
+                {
+                    var dummy = getParentFromPaths(fullName.Substring(0, fullName.Length - UUID.Length - PathDelimiter.Length).Split(PathDelimiter));
+                    parent = dummy.AsActual() ?? dummy;
+                }
+                return parent;
+            }
+            set => parent = value;
+        }
 
         /// <summary>
         /// A top item without a stored full name has its own name as the full name.
