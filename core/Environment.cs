@@ -58,11 +58,7 @@ namespace Elvavex
 
             if (key == null) return services.GetService(type);
 
-            return services.GetServices(type)
-                .OfType<IKeyService<string>>()
-                .Where(it => it.CompareKey(key) == 0)
-                .OrderByDescending(it => it.Priority)
-                .FirstOrDefault();
+            return new KeyDependencyFactory<IKeyService<string>, string>(services.GetServices(type).OfType<IKeyService<string>>()).GetKeyService(key);
         }
     }
 }

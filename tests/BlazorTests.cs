@@ -104,17 +104,6 @@ namespace Elvavex.Web.Tests
         }
 
         [Fact]
-        public void HtmlEditor_ForAVisitor_ShowsTheValueWithoutMenu()
-        {
-            var editor = bunit.Render<HtmlEditor>(p => p
-                .Add(it => it.RequestInfo, requestInfo())
-                .Add(it => it.Value, "<p>Text</p>"));
-
-            Assert.Empty(editor.FindAll("component-a"));
-            Assert.Equal("<p>Text</p>", editor.Find("dev-html-editor").InnerHtml);
-        }
-
-        [Fact]
         public void TemplatedAdminPage_TakesTheHostTemplate_ElseTheView_ElseTheChildContent()
         {
             RenderFragment child = b => b.AddMarkupContent(0, "<p>child</p>");

@@ -81,7 +81,7 @@ namespace Elvavex.Web.Tests
         }
 
         [Fact]
-        public void LogException_WritesMessageAndExceptionToTheLogFile()
+        public void LogException_WritesMessageAndExceptionToTheLogFile_AndNeedsACategory()
         {
             _ = host.Services;
             ExceptionHelper.LogException<DiagnosticsTests>(new InvalidOperationException("diagnostics: disk full"), "Import of {File} failed", "prices.csv");
@@ -89,11 +89,7 @@ namespace Elvavex.Web.Tests
             var log = waitForLog("diagnostics: disk full");
             Assert.Contains("[ERR] Import of \"prices.csv\" failed", log);
             Assert.Contains("System.InvalidOperationException: diagnostics: disk full", log);
-        }
 
-        [Fact]
-        public void LogException_WithoutCategoryThrows()
-        {
             var ex = Assert.Throws<ArgumentException>(() => new Exception("x").LogException(" ", "message"));
             Assert.Equal("category", ex.ParamName);
         }

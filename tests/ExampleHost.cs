@@ -30,12 +30,15 @@ namespace Elvavex.Web.Tests
             builder.UseEnvironment("Production");
         }
 
+        /// <summary>
+        /// Copies the tracked data only: databases and bundles that a run of the example left are skipped.
+        /// </summary>
         static void Copy(string from, string to)
         {
             Directory.CreateDirectory(to);
-            foreach (var file in Directory.GetFiles(from))
+            foreach (var file in Directory.GetFiles(from).Where(it => !it.EndsWith(".db")))
                 File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-            foreach (var dir in Directory.GetDirectories(from))
+            foreach (var dir in Directory.GetDirectories(from).Where(it => Path.GetFileName(it) != "bundles"))
                 Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
         }
 

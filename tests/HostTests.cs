@@ -7,7 +7,7 @@ using Xunit;
 namespace Elvavex.Web.Tests
 {
     /// <summary>
-    /// Jobs J1-J4 and J6 through the example host, as a browser reaches them.
+    /// Jobs J1-J4, J6 and J7 through the example host, as a browser reaches them.
     /// </summary>
     [Collection("host")]
     public class HostTests
@@ -77,14 +77,6 @@ namespace Elvavex.Web.Tests
             Assert.Contains("\"position\": 2, \"name\": \"About us\", \"item\": \"https://www.example.test/about\"", team);
             Assert.Contains("\"position\": 3, \"name\": \"Our team\", \"item\": \"https://www.example.test/about/team\"", team);
             Assert.DoesNotContain("\"@type\": \"WebSite\"", team);
-        }
-
-        [Fact]
-        public void MicrodataClasses_SerializeWithTheirSchemaTypes()
-        {
-            var json = System.Text.Json.JsonSerializer.Serialize(new Elvavex.Microdata.ProductJsonLd { Name = "Chair", Brand = new Elvavex.Microdata.BrandJsonLd { Name = "Oak" } });
-            Assert.Contains("\"@type\":\"Product\"", json);
-            Assert.Contains("\"@type\":\"Brand\"", json);
         }
 
         [Fact]

@@ -97,16 +97,11 @@ namespace Elvavex.Web.Tests
         }
 
         [Fact]
-        public async Task PreviewMessage_RendersTheMailView()
+        public async Task PreviewMessage_RendersTheMailView_AndStatusEndpointAnswersOk()
         {
             using var scope = host.Services.CreateScope();
             var html = await scope.ServiceProvider.GetRequiredService<MessageService>().PreviewMessageAsync(welcome());
             Assert.Contains("<h1>Welcome, !</h1>", html);
-        }
-
-        [Fact]
-        public async Task StatusEndpoint_AnswersOk()
-        {
             Assert.Equal("Ok", await host.CreateClient().GetStringAsync("/DevAdmin/Message/Status"));
         }
     }

@@ -32,24 +32,20 @@ namespace Elvavex.Web.Tests
         }
 
         [Fact]
-        public async Task PreviewTemplate_SendsAnonymousToLogin_AndRendersTheViewForAUser()
+        public async Task PreviewTemplate_SendsAnonymousToLogin_RendersTheViewForAUser_AndAnUnknownOneFails()
         {
             var anonymous = await host.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false }).GetAsync(Preview + "Welcome");
             Assert.Equal(HttpStatusCode.Redirect, anonymous.StatusCode);
             Assert.StartsWith("/auth/login", anonymous.Headers.Location.AbsolutePath);
 
-            var response = await (await loggedInClient()).GetAsync(Preview + "Welcome");
+            var client = await loggedInClient();
+            var response = await client.GetAsync(Preview + "Welcome");
             Assert.Equal("text/html", response.Content.Headers.ContentType.MediaType);
             Assert.Contains("<p>Welcome to the example site.</p>", await response.Content.ReadAsStringAsync());
-        }
 
-        [Fact]
-        public async Task PreviewTemplate_UnknownTemplate_AnswersTheErrorPage()
-        {
-            var client = await loggedInClient();
-            var response = await client.GetAsync(Preview + "NoSuchView");
-            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, response.StatusCode);
-            Assert.Contains("NoSuchView does not match any available view", System.Net.WebUtility.HtmlDecode(await response.Content.ReadAsStringAsync()));
+            var unknown = await client.GetAsync(Preview + "NoSuchView");
+            Assert.Equal(HttpStatusCode.InternalServerError, unknown.StatusCode);
+            Assert.Contains("NoSuchView does not match any available view", WebUtility.HtmlDecode(await unknown.Content.ReadAsStringAsync()));
         }
     }
 }

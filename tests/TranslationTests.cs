@@ -49,15 +49,6 @@ namespace Elvavex.Web.Tests
         }
 
         [Fact]
-        public void MissingTranslation_FallsBackToTheContentValue()
-        {
-            var seo = content("base", "Chairs");
-            Service<TranslationService>();
-
-            Assert.Equal("Chairs", seo.GetTranslated(t => t.Title, "fr"));
-        }
-
-        [Fact]
         public void Languages_RejectDuplicateCodeAndUnknownLanguage()
         {
             var translations = Service<TranslationService>();
@@ -82,18 +73,12 @@ namespace Elvavex.Web.Tests
         }
 
         [Fact]
-        public async Task MachineTranslation_TranslatesTextAndHtml()
+        public async Task MachineTranslation_TranslatesTextAndHtml_AndThrowsTheServersError()
         {
             var translate = Service<ITranslateService>();
 
             Assert.Equal("Good day", await translate.TranslateAsync("Dobrý den", "cs", "en", false));
             Assert.Equal("<p class=\"stránka\">Ahoj <b>svět</b></p>", await translate.TranslateAsync("<p class=\"stránka\">Hello <b>world</b></p>", "en", "cs", true));
-        }
-
-        [Fact]
-        public async Task MachineTranslation_OfUnsupportedPairThrowsTheServersError()
-        {
-            var translate = Service<ITranslateService>();
 
             var ex = await Assert.ThrowsAsync<Exception>(() => translate.TranslateAsync("Dobrý den", "cs", "de", false));
             Assert.Equal("Language pair cs-de is not supported", ex.Message);

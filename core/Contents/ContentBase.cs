@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq.Expressions;
 using System.Reflection;
 using System.Text.Json;
+using Elvavex.Helpers;
 using Elvavex.Persistency;
 
 namespace Elvavex.Contents
@@ -81,14 +82,7 @@ namespace Elvavex.Contents
             else if (!values.TryGetValue(name, out value))
                 return defaultValue;
 
-            if (value == null)
-                return defaultValue;
-            if (value is JsonElement json)
-                return json.Deserialize<T>();
-            if (value is T typed)
-                return typed;
-            var target = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
-            return (T)Convert.ChangeType(value, target);
+            return value == null ? defaultValue : value.ChangeType<T>();
         }
 
         /// <summary>
@@ -98,12 +92,7 @@ namespace Elvavex.Contents
         {
             var prop = GetType().GetProperty(name, BindingFlags.Public | BindingFlags.Instance);
             if (prop != null && prop.CanWrite)
-            {
-                var target = Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType;
-                if (value != null && !prop.PropertyType.IsInstanceOfType(value))
-                    value = target.IsEnum ? Enum.ToObject(target, value) : Convert.ChangeType(value, target);
-                prop.SetValue(this, value);
-            }
+                prop.SetValue(this, ReflectionHelper.ChangeType(value, prop.PropertyType));
             else
                 values[name] = value;
         }
@@ -142,20 +131,13 @@ namespace Elvavex.Contents
             if (string.IsNullOrEmpty(UUID))
                 UUID = Guid.NewGuid().ToString();
             var virtualPath = "/Cms_Data/Contents/" + (Repository ?? "base") + "/Schemas/" + SchemaName + "/" + UUID + "/~contents/" + fileName;
-            var path = ContentHelper.MapContentFilePath(virtualPath);
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            using (var fs = File.Create(path))
-            {
-                data.CopyTo(fs);
-            }
+            IOHelper.SaveToFile(data, ContentHelper.MapContentFilePath(virtualPath), true);
             getFieldProperty(field).SetValue(this, virtualPath);
         }
 
         private PropertyInfo getFieldProperty(LambdaExpression field)
         {
-            var body = field.Body is UnaryExpression unary ? unary.Operand : field.Body;
-            var name = ((MemberExpression)body).Member.Name;
-            return GetType().GetProperty(name, BindingFlags.Public | BindingFlags.Instance);
+            return GetType().GetProperty(ReflectionHelper.GetPropertyName(field), BindingFlags.Public | BindingFlags.Instance);
         }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Concurrent;
-using System.IO;
 
 namespace Elvavex.Contents
 {
@@ -22,10 +21,7 @@ namespace Elvavex.Contents
         /// </summary>
         internal static string MapContentFilePath(string virtualPath)
         {
-            const string prefix = "/Cms_Data/";
-            if (!virtualPath.StartsWith(prefix, StringComparison.OrdinalIgnoreCase))
-                return null;
-            return Path.Combine(Environment.Current.CmsDataPhysicalPath, virtualPath.Substring(prefix.Length).Replace('/', Path.DirectorySeparatorChar));
+            return virtualPath.StartsWith("/Cms_Data/", StringComparison.OrdinalIgnoreCase) ? Environment.Current.MapVirtualPath(virtualPath) : null;
         }
     }
 }

@@ -9,9 +9,5 @@ namespace Elvavex.Contents
         public string Name { get; set; }
 
         public decimal Version { get; set; }
-
-        public SchemaDbInfo()
-        {
-        }
     }
 }

@@ -1,18 +1,12 @@
 namespace Elvavex.Helpers
 {
     /// <summary>
-    /// Static access to the debug log. The IDebugService is the one set here or else the one
-    /// registered in the root services; without one nothing is logged.
+    /// Static access to the debug log: the IDebugService registered in the root services; without
+    /// one nothing is logged.
     /// </summary>
     public static class DebugHelper
     {
-        private static IDebugService debugService;
-
-        public static IDebugService DebugService
-        {
-            get => debugService ??= Environment.GetService<IDebugService>(null, false);
-            set => debugService = value;
-        }
+        public static IDebugService DebugService => Environment.GetService<IDebugService>(null, false);
 
         public static bool IsEnabled => DebugService?.IsEnabled ?? false;
 

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using Elvavex.Contents;
 using Elvavex.Persistency;
 
@@ -10,31 +11,22 @@ namespace Elvavex.Helpers
     /// </summary>
     public static class PersistableHelper
     {
-        static object getService(Type itemType)
+        static object getService(Type itemType, out Type serviceType)
         {
-            var serviceType = typeof(IPersistableService<>).MakeGenericType(itemType);
+            serviceType = typeof(IPersistableService<>).MakeGenericType(itemType);
             return Environment.GetService(serviceType)
                 ?? throw new InvalidOperationException($"No IPersistableService<{itemType.Name}> is registered.");
         }
 
         static object invoke(object item, string method, params object[] args)
         {
-            var service = getService(item.GetType());
-            var serviceType = typeof(IPersistableService<>).MakeGenericType(item.GetType());
-            try
-            {
-                return serviceType.GetMethod(method).Invoke(service, args);
-            }
-            catch (System.Reflection.TargetInvocationException ex) when (ex.InnerException != null)
-            {
-                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
-                throw;
-            }
+            var service = getService(item.GetType(), out var serviceType);
+            return serviceType.GetMethod(method).Invoke(service, BindingFlags.DoNotWrapExceptions, null, args, null);
         }
 
         internal static IFilePersistableService GetFileService(IPersistable item)
         {
-            return getService(item.GetType()) as IFilePersistableService
+            return getService(item.GetType(), out _) as IFilePersistableService
                 ?? throw new InvalidOperationException($"{item.GetType().Name} is not stored in files.");
         }
 

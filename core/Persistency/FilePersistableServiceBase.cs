@@ -5,6 +5,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading;
 using Elvavex.Config;
+using Elvavex.Helpers;
 using Elvavex.Sites;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Primitives;
@@ -84,12 +85,7 @@ namespace Elvavex.Persistency
         /// </summary>
         public void SetData(T item, Stream data)
         {
-            var path = GetDataFilePath(item);
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            using (var file = File.Create(path))
-            {
-                data.CopyTo(file);
-            }
+            IOHelper.SaveToFile(data, GetDataFilePath(item), true);
         }
 
         StoredFile readFile(string relativePath, string siteName)

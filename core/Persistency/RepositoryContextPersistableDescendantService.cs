@@ -17,7 +17,7 @@ namespace Elvavex.Persistency
         {
             using (var ctx = RepositoryDbContext.Create(dummy.Repository ?? "base"))
             {
-                var item = ctx.Set<T>().FirstOrDefault(it => it.UUID == dummy.UUID);
+                var item = ctx.GetByUUID<T>(dummy.UUID);
                 if (item == null)
                 {
                     if (throwIfNotExist)
@@ -68,7 +68,7 @@ namespace Elvavex.Persistency
         {
             using (var ctx = RepositoryDbContext.Create(item.Repository ?? "base"))
             {
-                var row = ctx.Set<T>().FirstOrDefault(it => it.UUID == item.UUID);
+                var row = ctx.GetByUUID<T>(item.UUID);
                 if (row != null)
                 {
                     ctx.Remove(row);

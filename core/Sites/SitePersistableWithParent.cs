@@ -74,18 +74,12 @@ namespace Elvavex.Sites
         protected abstract T getParentFromPaths(IEnumerable<string> paths);
 
         /// <summary>
-        /// The names from the top item down to this one. Without Parent they come from FullName.
+        /// The names from the top item down to this one (the parent's come from Parent, which an
+        /// item read from storage takes from its FullName).
         /// </summary>
         public IEnumerable<string> GetRelativePaths()
         {
-            List<string> paths;
-            if (Parent != null)
-                paths = Parent.GetRelativePaths().ToList();
-            else if (fullName != null && UUID != null && fullName.EndsWith(PathDelimiter + UUID))
-                paths = fullName.Substring(0, fullName.Length - UUID.Length - PathDelimiter.Length).Split(PathDelimiter).ToList();
-            else
-                paths = new List<string>();
-
+            var paths = Parent != null ? Parent.GetRelativePaths().ToList() : new List<string>();
             paths.Add(UUID);
             return paths;
         }

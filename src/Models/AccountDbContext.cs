@@ -1,5 +1,4 @@
 using Elvavex.Helpers;
-using Elvavex.Stubs.SqlServer;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Identity.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore;
@@ -22,8 +21,7 @@ namespace Elvavex.Web.Models
             // The registration hands in no options, so the account repository's database is used.
             if (!optionsBuilder.IsConfigured)
             {
-                optionsBuilder.UseSqlite(SqlHelpers.GetConnectionString(AccountDbContextVersions.RepositoryName))
-                    .AddInterceptors(new SqlServerDialectInterceptor());
+                optionsBuilder.UseSqlite(SqlHelpers.GetConnectionString(AccountDbContextVersions.RepositoryName));
             }
         }
 

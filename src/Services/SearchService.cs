@@ -120,9 +120,7 @@ public partial class SearchService
 		Expression exp3 = null;
 		foreach (var searcFor in searchArray)
 		{
-			// The words are not lowercased here, so a word with capitals never matches the
-			// lowercased column.
-			Expression exp22 = Expression.Call(toLower, "IndexOf", null, Expression.Constant(searcFor));
+			Expression exp22 = Expression.Call(toLower, "IndexOf", null, Expression.Constant(searcFor.ToLower()));
 			exp22 = Expression.Condition(Expression.GreaterThanOrEqual(exp22, Expression.Constant(0)), exp22, Expression.Constant(MaxPosition));
 			if (exp3 == null)
 				exp3 = exp22;

@@ -1,11 +1,9 @@
 using System;
 using System.IO;
+using Elvavex.Config;
 using Elvavex.Environments;
-using Elvavex.Persistency;
-using Elvavex.Services;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.DependencyInjection.Extensions;
 
 namespace Elvavex.Contents.Testing
 {
@@ -35,19 +33,14 @@ namespace Elvavex.Contents.Testing
         protected ServiceProvider ServiceProvider { get; }
 
         /// <summary>
-        /// The content services: schema resources and upgrades, RepositoryService and the stores of
-        /// repositories and schemas. Content types are added by the derived fixture.
+        /// The environment, logging and the core's own services (ConfigPaths.RegisterServices).
+        /// Content types are added by the derived fixture.
         /// </summary>
         protected virtual void registerServices(IServiceCollection services, TestingEnvironment env)
         {
             services.AddSingleton<IEnvironment>(env);
             services.AddLogging();
-            services.AddOptions();
-            services.TryAddSingleton<IDatabaseHelper, DatabaseHelper>();
-            services.TryAddTransient<RepositoryService>();
-            services.TryAddSingleton(new RepositoryContextPersistableOptions());
-            services.TryAddTransient<IPersistableService<Repository>, RepositoryPersistableService>();
-            services.TryAddTransient<IPersistableService<Schema>, RepositorySchemaPersistableService>();
+            ConfigPaths.RegisterServices(services);
         }
 
         public virtual void Dispose()

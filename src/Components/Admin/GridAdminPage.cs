@@ -63,8 +63,9 @@ namespace Elvavex.Web.Components.Admin
             if (!items.Any())
                 return Task.CompletedTask;
 
-            var options = PageContext.Editable?.GetOptions(new EditableContext(items[0], PageContext.ModuleKey, false, () => PageContext)) ?? new EditableOptions();
-            var message = items.Count == 1 ? options.GetDeleteConfirm(new EditableContext(items[0], PageContext.ModuleKey, false, () => PageContext)) : options.DeleteConfirm;
+            var context = new EditableContext(items[0], PageContext.ModuleKey, false, () => PageContext);
+            var options = PageContext.Editable?.GetOptions(context) ?? new EditableOptions();
+            var message = items.Count == 1 ? options.GetDeleteConfirm(context) : options.DeleteConfirm;
             return modalService.ShowConfirmAsync("Potvrdit smazání", message, async button =>
             {
                 if (button == ModalButtonType.Yes)
@@ -95,19 +96,15 @@ namespace Elvavex.Web.Components.Admin
             builder.OpenComponent<AdminPageHead>(0);
             builder.AddComponentParameter(1, nameof(AdminPageHead.ChildContent), (RenderFragment)(b =>
             {
-                var context = service?.PageContext ?? PageContext;
                 b.OpenElement(2, "div");
                 b.AddAttribute(3, "class", "admin-page-head");
-                b.OpenElement(4, "h1");
-                b.AddAttribute(5, "class", "admin-page-title");
-                b.AddContent(6, context?.PageTitle);
-                b.CloseElement();
-                if (context != null)
+                b.AddContent(4, GetHead());
+                if (PageContext != null)
                 {
                     b.OpenElement(7, "div");
                     b.AddAttribute(8, "class", "admin-page-buttons");
-                    foreach (var button in context.Buttons.OrderBy(it => it.Value.Order))
-                        b.AddContent(9, button.Value.Render(this, button.Key)(context));
+                    foreach (var button in PageContext.Buttons.OrderBy(it => it.Value.Order))
+                        b.AddContent(9, button.Value.Render(this, button.Key)(PageContext));
                     b.CloseElement();
                 }
                 b.CloseElement();

@@ -1,12 +1,9 @@
-using System.Text.Json.Serialization;
-
 namespace Elvavex.Microdata
 {
-    public class AuthorJsonLd : JsonLdEntity
+    /// <summary>
+    /// The person an article names as its author or publisher.
+    /// </summary>
+    public class AuthorJsonLd : PersonJsonLd
     {
-        protected override string Type => "Person";
-
-        [JsonPropertyName("name")]
-        public string Name { get; set; }
     }
 }

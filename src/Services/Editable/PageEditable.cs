@@ -34,7 +34,7 @@ namespace Elvavex.Web.Services.Editable {
 			// The page name is the key, so it can be typed only on create and is display-only
 			// afterwards.
 			yield return
-				Field<Page>(this, t => t.UUID)
+				Field<Page>(this, t=>t.UUID)
 				.WithTitle("Název stránky")
 				.WithEditor(context.ForCreate ? EditFieldType.TextBox : EditFieldType.Display)
 				.WithNotNull("Název stránky musí být zadán")
