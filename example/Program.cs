@@ -4,6 +4,9 @@ using Elvavex.Environments;
 using Elvavex.Example;
 using Elvavex.Helpers;
 using Elvavex.Web;
+using Elvavex.Web.Models;
+using Elvavex.Web.Models.SideBar;
+using Elvavex.Web.Services;
 using Elvavex.Web.Services.DynamicPage;
 using Elvavex.Stubs.SqlServer;
 using Microsoft.EntityFrameworkCore.Diagnostics;
@@ -31,7 +34,12 @@ builder.Services.AddRazorPages().AddRazorRuntimeCompilation();
 builder.Services.AddServerSideBlazor();
 builder.Services.AddScoped<IPageItemFactory, ExamplePageItemFactory>();
 // The PDF writer of reports: a plain stand-in.
-builder.Services.AddTransient<Elvavex.Web.Services.IReportService, Elvavex.Stubs.Reports.PlainPdfReportService>();
+builder.Services.AddTransient<IReportService, Elvavex.Stubs.Reports.PlainPdfReportService>();
+// The file manager that MultifileUpload renders: a plain file input, and the web root's /files.
+builder.Services.AddScoped<IFileManagerService, ExampleFileManager>();
+// The admin pages at /admin/{key} (Pages/Admin.cshtml) and their sidebar items.
+builder.Services.AddTransient<IAdminPageService>(p => new ContentGridAdminPageService<Language>(p, "languages", "languages"));
+SidebarService.ItemServices.Add(new SideBarItemService(1, new SidebarItem { To = "admin/languages", Text = "Jazyky" }));
 
 var app = builder.Build();
 Elvavex.Environment.Init(app.Services, environment);

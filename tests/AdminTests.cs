@@ -9,6 +9,7 @@ using Elvavex.Web.Models.Contents;
 using Elvavex.Web.Models.SideBar;
 using Elvavex.Web.Services;
 using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -106,13 +107,27 @@ namespace Elvavex.Web.Tests
             try
             {
                 var items = host.Services.GetRequiredService<SidebarService>().GetSidebarItems().Select(it => it.Text);
-                Assert.Equal(new[] { "Obsah", "Jít na stránky", "Dashboard", "Správce souborů", "Nastavení", "Uživatelé" }, items);
+                Assert.Equal(new[] { "Obsah", "Jít na stránky", "Dashboard", "Správce souborů", "Jazyky", "Nastavení", "Uživatelé" }, items);
             }
             finally
             {
                 SidebarService.ItemServices.Remove(first);
                 SidebarService.ItemServices.Remove(last);
             }
+        }
+
+        [Fact]
+        public async Task AdminRoute_PrerendersSidebarAndGridForAnAdminOnly()
+        {
+            var client = host.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+            var anonymous = await client.GetAsync("/admin/languages");
+            Assert.Equal("/auth/login", anonymous.Headers.Location.AbsolutePath);
+
+            await scope.ServiceProvider.GetRequiredService<IElvavexAuthService>().CreateUserAsync("admin.page", "admin.page@example.test", "Admin", "Secret123", admin: true, roleNames: new[] { AccountDbContextVersions.AdminRole });
+            await client.PostAsync("/post-login", new FormUrlEncodedContent(new Dictionary<string, string> { ["username"] = "admin.page", ["password"] = "Secret123" }));
+            var html = await client.GetStringAsync("/admin/languages");
+            Assert.Contains("<a href=\"admin/languages\">Jazyky</a>", html);
+            Assert.Contains("class=\"dev-grid\"", html);
         }
 
         /// <summary>

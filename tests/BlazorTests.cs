@@ -6,6 +6,7 @@ using Elvavex.Web.Components.Admin;
 using Elvavex.Web.Models;
 using Elvavex.Web.Services;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -137,6 +138,23 @@ namespace Elvavex.Web.Tests
 
             Assert.False(await js.CheckIsDefined("webTools.afterRender"));
             Assert.True(await js.CheckIsDefined("webTools"));
+        }
+
+        [Fact]
+        public void MultifileUpload_ThroughTheExampleFileManager_HandsOnUploadEachAllowedFile()
+        {
+            var uploads = new List<string>();
+            var upload = bunit.Render<MultifileUpload>(p => p.Add(it => it.OnUpload, async (IFileUploadInfo file) =>
+            {
+                using (var reader = new StreamReader(file.OpenReadStream()))
+                    uploads.Add(file.Name + ": " + await reader.ReadToEndAsync());
+            }));
+
+            upload.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("hi", "a.txt"), InputFileContent.CreateFromText("MZ", "b.exe"));
+
+            Assert.IsType<Elvavex.Example.ExampleFileManager>(scope.ServiceProvider.GetRequiredService<IFileManagerService>());
+            Assert.Equal(new[] { "a.txt: hi" }, uploads);
+            Assert.Contains("b.exe: not allowed", upload.Markup);
         }
 
         [Fact]
