@@ -20,23 +20,10 @@ namespace Elvavex.Web.Tests
             this.host = host;
         }
 
-        private async Task<HttpClient> LoginAsync(string userName, params string[] roles)
-        {
-            using (var scope = host.Services.CreateScope())
-            {
-                var auth = scope.ServiceProvider.GetRequiredService<IElvavexAuthService>();
-                await auth.CreateUserAsync(userName, userName + "@example.test", userName, "Secret123", admin: true, roleNames: roles);
-            }
-            var client = host.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
-            var login = await client.PostAsync("/post-login", new FormUrlEncodedContent(new Dictionary<string, string> { ["username"] = userName, ["password"] = "Secret123" }));
-            Assert.Equal("/", login.Headers.Location.ToString());
-            return client;
-        }
-
         [Fact]
         public async Task Info_ShowsTheLoggedUserUntilLogout()
         {
-            var client = await LoginAsync("info.user", AccountDbContextVersions.AdminRole);
+            var client = await host.LoginAsync("info.user", AccountDbContextVersions.AdminRole);
             var info = await client.GetStringAsync("/auth/info");
             Assert.Contains("Auth.IsLogged: True", info);
             Assert.Contains("Auth.IsAdmin: True", info);
@@ -50,11 +37,11 @@ namespace Elvavex.Web.Tests
         [Fact]
         public async Task CreateAdmin_NeedsSystemAdminAndAllParameters()
         {
-            var web = await LoginAsync("web.admin", AccountDbContextVersions.AdminRole);
+            var web = await host.LoginAsync("web.admin", AccountDbContextVersions.AdminRole);
             var denied = await web.GetAsync("/auth/createadmin?username=x&email=x@example.test&name=X&password=Secret123");
             Assert.NotEqual(HttpStatusCode.OK, denied.StatusCode);
 
-            var sys = await LoginAsync("sys.admin", AccountDbContextVersions.SytemAdminRole);
+            var sys = await host.LoginAsync("sys.admin", AccountDbContextVersions.SytemAdminRole);
             var created = await sys.GetStringAsync("/auth/createadmin?username=new.admin&email=new@example.test&name=New&password=Secret123");
             Assert.Equal("User created.", created);
             var missing = await sys.GetAsync("/auth/createadmin?username=only");

@@ -123,8 +123,7 @@ namespace Elvavex.Web.Tests
             var anonymous = await client.GetAsync("/admin/languages");
             Assert.Equal("/auth/login", anonymous.Headers.Location.AbsolutePath);
 
-            await scope.ServiceProvider.GetRequiredService<IElvavexAuthService>().CreateUserAsync("admin.page", "admin.page@example.test", "Admin", "Secret123", admin: true, roleNames: new[] { AccountDbContextVersions.AdminRole });
-            await client.PostAsync("/post-login", new FormUrlEncodedContent(new Dictionary<string, string> { ["username"] = "admin.page", ["password"] = "Secret123" }));
+            client = await host.LoginAsync("admin.page", AccountDbContextVersions.AdminRole);
             var html = await client.GetStringAsync("/admin/languages");
             Assert.Contains("<a href=\"admin/languages\">Jazyky</a>", html);
             Assert.Contains("class=\"dev-grid\"", html);

@@ -71,13 +71,7 @@ namespace Elvavex.Web.Tests
         [Fact]
         public async Task ComponentsPage_ForASysadmin_ShowsFrontInfoAndTheEditorMenu()
         {
-            using (var s = host.Services.CreateScope())
-            {
-                var auth = s.ServiceProvider.GetRequiredService<IElvavexAuthService>();
-                await auth.CreateUserAsync("h9sys", "h9sys@example.test", "Sysadmin", "Secret123", admin: true, roleNames: new[] { AccountDbContextVersions.SytemAdminRole });
-            }
-            var client = host.CreateClient(new WebApplicationFactoryClientOptions { HandleCookies = true });
-            await client.PostAsync("/post-login", new FormUrlEncodedContent(new Dictionary<string, string> { ["username"] = "h9sys", ["password"] = "Secret123" }));
+            var client = await host.LoginAsync("h9sys", AccountDbContextVersions.SytemAdminRole);
 
             var html = await client.GetStringAsync("/components");
 

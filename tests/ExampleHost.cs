@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace Elvavex.Web.Tests
@@ -21,6 +22,22 @@ namespace Elvavex.Web.Tests
             // The web root's /files (not a cache a run of the example may have left in it).
             Copy(Path.Combine(example, "wwwroot", "files"), Path.Combine(Root, "wwwroot", "files"));
             File.Copy(Path.Combine(example, "appsettings.json"), Path.Combine(Root, "appsettings.json"));
+        }
+
+        /// <summary>
+        /// A client logged in as a new user made through the web layer's auth service.
+        /// </summary>
+        public async Task<HttpClient> LoginAsync(string userName, params string[] roles)
+        {
+            using (var scope = Services.CreateScope())
+            {
+                var auth = scope.ServiceProvider.GetRequiredService<Elvavex.Authentication.IElvavexAuthService>();
+                await auth.CreateUserAsync(userName, userName + "@example.test", userName, "Secret123", admin: true, roleNames: roles);
+            }
+            var client = CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+            var login = await client.PostAsync("/post-login", new FormUrlEncodedContent(new Dictionary<string, string> { ["username"] = userName, ["password"] = "Secret123" }));
+            Assert.Equal("/", login.Headers.Location.ToString());
+            return client;
         }
 
         protected override void ConfigureWebHost(IWebHostBuilder builder)

@@ -20,17 +20,6 @@ namespace Elvavex.Web.Tests
             this.host = host;
         }
 
-        async Task<HttpClient> loggedInClient()
-        {
-            var userName = "previewer" + Guid.NewGuid().ToString("N");
-            using (var scope = host.Services.CreateScope())
-                await scope.ServiceProvider.GetRequiredService<Elvavex.Authentication.IElvavexAuthService>()
-                    .CreateUserAsync(userName, userName + "@example.test", "Previewer", "Secret123", admin: true, roleNames: new string[0]);
-            var client = host.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
-            await client.PostAsync("/post-login", new FormUrlEncodedContent(new Dictionary<string, string> { ["username"] = userName, ["password"] = "Secret123" }));
-            return client;
-        }
-
         [Fact]
         public async Task PreviewTemplate_SendsAnonymousToLogin_RendersTheViewForAUser_AndAnUnknownOneFails()
         {
@@ -38,7 +27,7 @@ namespace Elvavex.Web.Tests
             Assert.Equal(HttpStatusCode.Redirect, anonymous.StatusCode);
             Assert.StartsWith("/auth/login", anonymous.Headers.Location.AbsolutePath);
 
-            var client = await loggedInClient();
+            var client = await host.LoginAsync("previewer");
             var response = await client.GetAsync(Preview + "Welcome");
             Assert.Equal("text/html", response.Content.Headers.ContentType.MediaType);
             Assert.Contains("<p>Welcome to the example site.</p>", await response.Content.ReadAsStringAsync());
