@@ -1,3 +1,4 @@
+using Elvavex.Authentication;
 using Elvavex.Config;
 using Elvavex.Enums;
 using Elvavex.Environments;
@@ -9,6 +10,7 @@ using Elvavex.Web.Models.SideBar;
 using Elvavex.Web.Services;
 using Elvavex.Web.Services.DynamicPage;
 using Elvavex.Stubs.SqlServer;
+using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore.Diagnostics;
 
 var builder = WebApplication.CreateBuilder(args);
@@ -20,6 +22,9 @@ var contentRoot = builder.Environment.ContentRootPath;
 var environment = new WebEnvironment(contentRoot, builder.Environment.WebRootPath, Path.Combine(contentRoot, "Cms_Data"),
     builder.Configuration.GetValue("Elvavex:EnvironmentType", EnvironmentType.Development), builder.Configuration.GetValue("Elvavex:AllowDebug", false));
 Elvavex.Environment.SetEnvironment(environment);
+
+// Machine translation: the LibreTranslate server (in the example, its stand-in on 127.0.0.1).
+LibreTranslateService.LibreTranslateUrl = builder.Configuration.GetValue("Elvavex:LibreTranslateUrl", LibreTranslateService.LibreTranslateUrl);
 
 var options = builder.Configuration.GetSection("Elvavex:Web").Get<ElvavexWebOptions>() ?? new ElvavexWebOptions();
 options.Environment = environment;
@@ -57,6 +62,15 @@ app.MapControllers();
 app.MapRazorPages();
 app.MapBlazorHub();
 app.AddDynamicRazorPages();
+
+// The example's first SystemAdmin (Example:Admin in appsettings.json), made once, so that someone can log in.
+var admin = app.Configuration.GetSection("Example:Admin");
+using (var scope = app.Services.CreateScope())
+{
+    if (await scope.ServiceProvider.GetRequiredService<UserManager<AccountUser>>().FindByNameAsync(admin["UserName"]) == null)
+        await scope.ServiceProvider.GetRequiredService<IElvavexAuthService>().CreateUserAsync(admin["UserName"], admin["Email"], admin["Name"], admin["Password"],
+            admin: true, AccountDbContextVersions.SytemAdminRole);
+}
 
 app.Run();
 

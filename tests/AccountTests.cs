@@ -2,6 +2,7 @@ using System.Net;
 using Elvavex.Authentication;
 using Elvavex.Web.Models;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -34,6 +35,9 @@ namespace Elvavex.Web.Tests
             Assert.Contains("Auth.IsLogged: False", await client.GetStringAsync("/auth/info"));
         }
 
+        private static Task<HttpResponseMessage> postLogin(HttpClient client, string userName, string password)
+            => client.PostAsync("/post-login", new FormUrlEncodedContent(new Dictionary<string, string> { ["username"] = userName, ["password"] = password }));
+
         [Fact]
         public async Task CreateAdmin_NeedsSystemAdminAndAllParameters()
         {
@@ -41,7 +45,13 @@ namespace Elvavex.Web.Tests
             var denied = await web.GetAsync("/auth/createadmin?username=x&email=x@example.test&name=X&password=Secret123");
             Assert.NotEqual(HttpStatusCode.OK, denied.StatusCode);
 
-            var sys = await host.LoginAsync("sys.admin", AccountDbContextVersions.SytemAdminRole);
+            // The example's first admin, made at start from its settings.
+            var admin = host.Services.GetRequiredService<IConfiguration>().GetSection("Example:Admin");
+            var sys = host.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+            Assert.Equal("/?loginError=1", (await postLogin(sys, admin["UserName"], "Wrong123")).Headers.Location.ToString());
+            Assert.Equal("/?loginError=1", (await postLogin(sys, admin["UserName"], "")).Headers.Location.ToString());
+            Assert.Equal("/", (await postLogin(sys, admin["UserName"], admin["Password"])).Headers.Location.ToString());
+
             var created = await sys.GetStringAsync("/auth/createadmin?username=new.admin&email=new@example.test&name=New&password=Secret123");
             Assert.Equal("User created.", created);
             var missing = await sys.GetAsync("/auth/createadmin?username=only");
@@ -49,8 +59,8 @@ namespace Elvavex.Web.Tests
             Assert.Contains("All parameters are required.", await missing.Content.ReadAsStringAsync());
 
             var fresh = host.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
-            var login = await fresh.PostAsync("/post-login", new FormUrlEncodedContent(new Dictionary<string, string> { ["username"] = "new.admin", ["password"] = "Secret123" }));
-            Assert.Equal("/", login.Headers.Location.ToString());
+            Assert.Equal("/", (await postLogin(fresh, "new.admin", "Secret123")).Headers.Location.ToString());
+            Assert.Contains("Auth.IsAdmin: True", await fresh.GetStringAsync("/auth/info"));
         }
 
         [Fact]

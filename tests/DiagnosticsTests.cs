@@ -59,24 +59,26 @@ namespace Elvavex.Web.Tests
         }
 
         [Fact]
-        public void DebugLog_KeepsEntriesWhileEnabledAndClears()
+        public async Task DebugLog_RecordsWhileDebugIsAllowed_ShowsOnThePageAndClears()
         {
-            var debug = (DebugService)host.Services.GetRequiredService<IDebugService>();
-            DebugHelper.Debug(this, "diagnostics: ignored");
-            Assert.DoesNotContain("diagnostics: ignored", DebugHelper.GetLog());
+            DebugHelper.ClearLog();
+            var page = await host.CreateClient().GetStringAsync("/components");
+            Assert.Contains("Debug component", page);
+            Assert.Matches(@"\d\d:\d\d:\d\d\.\d{3} DevDynamicPage OnInitialized\( items.Count\(\) = 1 \)", page);
 
-            debug.IsEnabled = true;
+            DebugHelper.ClearLog();
+            Assert.Equal("", DebugHelper.GetLog());
+
+            var debug = (DebugService)host.Services.GetRequiredService<IDebugService>();
+            debug.IsEnabled = false;
             try
             {
-                DebugHelper.Debug(this, "diagnostics: kept");
-                Assert.Matches(@"\d\d:\d\d:\d\d\.\d{3} diagnostics: kept", DebugHelper.GetLog());
-
-                DebugHelper.ClearLog();
-                Assert.Equal("", DebugHelper.GetLog());
+                DebugHelper.Debug(this, "diagnostics: ignored");
+                Assert.DoesNotContain("diagnostics: ignored", DebugHelper.GetLog());
             }
             finally
             {
-                debug.IsEnabled = false;
+                debug.IsEnabled = true;
             }
         }
 

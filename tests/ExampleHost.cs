@@ -45,6 +45,8 @@ namespace Elvavex.Web.Tests
             builder.UseContentRoot(Root);
             // As `dotnet run` starts it: the locator resolves some scoped services from the root.
             builder.UseEnvironment("Production");
+            // The debug log records (the example's Elvavex:AllowDebug turned on).
+            builder.UseSetting("Elvavex:AllowDebug", "true");
         }
 
         /// <summary>

@@ -1,13 +1,13 @@
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
-using Elvavex.Web.Services;
+using Microsoft.Extensions.Configuration;
 
 namespace Elvavex.Web.Tests
 {
     /// <summary>
-    /// Runs the LibreTranslate stand-in (stubs/LibreTranslate, built with the solution) on a free port of
-    /// 127.0.0.1 and points LibreTranslateService.LibreTranslateUrl at it; stops it on dispose.
+    /// Runs the LibreTranslate stand-in (stubs/LibreTranslate, built with the solution) at the address of the
+    /// example's setting Elvavex:LibreTranslateUrl (127.0.0.1); stops it on dispose.
     /// </summary>
     public class LibreTranslateStubServer : IDisposable
     {
@@ -21,17 +21,13 @@ namespace Elvavex.Web.Tests
             if (!File.Exists(dll))
                 throw new FileNotFoundException("Build the solution first: the LibreTranslate stand-in is missing.", dll);
 
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-
-            var url = $"http://127.0.0.1:{port}";
-            process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls {url}") { UseShellExecute = false, RedirectStandardOutput = true });
+            // The address that the example's settings point machine translation at.
+            var settings = new ConfigurationBuilder().AddJsonFile(Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../example/appsettings.json"))).Build();
+            var url = new Uri(settings["Elvavex:LibreTranslateUrl"]);
+            process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls {url.GetLeftPart(UriPartial.Authority)}") { UseShellExecute = false, RedirectStandardOutput = true });
             process.OutputDataReceived += (s, e) => { };
             process.BeginOutputReadLine();
-            waitForPort(port);
-            LibreTranslateService.LibreTranslateUrl = url + "/translate";
+            waitForPort(url.Port);
         }
 
         private static void waitForPort(int port)

@@ -223,7 +223,8 @@ namespace Elvavex.Helpers
             var isNotTesting = devOptions.Environment == null || !(devOptions.Environment is Environments.TestingEnvironment);
 
             services.AddSingleton<IExceptionNotificationService, ExceptionNotificationService>();
-            services.AddSingleton<IDebugService, DebugService>();
+            // The debug log records while the environment allows debugging.
+            services.AddSingleton<IDebugService>(new DebugService { IsEnabled = devOptions.Environment?.AllowDebug ?? false });
 
             RegisterWebServices(services);
 
