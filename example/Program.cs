@@ -25,7 +25,7 @@ var options = builder.Configuration.GetSection("Elvavex:Web").Get<ElvavexWebOpti
 options.Environment = environment;
 
 ConfigPaths.RegisterServices(builder.Services);
-// The given T-SQL of the account seed reaches SQLite through the SQL Server stand-in.
+// The T-SQL of the account seed reaches SQLite through the SQL Server stand-in.
 builder.Services.AddSingleton<IInterceptor, SqlServerDialectInterceptor>();
 builder.Services.AddElvavexIdentity(options);
 builder.Services.AddElvavexWeb(options);

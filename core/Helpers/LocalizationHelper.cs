@@ -1,7 +1,7 @@
 namespace Elvavex.Helpers
 {
     /// <summary>
-    /// Imported with "using static" by the web layer; it has no members in use.
+    /// Imported with "using static" by the web layer.
     /// </summary>
     public static class LocalizationHelper
     {

@@ -31,8 +31,7 @@ namespace Elvavex.Helpers
         }
 
         /// <summary>
-        /// The stored record with the dummy's key, or null when there is none. The flag is passed
-        /// by callers with no meaning shown in the code; it changes nothing.
+        /// The stored record with the dummy's key, or null when there is none. The flag changes nothing.
         /// </summary>
         public static T AsActual<T>(this T dummy, bool flag = true) where T : IPersistable
         {

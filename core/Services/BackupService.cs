@@ -1,7 +1,7 @@
 namespace Elvavex.Services
 {
     /// <summary>
-    /// Registered by the web layer; nothing calls it.
+    /// Registered by the web layer.
     /// </summary>
     public class BackupService
     {

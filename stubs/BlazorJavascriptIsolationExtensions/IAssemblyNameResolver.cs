@@ -1,4 +1,4 @@
-// Stands in for the BlazorJavascriptIsolationExtensions package (not served by any registry): its IAssemblyNameResolver (kept from the first commit).
+// Stands in for the BlazorJavascriptIsolationExtensions package (not served by any registry): its IAssemblyNameResolver.
 using Microsoft.AspNetCore.Components;
 
 namespace BlazorJavascriptIsolationExtensions {

@@ -1,4 +1,4 @@
-// Stands in for the BlazorJavascriptIsolationExtensions package (not served by any registry): its IJSObjectReference (kept from the first commit).
+// Stands in for the BlazorJavascriptIsolationExtensions package (not served by any registry): its IJSObjectReference.
 using System;
 using Microsoft.AspNetCore.Components;
 

@@ -1,4 +1,4 @@
-// Stands in for the BlazorJavascriptIsolationExtensions package (not served by any registry): its IPathFormatterResolver (kept from the first commit).
+// Stands in for the BlazorJavascriptIsolationExtensions package (not served by any registry): its IPathFormatterResolver.
 using Microsoft.AspNetCore.Components;
 
 namespace BlazorJavascriptIsolationExtensions {

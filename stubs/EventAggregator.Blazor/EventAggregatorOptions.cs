@@ -2,7 +2,7 @@
 namespace EventAggregator.Blazor
 {
     /// <summary>
-    /// Options of the event aggregator; the callers set none.
+    /// Options of the event aggregator.
     /// </summary>
     public class EventAggregatorOptions
     {

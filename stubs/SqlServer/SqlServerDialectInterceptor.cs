@@ -1,4 +1,4 @@
-// Stands in for SQL Server itself (not on these machines): adapts the T-SQL that the code sends
+// Stands in for SQL Server itself: adapts the T-SQL that the code sends
 // as written (the seed INSERTs of AccountDbContextVersions) to SQLite when it is executed.
 using System.Data.Common;
 using System.Text.RegularExpressions;
@@ -10,7 +10,7 @@ namespace Elvavex.Stubs.SqlServer
 {
     /// <summary>
     /// An EF Core command interceptor that rewrites, outside string literals, only the T-SQL
-    /// features the given statements use:
+    /// features the seed statements use:
     /// <list type="bullet">
     /// <item><c>[dbo].</c> schema prefix: dropped (a SQLite database has no dbo schema);</item>
     /// <item><c>INSERT [table]</c> without INTO: becomes <c>INSERT INTO [table]</c>;</item>
