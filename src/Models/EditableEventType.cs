@@ -2,6 +2,7 @@ namespace Elvavex.Web.Models
 {
     /// <summary>
     /// Points in an editable item's lifecycle where handlers are called.
+    /// Save, Delete and Create each have an After counterpart.
     /// </summary>
     public enum EditableEventType
     {
@@ -11,6 +12,11 @@ namespace Elvavex.Web.Models
         /// <summary>
         /// Called on instance creation Request(CreateInit,...)
         /// </summary>
-        OnCreateDummy
+        OnCreateDummy,
+        Save,
+        Delete,
+        Create,
+        AfterDelete,
+        AfterCreate
     }
 }
