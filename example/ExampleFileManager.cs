@@ -81,7 +81,7 @@ namespace Elvavex.Example
                 {
                     builder.OpenElement(4, "p");
                     builder.AddAttribute(5, "class", "upload-refused");
-                    builder.AddContent(6, name + ": not allowed");
+                    builder.AddContent(6, name + ": není povoleno");
                     builder.CloseElement();
                 }
             }

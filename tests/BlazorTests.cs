@@ -148,7 +148,7 @@ namespace Elvavex.Web.Tests
 
             Assert.IsType<Elvavex.Example.ExampleFileManager>(scope.ServiceProvider.GetRequiredService<IFileManagerService>());
             Assert.Equal(new[] { "a.txt: hi" }, uploads);
-            Assert.Contains("b.exe: not allowed", upload.Markup);
+            Assert.Contains("b.exe: není povoleno", upload.Markup);
         }
 
         [Fact]
