@@ -7,8 +7,6 @@ namespace Elvavex.Authentication
     /// </summary>
     public interface IElvavexAuthService
     {
-        bool IsMemberLogged();
-
         bool IsLogged();
 
         bool IsAdmin();
