@@ -1,4 +1,3 @@
-using System;
 using System.Text.Json;
 
 namespace Elvavex.Config
@@ -19,7 +18,5 @@ namespace Elvavex.Config
         public string Serialize(object item) => JsonSerializer.Serialize(item, item.GetType(), options);
 
         public T Deserialize<T>(string json) => JsonSerializer.Deserialize<T>(json, options);
-
-        public object Deserialize(string json, Type type) => JsonSerializer.Deserialize(json, type, options);
     }
 }
