@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
-using System.Threading;
 using Elvavex.Config;
 using Elvavex.Persistency;
-using Microsoft.Extensions.Caching.Memory;
-using Microsoft.Extensions.Primitives;
 
 namespace Elvavex.Sites
 {
@@ -19,40 +16,19 @@ namespace Elvavex.Sites
     {
         const string SiteFile = "site.json";
 
-        /// <summary>
-        /// Cancelled on every save or delete, which drops all cached site files.
-        /// </summary>
-        static CancellationTokenSource changes = new CancellationTokenSource();
-
         ConfigSerializer serializer;
-        IMemoryCache cache;
 
-        public SiteManager(ConfigSerializer serializer, IMemoryCache cache)
+        public SiteManager(ConfigSerializer serializer)
         {
             this.serializer = serializer;
-            this.cache = cache;
         }
 
         string getFolder(Site site) => Path.Combine(Environment.Current.CmsDataPhysicalPath, site == null ? "Sites" : site.GetFolder() + "/Sites");
 
         string readFile(Site site)
         {
-            var key = "Site_" + site.FullName;
-            if (cache.TryGetValue(key, out string json)) return json;
-
             var path = Path.Combine(Environment.Current.CmsDataPhysicalPath, site.GetFolder(), SiteFile);
-            if (!File.Exists(path)) return null;
-
-            json = File.ReadAllText(path);
-            cache.Set(key, json, new MemoryCacheEntryOptions().AddExpirationToken(new CancellationChangeToken(changes.Token)));
-            return json;
-        }
-
-        static void changed()
-        {
-            var old = changes;
-            changes = new CancellationTokenSource();
-            old.Cancel();
+            return File.Exists(path) ? File.ReadAllText(path) : null;
         }
 
         public Site Get(Site dummy, bool throwIfNotExist = false)
@@ -111,7 +87,6 @@ namespace Elvavex.Sites
             item.UtcLastModificationDate = DateTime.UtcNow;
             File.WriteAllText(Path.Combine(dir, SiteFile), serializer.Serialize(item));
             item.IsDummy = false;
-            changed();
         }
 
         /// <summary>
@@ -121,7 +96,6 @@ namespace Elvavex.Sites
         {
             var dir = Path.Combine(Environment.Current.CmsDataPhysicalPath, item.GetFolder());
             if (Directory.Exists(dir)) Directory.Delete(dir, true);
-            changed();
         }
 
         public IEnumerable<Site> AllSites()
