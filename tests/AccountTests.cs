@@ -8,7 +8,7 @@ using Xunit;
 namespace Elvavex.Web.Tests
 {
     /// <summary>
-    /// J6 (auth info, logout, create admin) and J21 (system endpoints) through the example host.
+    /// Auth info, logout, create admin and the system endpoints through the example host.
     /// </summary>
     [Collection("host")]
     public class AccountTests

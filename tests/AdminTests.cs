@@ -16,7 +16,7 @@ using Xunit;
 namespace Elvavex.Web.Tests
 {
     /// <summary>
-    /// J19, admin pages found by their key and the sidebar, beside the example's services. The test
+    /// Admin pages found by their key and the sidebar, beside the example's services. The test
     /// registers the pages as a host would.
     /// </summary>
     [Collection("host")]

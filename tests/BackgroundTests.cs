@@ -6,7 +6,7 @@ using Xunit;
 namespace Elvavex.Web.Tests
 {
     /// <summary>
-    /// Job J20: the perf-stats worker that AddPerfStats hands to the background runner (the runner itself
+    /// The perf-stats worker that AddPerfStats hands to the background runner (the runner itself
     /// sends the mails of MailTests).
     /// </summary>
     [Collection("host")]

@@ -15,7 +15,7 @@ using Xunit;
 namespace Elvavex.Web.Tests
 {
     /// <summary>
-    /// J18, the front components: prerendered on the example's components page, and in bunit with the
+    /// The front components: prerendered on the example's components page, and in bunit with the
     /// services the example registers.
     /// </summary>
     [Collection("host")]
@@ -71,7 +71,7 @@ namespace Elvavex.Web.Tests
         [Fact]
         public async Task ComponentsPage_ForASysadmin_ShowsFrontInfoAndTheEditorMenu()
         {
-            var client = await host.LoginAsync("h9sys", AccountDbContextVersions.SytemAdminRole);
+            var client = await host.LoginAsync("components.sysadmin", AccountDbContextVersions.SytemAdminRole);
 
             var html = await client.GetStringAsync("/components");
 
@@ -158,13 +158,13 @@ namespace Elvavex.Web.Tests
             debug.IsEnabled = true;
             try
             {
-                Elvavex.Helpers.DebugHelper.Debug(this, "h9 probe entry");
+                Elvavex.Helpers.DebugHelper.Debug(this, "debug component entry");
                 var component = bunit.Render<DebugComponent>(p => p.Add(it => it.RequestInfo, requestInfo()));
-                Assert.Contains("h9 probe entry", component.Markup);
+                Assert.Contains("debug component entry", component.Markup);
 
                 component.Find("button").Click();
 
-                Assert.DoesNotContain("h9 probe entry", component.Markup);
+                Assert.DoesNotContain("debug component entry", component.Markup);
                 Assert.Contains("Log cleared.", component.Markup);
             }
             finally

@@ -7,7 +7,7 @@ using Xunit;
 namespace Elvavex.Web.Tests
 {
     /// <summary>
-    /// J23: standard error notifications, the debug log and the exception helpers of the example host.
+    /// Standard error notifications, the debug log and the exception helpers of the example host.
     /// </summary>
     [Collection("host")]
     public class DiagnosticsTests

@@ -15,7 +15,7 @@ using Page = Elvavex.Web.Models.Page;
 namespace Elvavex.Web.Tests
 {
     /// <summary>
-    /// J16, content editing in the modal editor (ModalHost), with the services the example registers.
+    /// Content editing in the modal editor (ModalHost), with the services the example registers.
     /// </summary>
     [Collection("host")]
     public class EditingTests : IDisposable

@@ -7,7 +7,7 @@ using Xunit;
 namespace Elvavex.Web.Tests
 {
     /// <summary>
-    /// J22, the scoped event bus: a navigation change in one scope (circuit) reaches the DevNavigation of
+    /// The scoped event bus: a navigation change in one scope (circuit) reaches the DevNavigation of
     /// that scope only.
     /// </summary>
     [Collection("host")]

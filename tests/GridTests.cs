@@ -12,7 +12,7 @@ using Xunit;
 namespace Elvavex.Web.Tests
 {
     /// <summary>
-    /// J17, the content grid over the example's base repository, with the modal editor beside it.
+    /// The content grid over the example's base repository, with the modal editor beside it.
     /// Each test lists only its own languages (by UUID prefix).
     /// </summary>
     [Collection("host")]

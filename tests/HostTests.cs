@@ -7,7 +7,8 @@ using Xunit;
 namespace Elvavex.Web.Tests
 {
     /// <summary>
-    /// Jobs J1-J4, J6 and J7 through the example host, as a browser reaches them.
+    /// Start, CMS static files, pages, child sites, error pages and login through the example host, as a
+    /// browser reaches them.
     /// </summary>
     [Collection("host")]
     public class HostTests

@@ -7,7 +7,7 @@ using Xunit;
 namespace Elvavex.Web.Tests
 {
     /// <summary>
-    /// Job J12 through ImageService as AddImageService registers it, on the example's images.
+    /// Images through ImageService as AddImageService registers it, on the example's images.
     /// </summary>
     [Collection("host")]
     public class ImageTests

@@ -9,7 +9,7 @@ using Xunit;
 namespace Elvavex.Web.Tests
 {
     /// <summary>
-    /// Job J9: messages from the example's mail config (Sites/base/Mails/Welcome), sent in the
+    /// Messages from the example's mail config (Sites/base/Mails/Welcome), sent in the
     /// background to the SMTP setting of Cms_Data/Config/SmtpConfig.json (127.0.0.1:2525).
     /// </summary>
     [Collection("host")]

@@ -8,7 +8,7 @@ using Xunit;
 namespace Elvavex.Web.Tests
 {
     /// <summary>
-    /// J5, the file page store, through the IPageManager the example registers.
+    /// The file page store, through the IPageManager the example registers.
     /// </summary>
     [Collection("host")]
     public class PageManagerTests

@@ -5,7 +5,7 @@ using Xunit;
 namespace Elvavex.Web.Tests
 {
     /// <summary>
-    /// Job J11: the example's report (Sites/base/Reports/Invoice) as HTML and as a PDF file written by the
+    /// The example's report (Sites/base/Reports/Invoice) as HTML and as a PDF file written by the
     /// PDF writer the example hands in.
     /// </summary>
     [Collection("host")]

@@ -7,7 +7,7 @@ using Xunit;
 namespace Elvavex.Web.Tests
 {
     /// <summary>
-    /// J14, content search over SEO rows in the example's base repository.
+    /// Content search over SEO rows in the example's base repository.
     /// </summary>
     [Collection("host")]
     public class SearchTests

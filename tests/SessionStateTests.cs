@@ -24,7 +24,7 @@ using Page = Elvavex.Web.Models.Page;
 namespace Elvavex.Web.Tests
 {
     /// <summary>
-    /// J8, session and per-user state across requests and into the circuit.
+    /// Session and per-user state across requests and into the circuit.
     /// </summary>
     [Collection("host")]
     public class SessionStateTests

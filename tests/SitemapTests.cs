@@ -8,7 +8,7 @@ using Xunit;
 namespace Elvavex.Web.Tests
 {
     /// <summary>
-    /// J13, the sitemap model of the example's site base.
+    /// The sitemap model of the example's site base.
     /// </summary>
     [Collection("host")]
     public class SitemapTests

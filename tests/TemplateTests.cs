@@ -6,7 +6,7 @@ using Xunit;
 namespace Elvavex.Web.Tests
 {
     /// <summary>
-    /// Job J10: GET /DevAdmin/Template/PreviewTemplate renders a site's template view for a logged-in user.
+    /// GET /DevAdmin/Template/PreviewTemplate renders a site's template view for a logged-in user.
     /// </summary>
     [Collection("host")]
     public class TemplateTests

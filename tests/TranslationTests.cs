@@ -8,7 +8,7 @@ using Xunit;
 namespace Elvavex.Web.Tests
 {
     /// <summary>
-    /// J15: languages and stored translations of content, and machine translation through the
+    /// Languages and stored translations of content, and machine translation through the
     /// LibreTranslate stand-in.
     /// </summary>
     [Collection("host")]
