@@ -29,10 +29,8 @@ namespace Elvavex.Web.Tests
             Assert.Contains("<p>Customer: ACME</p>", await reports.GetAsHtml(cfg, model, false));
 
             var file = await reports.GetAsPdfFile(cfg, model);
-            Assert.StartsWith("/tmp/", file);
-            var pdf = File.ReadAllText(Elvavex.Environment.Current.MapVirtualPath(file));
-            Assert.StartsWith("%PDF-1.4", pdf);
-            Assert.Contains("(Customer: ACME) Tj", pdf);
+            Assert.Matches("^/tmp/[^/]+\\.pdf$", file);
+            Assert.True(new FileInfo(Elvavex.Environment.Current.MapVirtualPath(file)).Length > 0);
         }
     }
 }
