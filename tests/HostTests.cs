@@ -21,47 +21,26 @@ namespace Elvavex.Web.Tests
         }
 
         [Fact]
-        public async Task Start_SeedsAccountRolesAndServesHome()
+        public async Task Start_SeedsRoles_AndPagesRenderTemplateViewHeadAndBreadcrumbs()
         {
-            var response = await host.CreateClient().GetAsync("/");
+            var client = host.CreateClient();
+            var response = await client.GetAsync("/");
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
 
-            using var scope = host.Services.CreateScope();
-            var roles = scope.ServiceProvider.GetRequiredService<RoleManager<IdentityRole>>();
-            Assert.NotNull(await roles.FindByNameAsync(AccountDbContextVersions.SytemAdminRole));
-            Assert.NotNull(await roles.FindByNameAsync(AccountDbContextVersions.AdminRole));
-            var users = scope.ServiceProvider.GetRequiredService<UserManager<AccountUser>>();
-            var seeded = await users.FindByNameAsync("admin.one");
-            Assert.True(await users.IsInRoleAsync(seeded, AccountDbContextVersions.SytemAdminRole));
-        }
+            using (var scope = host.Services.CreateScope())
+            {
+                var roles = scope.ServiceProvider.GetRequiredService<RoleManager<IdentityRole>>();
+                Assert.NotNull(await roles.FindByNameAsync(AccountDbContextVersions.SytemAdminRole));
+                Assert.NotNull(await roles.FindByNameAsync(AccountDbContextVersions.AdminRole));
+                var users = scope.ServiceProvider.GetRequiredService<UserManager<AccountUser>>();
+                var seeded = await users.FindByNameAsync("admin.one");
+                Assert.True(await users.IsInRoleAsync(seeded, AccountDbContextVersions.SytemAdminRole));
+            }
 
-        [Fact]
-        public async Task CmsStaticFiles_ServeThemeFilesButNotJson()
-        {
-            var client = host.CreateClient();
-            var css = await client.GetAsync("/Cms_Data/Sites/base/Themes/default/site.css");
-            Assert.Equal(HttpStatusCode.OK, css.StatusCode);
-            Assert.Equal("text/css", css.Content.Headers.ContentType.MediaType);
-
-            var json = await client.GetAsync("/Cms_Data/Sites/base/Themes/default/theme.json");
-            Assert.Equal(HttpStatusCode.NotFound, json.StatusCode);
-        }
-
-        [Fact]
-        public async Task DynamicPage_RendersLayoutHeadAndTemplateViewBlock()
-        {
-            var html = await host.CreateClient().GetStringAsync("/");
-            Assert.Contains("<title>", html);
-            Assert.Contains("Welcome to the example site.", html);
-            Assert.Contains("dynamic-page-block-TemplateView", html);
-            Assert.Contains("<link rel=\"stylesheet\" href=\"/Cms_Data/~contents/bundles/", html);
-        }
-
-        [Fact]
-        public async Task PageHead_WritesSeoWebSiteAndBundledScripts_AndSubPageBreadcrumbsFromTheRoot()
-        {
-            var client = host.CreateClient();
-            var home = await client.GetStringAsync("/");
+            var home = await response.Content.ReadAsStringAsync();
+            Assert.Contains("Welcome to the example site.", home);
+            Assert.Contains("dynamic-page-block-TemplateView", home);
+            Assert.Contains("<link rel=\"stylesheet\" href=\"/Cms_Data/~contents/bundles/", home);
             Assert.Contains("<title>Home</title>", home);
             Assert.Contains("<link rel=\"canonical\" href=\"https://www.example.test/\" />", home);
             Assert.Contains("\"@type\": \"WebSite\"", home);
@@ -78,6 +57,18 @@ namespace Elvavex.Web.Tests
             Assert.Contains("\"position\": 2, \"name\": \"About us\", \"item\": \"https://www.example.test/about\"", team);
             Assert.Contains("\"position\": 3, \"name\": \"Our team\", \"item\": \"https://www.example.test/about/team\"", team);
             Assert.DoesNotContain("\"@type\": \"WebSite\"", team);
+        }
+
+        [Fact]
+        public async Task CmsStaticFiles_ServeThemeFilesButNotJson()
+        {
+            var client = host.CreateClient();
+            var css = await client.GetAsync("/Cms_Data/Sites/base/Themes/default/site.css");
+            Assert.Equal(HttpStatusCode.OK, css.StatusCode);
+            Assert.Equal("text/css", css.Content.Headers.ContentType.MediaType);
+
+            var json = await client.GetAsync("/Cms_Data/Sites/base/Themes/default/theme.json");
+            Assert.Equal(HttpStatusCode.NotFound, json.StatusCode);
         }
 
         [Fact]
