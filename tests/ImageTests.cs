@@ -34,36 +34,22 @@ namespace Elvavex.Web.Tests
         }
 
         [Fact]
-        public async Task CachedImageUrl_ThemeImage_ServesResizedJpeg()
+        public async Task CachedImageUrl_ThemeContentAndFilesImages_ServeResizedImages()
         {
             using var scope = host.Services.CreateScope();
-            var url = service(scope).GetCachedImageUrl(ThemeImage, 200, 150);
+            var theme = service(scope).GetCachedImageUrl(ThemeImage, 200, 150);
+            var content = service(scope).GetCachedImageUrl(ContentImage, 100, 100);
+            var files = service(scope).GetCachedImageUrl(FilesImage, 75, 100, null, OutputFormat.WebP);
 
-            Assert.Equal("/cache/img/themes/base/default/images/header.jpg_200_150.jpg", url);
-            using var image = await get(url, "image/jpeg");
-            Assert.Equal((200, 150), (image.Width, image.Height));
-        }
-
-        [Fact]
-        public async Task CachedImageUrl_ContentImage_KeepsAspectRatio()
-        {
-            using var scope = host.Services.CreateScope();
-            var url = service(scope).GetCachedImageUrl(ContentImage, 100, 100);
-
-            Assert.Equal("/cache/img/contents/base/photo.jpg_100_100.jpg", url);
-            using var image = await get(url, "image/jpeg");
-            Assert.Equal((100, 75), (image.Width, image.Height));
-        }
-
-        [Fact]
-        public async Task CachedImageUrl_FilesImageAsWebP_ServesWebP()
-        {
-            using var scope = host.Services.CreateScope();
-            var url = service(scope).GetCachedImageUrl(FilesImage, 75, 100, null, OutputFormat.WebP);
-
-            Assert.Equal("/cache/img/files/images/banner.png_75_100.webp", url);
-            using var image = await get(url, "image/webp");
-            Assert.Equal((75, 100), (image.Width, image.Height));
+            Assert.Equal("/cache/img/themes/base/default/images/header.jpg_200_150.jpg", theme);
+            using (var image = await get(theme, "image/jpeg"))
+                Assert.Equal((200, 150), (image.Width, image.Height));
+            Assert.Equal("/cache/img/contents/base/photo.jpg_100_100.jpg", content);
+            using (var image = await get(content, "image/jpeg"))
+                Assert.Equal((100, 75), (image.Width, image.Height));
+            Assert.Equal("/cache/img/files/images/banner.png_75_100.webp", files);
+            using (var image = await get(files, "image/webp"))
+                Assert.Equal((75, 100), (image.Width, image.Height));
         }
 
         [Fact]
