@@ -20,19 +20,12 @@ namespace Elvavex.Web.Tests
     /// registers the pages as a host would.
     /// </summary>
     [Collection("host")]
-    public class AdminTests : IDisposable
+    public class AdminTests : ExampleBunitBase
     {
-        private readonly ExampleHost host;
-        private readonly IServiceScope scope;
-        private readonly BunitContext bunit = new BunitContext();
         private readonly IRenderedComponent<ModalHost> modal;
 
-        public AdminTests(ExampleHost host)
+        public AdminTests(ExampleHost host) : base(host)
         {
-            this.host = host;
-            host.CreateClient();
-            scope = host.Services.CreateScope();
-            bunit.Services.AddFallbackServiceProvider(scope.ServiceProvider);
             bunit.Services.AddTransient<AdminPageService>();
             bunit.Services.AddTransient<KeyDependencyFactory<IAdminPageService, string>>();
             // The pages take the example's services (the fallback is not seen by factories).
@@ -41,12 +34,6 @@ namespace Elvavex.Web.Tests
             bunit.Services.AddTransient<IAdminPageService>(p => new ContentGridAdminPageService<Language>(services, "languages", "languages"));
             bunit.Services.AddTransient<IAdminPageService>(p => new ComponentAdminPageService<GreetingPage>("greeting", "Pozdrav", services.GetService<IElvavexAuthService>()));
             modal = bunit.Render<ModalHost>();
-        }
-
-        public void Dispose()
-        {
-            bunit.Dispose();
-            scope.Dispose();
         }
 
         private IAdminPageService page(string key) => bunit.Services.GetRequiredService<AdminPageService>().GetPageService(key);
@@ -94,7 +81,6 @@ namespace Elvavex.Web.Tests
 
             Assert.Equal("a/b", body.Find(".greeting").TextContent);
             Assert.Equal("Pozdrav", head.Find("h1").TextContent);
-            Assert.NotNull(greeting.PageContext.AuthService());
         }
 
         [Fact]

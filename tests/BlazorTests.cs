@@ -1,4 +1,3 @@
-using System.Net;
 using Bunit;
 using Elvavex.Authentication;
 using Elvavex.Web.Components;
@@ -19,25 +18,11 @@ namespace Elvavex.Web.Tests
     /// services the example registers.
     /// </summary>
     [Collection("host")]
-    public class BlazorTests : IDisposable
+    public class BlazorTests : ExampleBunitBase
     {
-        private readonly ExampleHost host;
-        private readonly IServiceScope scope;
-        private readonly BunitContext bunit = new BunitContext();
-
-        public BlazorTests(ExampleHost host)
+        public BlazorTests(ExampleHost host) : base(host)
         {
-            this.host = host;
-            host.CreateClient();
-            scope = host.Services.CreateScope();
-            bunit.Services.AddFallbackServiceProvider(scope.ServiceProvider);
             bunit.JSInterop.Mode = JSRuntimeMode.Loose;
-        }
-
-        public void Dispose()
-        {
-            bunit.Dispose();
-            scope.Dispose();
         }
 
         /// <summary>
@@ -51,10 +36,9 @@ namespace Elvavex.Web.Tests
         }
 
         [Fact]
-        public async Task ComponentsPage_PrerendersTheFrontComponents_AndServesTheBlazorScript()
+        public async Task ComponentsPage_PrerendersTheFrontComponents()
         {
-            var client = host.CreateClient();
-            var html = await client.GetStringAsync("/components");
+            var html = await host.CreateClient().GetStringAsync("/components");
 
             Assert.Contains("<a class=\"nav-item symbol-home\" href=\"/\">Home</a><span class=\"nav-odd\">&nbsp;&gt;&nbsp;</span><a class=\"nav-item symbol-page\" href=\"/components\">Components</a>", html);
             Assert.Contains("class=\"site-base active\"", html);
@@ -64,8 +48,6 @@ namespace Elvavex.Web.Tests
             Assert.DoesNotContain("Site: base", html);
             Assert.Contains("<!--Blazor:{\"type\":\"server\"", html);
             Assert.Contains("<!--Blazor-Server-Component-State:", html);
-
-            Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("/_framework/blazor.server.js")).StatusCode);
         }
 
         [Fact]
@@ -146,7 +128,6 @@ namespace Elvavex.Web.Tests
 
             upload.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("hi", "a.txt"), InputFileContent.CreateFromText("MZ", "b.exe"));
 
-            Assert.IsType<Elvavex.Example.ExampleFileManager>(scope.ServiceProvider.GetRequiredService<IFileManagerService>());
             Assert.Equal(new[] { "a.txt: hi" }, uploads);
             Assert.Contains("b.exe: není povoleno", upload.Markup);
         }

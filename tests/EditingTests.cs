@@ -18,26 +18,13 @@ namespace Elvavex.Web.Tests
     /// Content editing in the modal editor (ModalHost), with the services the example registers.
     /// </summary>
     [Collection("host")]
-    public class EditingTests : IDisposable
+    public class EditingTests : ExampleBunitBase
     {
-        private readonly ExampleHost host;
-        private readonly IServiceScope scope;
-        private readonly BunitContext bunit = new BunitContext();
         private readonly IRenderedComponent<ModalHost> modal;
 
-        public EditingTests(ExampleHost host)
+        public EditingTests(ExampleHost host) : base(host)
         {
-            this.host = host;
-            host.CreateClient();
-            scope = host.Services.CreateScope();
-            bunit.Services.AddFallbackServiceProvider(scope.ServiceProvider);
             modal = bunit.Render<ModalHost>();
-        }
-
-        public void Dispose()
-        {
-            bunit.Dispose();
-            scope.Dispose();
         }
 
         private EditableService editables => bunit.Services.GetRequiredService<EditableService>();

@@ -16,24 +16,13 @@ namespace Elvavex.Web.Tests
     /// Each test lists only its own languages (by UUID prefix).
     /// </summary>
     [Collection("host")]
-    public class GridTests : IDisposable
+    public class GridTests : ExampleBunitBase
     {
-        private readonly IServiceScope scope;
-        private readonly BunitContext bunit = new BunitContext();
         private readonly IRenderedComponent<ModalHost> modal;
 
-        public GridTests(ExampleHost host)
+        public GridTests(ExampleHost host) : base(host)
         {
-            host.CreateClient();
-            scope = host.Services.CreateScope();
-            bunit.Services.AddFallbackServiceProvider(scope.ServiceProvider);
             modal = bunit.Render<ModalHost>();
-        }
-
-        public void Dispose()
-        {
-            bunit.Dispose();
-            scope.Dispose();
         }
 
         private static void seed(params (string code, string name, string parent)[] languages)
