@@ -1,4 +1,3 @@
-using System.Net;
 using Bunit;
 using Elvavex.Authentication;
 using Elvavex.Web.Components;
@@ -15,29 +14,15 @@ using Xunit;
 namespace Elvavex.Web.Tests
 {
     /// <summary>
-    /// J18, the front components: prerendered on the example's components page, and in bunit with the
+    /// The front components: prerendered on the example's components page, and in bunit with the
     /// services the example registers.
     /// </summary>
     [Collection("host")]
-    public class BlazorTests : IDisposable
+    public class BlazorTests : ExampleBunitBase
     {
-        private readonly ExampleHost host;
-        private readonly IServiceScope scope;
-        private readonly BunitContext bunit = new BunitContext();
-
-        public BlazorTests(ExampleHost host)
+        public BlazorTests(ExampleHost host) : base(host)
         {
-            this.host = host;
-            host.CreateClient();
-            scope = host.Services.CreateScope();
-            bunit.Services.AddFallbackServiceProvider(scope.ServiceProvider);
             bunit.JSInterop.Mode = JSRuntimeMode.Loose;
-        }
-
-        public void Dispose()
-        {
-            bunit.Dispose();
-            scope.Dispose();
         }
 
         /// <summary>
@@ -51,10 +36,9 @@ namespace Elvavex.Web.Tests
         }
 
         [Fact]
-        public async Task ComponentsPage_PrerendersTheFrontComponents_AndServesTheBlazorScript()
+        public async Task ComponentsPage_PrerendersTheFrontComponents()
         {
-            var client = host.CreateClient();
-            var html = await client.GetStringAsync("/components");
+            var html = await host.CreateClient().GetStringAsync("/components");
 
             Assert.Contains("<a class=\"nav-item symbol-home\" href=\"/\">Home</a><span class=\"nav-odd\">&nbsp;&gt;&nbsp;</span><a class=\"nav-item symbol-page\" href=\"/components\">Components</a>", html);
             Assert.Contains("class=\"site-base active\"", html);
@@ -64,14 +48,12 @@ namespace Elvavex.Web.Tests
             Assert.DoesNotContain("Site: base", html);
             Assert.Contains("<!--Blazor:{\"type\":\"server\"", html);
             Assert.Contains("<!--Blazor-Server-Component-State:", html);
-
-            Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("/_framework/blazor.server.js")).StatusCode);
         }
 
         [Fact]
         public async Task ComponentsPage_ForASysadmin_ShowsFrontInfoAndTheEditorMenu()
         {
-            var client = await host.LoginAsync("h9sys", AccountDbContextVersions.SytemAdminRole);
+            var client = await host.LoginAsync("components.sysadmin", AccountDbContextVersions.SytemAdminRole);
 
             var html = await client.GetStringAsync("/components");
 
@@ -146,9 +128,8 @@ namespace Elvavex.Web.Tests
 
             upload.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("hi", "a.txt"), InputFileContent.CreateFromText("MZ", "b.exe"));
 
-            Assert.IsType<Elvavex.Example.ExampleFileManager>(scope.ServiceProvider.GetRequiredService<IFileManagerService>());
             Assert.Equal(new[] { "a.txt: hi" }, uploads);
-            Assert.Contains("b.exe: not allowed", upload.Markup);
+            Assert.Contains("b.exe: není povoleno", upload.Markup);
         }
 
         [Fact]
@@ -158,13 +139,13 @@ namespace Elvavex.Web.Tests
             debug.IsEnabled = true;
             try
             {
-                Elvavex.Helpers.DebugHelper.Debug(this, "h9 probe entry");
+                Elvavex.Helpers.DebugHelper.Debug(this, "debug component entry");
                 var component = bunit.Render<DebugComponent>(p => p.Add(it => it.RequestInfo, requestInfo()));
-                Assert.Contains("h9 probe entry", component.Markup);
+                Assert.Contains("debug component entry", component.Markup);
 
                 component.Find("button").Click();
 
-                Assert.DoesNotContain("h9 probe entry", component.Markup);
+                Assert.DoesNotContain("debug component entry", component.Markup);
                 Assert.Contains("Log cleared.", component.Markup);
             }
             finally

@@ -15,29 +15,16 @@ using Page = Elvavex.Web.Models.Page;
 namespace Elvavex.Web.Tests
 {
     /// <summary>
-    /// J16, content editing in the modal editor (ModalHost), with the services the example registers.
+    /// Content editing in the modal editor (ModalHost), with the services the example registers.
     /// </summary>
     [Collection("host")]
-    public class EditingTests : IDisposable
+    public class EditingTests : ExampleBunitBase
     {
-        private readonly ExampleHost host;
-        private readonly IServiceScope scope;
-        private readonly BunitContext bunit = new BunitContext();
         private readonly IRenderedComponent<ModalHost> modal;
 
-        public EditingTests(ExampleHost host)
+        public EditingTests(ExampleHost host) : base(host)
         {
-            this.host = host;
-            host.CreateClient();
-            scope = host.Services.CreateScope();
-            bunit.Services.AddFallbackServiceProvider(scope.ServiceProvider);
             modal = bunit.Render<ModalHost>();
-        }
-
-        public void Dispose()
-        {
-            bunit.Dispose();
-            scope.Dispose();
         }
 
         private EditableService editables => bunit.Services.GetRequiredService<EditableService>();
