@@ -103,6 +103,18 @@ namespace Elvavex.Web.Tests
         }
 
         [Fact]
+        public async Task CachedImageUrl_Watermark_ServesImageWithText()
+        {
+            using var scope = host.Services.CreateScope();
+            var url = service(scope).GetCachedImageUrl(ThemeImage, 200, 150, o => o.WatermarkText = "Elvavex");
+
+            Assert.Equal("/cache/img/themes/base/default/images/header.jpg_200_150_w.jpg", url);
+            using var image = await get(url, "image/jpeg");
+            using var plain = await get(service(scope).GetCachedImageUrl(ThemeImage, 200, 150), "image/jpeg");
+            Assert.True((image - plain).Abs().Max() > 50);
+        }
+
+        [Fact]
         public void ImageTagHelper_WritesPictureWithCachedSources()
         {
             using var scope = host.Services.CreateScope();

@@ -105,7 +105,10 @@ namespace Elvavex.Web.Services
                                     int y = (info.Image.Height - image.Height) / 2;
                                     x = Math.Max(5, x);
                                     y = Math.Max(5, y);
-                                    return i.Composite(image, BlendMode.Over, x, y);
+                                    // Text images are multiband; tagged as grey with alpha, the watermark
+                                    // is converted to the image's colour space by the composite.
+                                    using (Image grey = image.Copy(interpretation: Interpretation.Bw))
+                                        return i.Composite(grey, BlendMode.Over, x, y);
                                 }
                             }
                         }
