@@ -69,5 +69,18 @@ namespace Elvavex.Web.Tests
             var layoutFile = Path.Combine(host.CmsData, "Sites/base/Layouts/SubPages_produkty/SubPages_produkty.cshtml");
             Assert.Contains("Layout = \"BaseLayout\"", File.ReadAllText(layoutFile));
         }
+
+        [Fact]
+        public async Task CreateSubPages_PageAndItsSubPageRenderTheSubPagesMenu()
+        {
+            var pages = Service<IPageManager>();
+            var site = new Site("base");
+            var page = pages.CreateSubPages(new Page(site, null, null) { PageTitle = "Služby", PageType = PageType.Dynamic });
+            pages.CreateNewPage(new Page(site, null, page) { PageTitle = "Opravy", PageType = PageType.Dynamic, Layout = page.Layout });
+
+            var client = host.CreateClient();
+            foreach (var url in new[] { "/sluzby", "/sluzby/opravy" })
+                Assert.Contains("<a href=\"/sluzby/opravy\">Opravy</a>", await client.GetStringAsync(url));
+        }
     }
 }
