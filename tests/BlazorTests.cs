@@ -44,6 +44,7 @@ namespace Elvavex.Web.Tests
             Assert.Contains("class=\"site-base active\"", html);
             Assert.Contains("<span>Example site (English)</span>", html);
             Assert.Contains("<dev-html-editor class=\"dev-html-editor    edit-hover\"><p>Edit me</p></dev-html-editor>", html);
+            Assert.DoesNotContain("\"}--><div class=\"dynamic-page\">", html);
             Assert.Contains("<div class=\"templated-admin-page templated-admin-page-Welcome\"><section class=\"welcome\">", html);
             Assert.DoesNotContain("Site: base", html);
             Assert.Contains("<!--Blazor:{\"type\":\"server\"", html);
@@ -60,6 +61,8 @@ namespace Elvavex.Web.Tests
             Assert.Contains("Site: base", html);
             Assert.Contains("Page: components", html);
             Assert.Contains("<component-a class=\"edit\" title=\"Upravit\"", html);
+            Assert.Contains("\"}--><div class=\"dynamic-page\">", html);
+            Assert.Contains("<button type=\"button\">Přidat</button>", html);
         }
 
         [Fact]

@@ -125,6 +125,26 @@ namespace Elvavex.Web.Tests
         }
 
         [Fact]
+        public void PageBlockEditor_AddsABlockInTheEmptySlot_AndMovesItUp()
+        {
+            var page = bunit.Services.GetRequiredService<IPageManager>().CreateNewPage(new Page(new Site("base"), null, null) { PageTitle = "Bloky", PageType = PageType.Dynamic });
+            page.DynamicItems.Add(new DynamicPageItem { UUID = "first", TypeName = "TemplateView" });
+            IRenderedComponent<DynamicPageEditorComponent> editor(DynamicPageItem item) => bunit.Render<DynamicPageEditorComponent>(p => p
+                .Add(it => it.Page, page).Add(it => it.PageItem, item).Add(it => it.ItemService, new Services.DynamicPage.EmptyItemService()));
+
+            editor(DynamicPageItem.EmptyItem).Find("button").Click();
+            modal.Find("select[name=TypeName]").Change("TemplateView");
+            modal.Find("input[name=Par_ViewName]").Change("Welcome");
+            press("Potvrdit");
+            var added = page.DynamicItems.Last();
+            editor(added).FindAll("button").Single(b => b.TextContent == "Nahoru").Click();
+
+            var stored = System.Text.Json.JsonSerializer.Deserialize<Page>(File.ReadAllText(Path.Combine(host.CmsData, "Sites/base/Pages/bloky/page.json")));
+            Assert.Equal(new[] { added.UUID, "first" }, stored.DynamicItems.OrderBy(it => it.Order).Select(it => it.UUID));
+            Assert.Equal("Welcome", stored.DynamicItems.First(it => it.UUID == added.UUID).Parameters["ViewName"].ToString());
+        }
+
+        [Fact]
         public async Task MailConfigEditor_LooksUpTheSitesAndTheTemplatesOfItsSite()
         {
             await modal.InvokeAsync(() => editables.CreateAndSaveAsync<MailConfig>(modalService, onCreate: m => { m.SiteName = "base"; return m; }));

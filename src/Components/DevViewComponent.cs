@@ -38,7 +38,7 @@ public class DevViewComponent : ComponentBase
         await base.OnInitializedAsync();
         // An explicit SiteName takes precedence; otherwise the current request's site is used, and
         // may stay null.
-        SiteName ??= frontRequestInfoService.GetSite()?.FullName;
+        SiteName ??= frontRequestInfoService.GetSite(await frontRequestInfoService.GetStateAsync())?.FullName;
         content = ChildContent;
         if (viewRenderService.ViewExist(SiteName, ViewName))
         {
