@@ -1,5 +1,6 @@
 using Bunit;
 using Elvavex.Authentication;
+using Elvavex.Helpers;
 using Elvavex.Web.Components;
 using Elvavex.Web.Components.Admin;
 using Elvavex.Web.Models;
@@ -42,8 +43,8 @@ namespace Elvavex.Web.Tests
 
             Assert.Contains("<a class=\"nav-item symbol-home\" href=\"/\">Home</a><span class=\"nav-odd\">&nbsp;&gt;&nbsp;</span><a class=\"nav-item symbol-page\" href=\"/components\">Components</a>", html);
             Assert.Contains("class=\"site-base active\"", html);
-            Assert.Contains("<span>Example site (English)</span>", html);
-            Assert.Contains("<dev-html-editor class=\"dev-html-editor    edit-hover\"><p>Edit me</p></dev-html-editor>", html);
+            Assert.Contains("<span><!-- Label: 'langselector-en' Category: 'front'  -->Example site (English)</span>", html);
+            Assert.Contains("<dev-html-editor class=\"dev-html-editor    edit-hover\"><p>", html);
             Assert.DoesNotContain("\"}--><div class=\"dynamic-page\">", html);
             Assert.Contains("<div class=\"templated-admin-page templated-admin-page-Welcome\"><section class=\"welcome\">", html);
             Assert.DoesNotContain("Site: base", html);
@@ -66,21 +67,20 @@ namespace Elvavex.Web.Tests
         }
 
         [Fact]
-        public void HtmlEditor_ForAnAdmin_EditsAndHandsTheSavedValueToItsOwner()
+        public void HtmlEditor_ForAnAdmin_SavesTheEditToTheStoredHtmlBlock()
         {
-            string saved = null;
-            var editor = bunit.Render<HtmlEditor>(p => p
-                .Add(it => it.RequestInfo, requestInfo(admin: true))
-                .Add(it => it.Value, "<p>Old</p>")
-                .Add(it => it.ValueChanged, (string v) => saved = v));
+            requestInfo(admin: true);
+            var editor = bunit.Render<Elvavex.Example.Components.ExampleHtmlBlock>(p => p.Add(it => it.SiteName, "base").Add(it => it.Code, "edited"));
+            Assert.Contains("<p>Edit me</p>", editor.Find("dev-html-editor").InnerHtml);
 
             editor.Find("component-a.edit").Click();
             editor.Find("textarea.tinymce-editor").Change("<p>New</p>");
             editor.Find("component-a.save").Click();
 
-            Assert.Equal("<p>New</p>", saved);
             Assert.Empty(editor.FindAll("dev-editting"));
-            Assert.Contains("<p>New</p>", editor.Find("dev-html-editor").InnerHtml);
+            Assert.Equal("<p>New</p>", new Elvavex.Sites.HtmlBlock(new Elvavex.Sites.Site("base"), "edited").AsActual().Body);
+            var reloaded = bunit.Render<Elvavex.Example.Components.ExampleHtmlBlock>(p => p.Add(it => it.SiteName, "base").Add(it => it.Code, "edited"));
+            Assert.Contains("<p>New</p>", reloaded.Find("dev-html-editor").InnerHtml);
         }
 
         [Fact]

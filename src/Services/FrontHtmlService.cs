@@ -524,15 +524,15 @@ namespace Elvavex.Web.Services
         public HtmlBlock CheckHtmlBlock(string siteName, string code, string defaultValue)
         {
             var newHtmlBlock = new HtmlBlock(new Site(siteName ?? "base"), code);
-            // The block is saved with the default body only when none exists; the returned object
-            // is always the new one, so an existing block's stored body is not read into it.
+            // The block is saved with the default body only when none exists; an existing block is
+            // returned as stored.
             var label = newHtmlBlock.AsActual();
             if (label == null)
             {
                 newHtmlBlock.Body = defaultValue;
                 newHtmlBlock.Save();
             }
-            return newHtmlBlock;
+            return label ?? newHtmlBlock;
         }
 
 
