@@ -1,3 +1,4 @@
+using System.Net;
 using Bunit;
 using Elvavex.Authentication;
 using Elvavex.Helpers;
@@ -39,7 +40,8 @@ namespace Elvavex.Web.Tests
         [Fact]
         public async Task ComponentsPage_PrerendersTheFrontComponents()
         {
-            var html = await host.CreateClient().GetStringAsync("/components");
+            var client = host.CreateClient();
+            var html = await client.GetStringAsync("/components");
 
             Assert.Contains("<a class=\"nav-item symbol-home\" href=\"/\">Home</a><span class=\"nav-odd\">&nbsp;&gt;&nbsp;</span><a class=\"nav-item symbol-page\" href=\"/components\">Components</a>", html);
             Assert.Contains("class=\"site-base active\"", html);
@@ -50,6 +52,9 @@ namespace Elvavex.Web.Tests
             Assert.DoesNotContain("Site: base", html);
             Assert.Contains("<!--Blazor:{\"type\":\"server\"", html);
             Assert.Contains("<!--Blazor-Server-Component-State:", html);
+
+            Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("/_content/Elvavex.Core.Web/js/tinymce/tinymce.min.js")).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("/_content/Elvavex.Core.Web/js/tinymce/themes/modern/theme.min.js")).StatusCode);
         }
 
         [Fact]
