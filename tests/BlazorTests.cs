@@ -92,13 +92,17 @@ namespace Elvavex.Web.Tests
         public void TemplatedAdminPage_TakesTheHostTemplate_ElseTheView_ElseTheChildContent()
         {
             RenderFragment child = b => b.AddMarkupContent(0, "<p>child</p>");
+            // A site view that renders asynchronously, as a view does once it awaits anything.
+            var dir = Directory.CreateDirectory(Path.Combine(this.host.CmsData, "Sites/base/Views/SlowView")).FullName;
+            File.WriteAllText(Path.Combine(dir, "view.json"), "{ \"UUID\": \"SlowView\" }");
+            File.WriteAllText(Path.Combine(dir, "SlowView.cshtml"), "@{ await Task.Delay(50); }<p>slow view</p>");
 
             var host = bunit.Render<TemplatedAdminPage>(p => p.Add(it => it.CodeName, nameof(Elvavex.Components.HostTemplate)).Add(it => it.ChildContent, child));
-            var view = bunit.Render<TemplatedAdminPage>(p => p.Add(it => it.CodeName, "Welcome").Add(it => it.SiteName, "base").Add(it => it.ChildContent, child));
+            var view = bunit.Render<TemplatedAdminPage>(p => p.Add(it => it.CodeName, "SlowView").Add(it => it.SiteName, "base").Add(it => it.ChildContent, child));
             var none = bunit.Render<TemplatedAdminPage>(p => p.Add(it => it.CodeName, "NoSuchView").Add(it => it.SiteName, "base").Add(it => it.ChildContent, child));
 
             Assert.Contains("host template of HostTemplate", host.Markup);
-            Assert.Contains("Welcome to the example site.", view.Markup);
+            view.WaitForAssertion(() => Assert.Contains("<p>slow view</p>", view.Markup));
             Assert.Contains("<p>child</p>", none.Markup);
         }
 

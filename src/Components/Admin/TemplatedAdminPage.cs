@@ -35,9 +35,9 @@ public class TemplatedAdminPage : ComponentBase
             }
         }
         SiteName = SiteName ?? frontRequestInfoService.GetSite()?.FullName;
-        content = viewRenderService.ViewExist(SiteName, CodeName) 
-            ? async builder => builder.AddMarkupContent(0, await viewRenderService.RenderToStringAsync(SiteName, CodeName, Model))
-            : ChildContent;
+        var html = viewRenderService.ViewExist(SiteName, CodeName) ? await viewRenderService.RenderToStringAsync(SiteName, CodeName, Model) : null;
+        content = html != null ? builder => builder.AddMarkupContent(0, html) : ChildContent;
+        StateHasChanged();
     }
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
