@@ -44,7 +44,8 @@ namespace Elvavex.Web.Tests
             var html = await client.GetStringAsync("/components");
 
             Assert.Contains("<a class=\"nav-item symbol-home\" href=\"/\">Home</a><span class=\"nav-odd\">&nbsp;&gt;&nbsp;</span><a class=\"nav-item symbol-page\" href=\"/components\">Components</a>", html);
-            Assert.Contains("class=\"site-base active\"", html);
+            Assert.Contains("<a href=\"/components\" class=\"site-base active\"", html);
+            Assert.Contains("<a href=\"/en/components\" class=\"site-en \"", html);
             Assert.Contains("<span><!-- Label: 'langselector-en' Category: 'front'  -->Example site (English)</span>", html);
             Assert.Contains("<dev-html-editor class=\"dev-html-editor    edit-hover\"><p>", html);
             Assert.DoesNotContain("\"}--><div class=\"dynamic-page\">", html);

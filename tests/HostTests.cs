@@ -72,14 +72,11 @@ namespace Elvavex.Web.Tests
         }
 
         [Fact]
-        public async Task ChildSite_AnswersOnItsOwnDomain()
+        public async Task ChildSite_AnswersUnderItsSitePath()
         {
             var client = host.CreateClient();
-            var request = new HttpRequestMessage(HttpMethod.Get, "/");
-            request.Headers.Host = "en.example.test";
-            var response = await client.SendAsync(request);
-            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-            Assert.Contains("Welcome", await response.Content.ReadAsStringAsync());
+            Assert.Contains("<title>Home</title>", await client.GetStringAsync("/"));
+            Assert.Contains("<title>Welcome</title>", await client.GetStringAsync("/en"));
         }
 
         [Fact]
