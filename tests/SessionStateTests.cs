@@ -2,15 +2,12 @@ using Bunit;
 using Elvavex.Example.Components;
 using Elvavex.Helpers;
 using Elvavex.Sites;
-using Elvavex.Web.Components;
 using Elvavex.Web.EventBus;
 using Elvavex.Web.Helpers;
 using Elvavex.Web.Models;
 using Elvavex.Web.Services;
 using Elvavex.Web.Services.State;
-using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
-using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Server.ProtectedBrowserStorage;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Http.Features;
@@ -76,11 +73,11 @@ namespace Elvavex.Web.Tests
             using var bunit = new BunitContext();
             bunit.Services.AddFallbackServiceProvider(scope.ServiceProvider);
             var view = bunit.Render<ColorView>();
-            var picker = bunit.Render<ColorPicker>(p => p.Add(it => it.Color, "green"));
+            var picker = bunit.Render<ColorPicker>();
 
-            picker.Find("button").Click();
+            picker.Find("button.color-green").Click();
 
-            Assert.Equal("<span>green</span>", view.Markup);
+            Assert.Equal("green", view.Find(".color-view").TextContent);
         }
 
         [Fact]
@@ -114,40 +111,6 @@ namespace Elvavex.Web.Tests
         private class StartedResponse : HttpResponseFeature
         {
             public override bool HasStarted => true;
-        }
-
-        public class ColorState
-        {
-            public string Color { get; set; } = "none";
-        }
-
-        /// <summary>
-        /// Shows the shared state.
-        /// </summary>
-        public class ColorView : StateComponent<ColorState>
-        {
-            protected override void BuildRenderTree(RenderTreeBuilder builder)
-            {
-                builder.OpenElement(0, "span");
-                builder.AddContent(1, State.Color);
-                builder.CloseElement();
-            }
-        }
-
-        /// <summary>
-        /// Sets the shared state.
-        /// </summary>
-        public class ColorPicker : StateComponent<ColorState>
-        {
-            [Parameter]
-            public string Color { get; set; }
-
-            protected override void BuildRenderTree(RenderTreeBuilder builder)
-            {
-                builder.OpenElement(0, "button");
-                builder.AddAttribute(1, "onclick", EventCallback.Factory.Create(this, () => ChangeState(new ColorState { Color = Color })));
-                builder.CloseElement();
-            }
         }
     }
 }
