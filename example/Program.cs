@@ -3,8 +3,10 @@ using Elvavex.Config;
 using Elvavex.Enums;
 using Elvavex.Environments;
 using Elvavex.Example;
+using Elvavex.Example.Components;
 using Elvavex.Helpers;
 using Elvavex.Web;
+using Elvavex.Web.Components;
 using Elvavex.Web.Models;
 using Elvavex.Web.Models.SideBar;
 using Elvavex.Web.Services;
@@ -42,7 +44,10 @@ builder.Services.AddScoped<IPageItemFactory, ExamplePageItemFactory>();
 builder.Services.AddTransient<IReportService, Elvavex.Stubs.Reports.PlainPdfReportService>();
 // The file manager that MultifileUpload renders: a plain file input, and the web root's /files.
 builder.Services.AddScoped<IFileManagerService, ExampleFileManager>();
-// The admin pages at /admin/{key} (Pages/Admin.cshtml) and their sidebar items.
+// The admin pages at /admin/{key} (Pages/Admin.cshtml) and their sidebar items; the built-in items
+// Dashboard (admin/) and Správce souborů (admin/file-manager) get the front info and the upload.
+builder.Services.AddTransient<IAdminPageService>(p => new ComponentAdminPageService<FrontInfo>("", "Dashboard", p.GetService<IElvavexAuthService>()));
+builder.Services.AddTransient<IAdminPageService>(p => new ComponentAdminPageService<ExampleUpload>("file-manager", "Správce souborů", p.GetService<IElvavexAuthService>()));
 builder.Services.AddTransient<IAdminPageService>(p => new ContentGridAdminPageService<Language>(p, "languages", "languages"));
 SidebarService.ItemServices.Add(new SideBarItemService(1, new SidebarItem { To = "admin/languages", Text = "Jazyky" }));
 

@@ -103,6 +103,14 @@ namespace Elvavex.Web.Tests
         }
 
         [Fact]
+        public async Task EverySidebarItemOfTheAdmin_OpensItsPage()
+        {
+            var client = await host.LoginAsync("admin.sidebar", AccountDbContextVersions.SytemAdminRole);
+            foreach (var item in host.Services.GetRequiredService<SidebarService>().GetSidebarItems().Where(it => it.To.StartsWith("admin/")))
+                Assert.DoesNotMatch("<main class=\"admin-page\">\\s*</main>", await client.GetStringAsync("/" + item.To));
+        }
+
+        [Fact]
         public async Task AdminRoute_PrerendersSidebarAndGridForAnAdminOnly()
         {
             var client = host.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
