@@ -8,6 +8,8 @@ using Elvavex.Helpers;
 using Elvavex.Web;
 using Elvavex.Web.Components;
 using Elvavex.Web.Models;
+using Elvavex.Web.Models.Admin;
+using Elvavex.Web.Models.Contents;
 using Elvavex.Web.Models.SideBar;
 using Elvavex.Web.Services;
 using Elvavex.Web.Services.DynamicPage;
@@ -44,12 +46,21 @@ builder.Services.AddScoped<IPageItemFactory, ExamplePageItemFactory>();
 builder.Services.AddTransient<IReportService, Elvavex.Stubs.Reports.PlainPdfReportService>();
 // The file manager that MultifileUpload renders: a plain file input, and the web root's /files.
 builder.Services.AddScoped<IFileManagerService, ExampleFileManager>();
+// Messages edited by the admin: their fields, two of them sortable.
+builder.Services.AddContentWithEditable<Message>((e, context) => new List<EditableFieldInfo>
+{
+    sortable(e.ContentField(it => it.Subject).WithTitle("Předmět")),
+    sortable(e.ContentField(it => it.Recipients).WithTitle("Příjemci")),
+    e.ContentField(it => it.Text).WithTitle("Text").WithEditor(EditFieldType.TextArea),
+}, context => new EditableOptions { GridTitle = "Zprávy", AllowPopupCreate = true, AllowPopupEdit = true, AllowDelete = true });
 // The admin pages at /admin/{key} (Pages/Admin.cshtml) and their sidebar items; the built-in items
 // Dashboard (admin/) and Správce souborů (admin/file-manager) get the front info and the upload.
 builder.Services.AddTransient<IAdminPageService>(p => new ComponentAdminPageService<FrontInfo>("", "Dashboard", p.GetService<IElvavexAuthService>()));
 builder.Services.AddTransient<IAdminPageService>(p => new ComponentAdminPageService<ExampleUpload>("file-manager", "Správce souborů", p.GetService<IElvavexAuthService>()));
 builder.Services.AddTransient<IAdminPageService>(p => new ContentGridAdminPageService<Language>(p, "languages", "languages"));
-SidebarService.ItemServices.Add(new SideBarItemService(1, new SidebarItem { To = "admin/languages", Text = "Jazyky" }));
+builder.Services.AddTransient<IAdminPageService>(p => new ContentGridAdminPageService<Message>(p, "messages",
+    new PageAdminOptions<Message> { ModuleKey = "messages", PageSize = 5, PagingType = GridPaging.Paging }));
+SidebarService.ItemServices.Add(new SideBarItemService(1, new SidebarItem { To = "admin/languages", Text = "Jazyky" }, new SidebarItem { To = "admin/messages", Text = "Zprávy" }));
 
 var app = builder.Build();
 Elvavex.Environment.Init(app.Services, environment);
@@ -78,5 +89,11 @@ using (var scope = app.Services.CreateScope())
 }
 
 app.Run();
+
+static EditableFieldInfo sortable(EditableFieldInfo field)
+{
+    field.AllowSort = true;
+    return field;
+}
 
 public partial class Program { }

@@ -30,7 +30,6 @@ namespace Elvavex.Web.Tests
             bunit.Services.AddTransient<KeyDependencyFactory<IAdminPageService, string>>();
             // The pages take the example's services (the fallback is not seen by factories).
             var services = scope.ServiceProvider;
-            bunit.Services.AddTransient<IAdminPageService>(p => new ContentGridAdminPageService<Message>(services, "messages", "mail"));
             bunit.Services.AddTransient<IAdminPageService>(p => new ContentGridAdminPageService<Language>(services, "languages", "languages"));
             bunit.Services.AddTransient<IAdminPageService>(p => new ComponentAdminPageService<GreetingPage>("greeting", "Pozdrav", services.GetService<IElvavexAuthService>()));
             modal = bunit.Render<ModalHost>();
@@ -39,17 +38,30 @@ namespace Elvavex.Web.Tests
         private IAdminPageService page(string key) => bunit.Services.GetRequiredService<AdminPageService>().GetPageService(key);
 
         [Fact]
-        public void ContentGridPage_OpensByKeyWithItsGridTitleAndNewButton()
+        public void ExampleMessagesPage_AddsARecord_SortsByAColumnAndPages()
         {
-            new Message { UUID = "ad-msg-1", Subject = "Vítejte" }.Save();
-            var messages = page("messages");
-
+            using (var ctx = RepositoryDbContext.Create("base"))
+            {
+                ctx.Set<Message>().RemoveRange(ctx.Set<Message>());
+                ctx.SaveChanges();
+            }
+            foreach (var subject in new[] { "Echo", "Alfa", "Delta", "Bravo", "Foxtrot" })
+                new Message { Subject = subject }.Save();
+            var messages = scope.ServiceProvider.GetRequiredService<AdminPageService>().GetPageService("messages");
             var body = bunit.Render(messages.Body);
             var head = bunit.Render(messages.Head);
+            string[] subjects() => body.FindAll("tbody td.dev-grid-col-Subject").Select(td => td.TextContent.Trim()).ToArray();
 
-            Assert.Contains(body.FindAll("tbody td"), td => td.TextContent.Trim() == "Vítejte");
-            Assert.Equal("Message", head.Find("h1").TextContent);
-            Assert.Equal(new[] { "Nový záznam" }, head.FindAll(".admin-page-buttons button").Select(b => b.TextContent.Trim()));
+            Assert.Equal("Zprávy", head.Find("h1").TextContent);
+            head.Find(".admin-page-button-new").Click();
+            modal.Find("input[name=Subject]").Change("Charlie");
+            modal.FindAll("button").First(b => b.TextContent == "Potvrdit").Click();
+            Assert.Equal("1 - 5 z 6", body.Find(".page-stats").TextContent);
+
+            body.Find("th.dev-grid-col-Subject a").Click();
+            Assert.Equal(new[] { "Alfa", "Bravo", "Charlie", "Delta", "Echo" }, subjects());
+            body.Find(".page-next").Click();
+            Assert.Equal(new[] { "Foxtrot" }, subjects());
         }
 
         [Fact]
@@ -93,7 +105,7 @@ namespace Elvavex.Web.Tests
             try
             {
                 var items = host.Services.GetRequiredService<SidebarService>().GetSidebarItems().Select(it => it.Text);
-                Assert.Equal(new[] { "Obsah", "Jít na stránky", "Dashboard", "Správce souborů", "Jazyky", "Nastavení", "Uživatelé" }, items);
+                Assert.Equal(new[] { "Obsah", "Jít na stránky", "Dashboard", "Správce souborů", "Jazyky", "Zprávy", "Nastavení", "Uživatelé" }, items);
             }
             finally
             {
