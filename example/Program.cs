@@ -46,11 +46,11 @@ builder.Services.AddScoped<IPageItemFactory, ExamplePageItemFactory>();
 builder.Services.AddTransient<IReportService, Elvavex.Stubs.Reports.PlainPdfReportService>();
 // The file manager that MultifileUpload renders: a plain file input, and the web root's /files.
 builder.Services.AddScoped<IFileManagerService, ExampleFileManager>();
-// Messages edited by the admin: their fields, two of them sortable.
+// Messages edited by the admin: their fields, two of them sortable, the recipients required.
 builder.Services.AddContentWithEditable<Message>((e, context) => new List<EditableFieldInfo>
 {
     sortable(e.ContentField(it => it.Subject).WithTitle("Předmět")),
-    sortable(e.ContentField(it => it.Recipients).WithTitle("Příjemci")),
+    sortable(e.ContentField(it => it.Recipients).WithTitle("Příjemci").WithNotNull("Příjemci musí být vyplněni")),
     e.ContentField(it => it.Text).WithTitle("Text").WithEditor(EditFieldType.TextArea),
 }, context => new EditableOptions { GridTitle = "Zprávy", AllowPopupCreate = true, AllowPopupEdit = true, AllowDelete = true });
 // The admin pages at /admin/{key} (Pages/Admin.cshtml) and their sidebar items; the built-in items

@@ -56,6 +56,10 @@ namespace Elvavex.Web.Tests
             head.Find(".admin-page-button-new").Click();
             modal.Find("input[name=Subject]").Change("Charlie");
             modal.FindAll("button").First(b => b.TextContent == "Potvrdit").Click();
+            Assert.Contains("Příjemci musí být vyplněni", modal.Find(".modal-error").TextContent);
+            modal.FindAll("button").First(b => b.TextContent == "Zavřít").Click();
+            modal.Find("[name=Recipients]").Change("info@example.test");
+            modal.FindAll("button").First(b => b.TextContent == "Potvrdit").Click();
             Assert.Equal("1 - 5 z 6", body.Find(".page-stats").TextContent);
 
             body.Find("th.dev-grid-col-Subject a").Click();
