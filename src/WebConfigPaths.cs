@@ -32,7 +32,7 @@ namespace Elvavex.Web
         {
             // Drops the json file name and keeps its folder. A path with no '/' makes LastIndexOf
             // return -1 and Substring throw.
-            path = path.Substring(0, path.LastIndexOf('/'));
+            var folder = path.Substring(0, path.LastIndexOf('/'));
 
             switch (service)
             {
@@ -47,7 +47,7 @@ namespace Elvavex.Web
 
             // The Razor file for these types sits next to the json, and its own name goes into
             // {0}.
-            return path + "/{0}.cshtml";
+            return folder + "/{0}.cshtml";
         }
     }
 }

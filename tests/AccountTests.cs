@@ -38,11 +38,14 @@ namespace Elvavex.Web.Tests
         private static Task<HttpResponseMessage> postLogin(HttpClient client, string userName, string password)
             => client.PostAsync("/post-login", new FormUrlEncodedContent(new Dictionary<string, string> { ["username"] = userName, ["password"] = password }));
 
+        private static Task<HttpResponseMessage> postCreateAdmin(HttpClient client, Dictionary<string, string> fields)
+            => client.PostAsync("/auth/createadmin", new FormUrlEncodedContent(fields));
+
         [Fact]
         public async Task CreateAdmin_NeedsSystemAdminAndAllParameters()
         {
             var web = await host.LoginAsync("web.admin", AccountDbContextVersions.AdminRole);
-            var denied = await web.GetAsync("/auth/createadmin?username=x&email=x@example.test&name=X&password=Secret123");
+            var denied = await postCreateAdmin(web, new() { ["username"] = "x", ["email"] = "x@example.test", ["name"] = "X", ["password"] = "Secret123" });
             Assert.NotEqual(HttpStatusCode.OK, denied.StatusCode);
 
             // The example's first admin, made at start from its settings.
@@ -52,9 +55,12 @@ namespace Elvavex.Web.Tests
             Assert.Equal("/?loginError=1", (await postLogin(sys, admin["UserName"], "")).Headers.Location.ToString());
             Assert.Equal("/", (await postLogin(sys, admin["UserName"], admin["Password"])).Headers.Location.ToString());
 
-            var created = await sys.GetStringAsync("/auth/createadmin?username=new.admin&email=new@example.test&name=New&password=Secret123");
-            Assert.Equal("User created.", created);
-            var missing = await sys.GetAsync("/auth/createadmin?username=only");
+            // A link (GET) creates no admin: the fields, the password among them, are posted.
+            var linked = await sys.GetAsync("/auth/createadmin?username=linked&email=linked@example.test&name=L&password=Secret123");
+            Assert.NotEqual(HttpStatusCode.OK, linked.StatusCode);
+            var created = await postCreateAdmin(sys, new() { ["username"] = "new.admin", ["email"] = "new@example.test", ["name"] = "New", ["password"] = "Secret123" });
+            Assert.Equal("User created.", await created.Content.ReadAsStringAsync());
+            var missing = await postCreateAdmin(sys, new() { ["username"] = "only" });
             Assert.Equal(HttpStatusCode.InternalServerError, missing.StatusCode);
             Assert.Contains("All parameters are required.", await missing.Content.ReadAsStringAsync());
 
@@ -66,9 +72,12 @@ namespace Elvavex.Web.Tests
         [Fact]
         public async Task SystemEndpoints_AnswerRefreshInfoAndTasks()
         {
-            var client = host.CreateClient();
+            var client = host.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
             Assert.Equal("Ok.", await client.GetStringAsync("/system-refresh"));
-            Assert.Contains("Environment: Development (Production)", await client.GetStringAsync("/system-info"));
+            // The system info is for the system admin alone.
+            Assert.NotEqual(HttpStatusCode.OK, (await client.GetAsync("/system-info")).StatusCode);
+            var sys = await host.LoginAsync("info.system.admin", AccountDbContextVersions.SytemAdminRole);
+            Assert.Contains("Environment: Development (Production)", await sys.GetStringAsync("/system-info"));
             Assert.Equal("Task scheduler started.", await client.GetStringAsync("/system-tasks"));
         }
     }

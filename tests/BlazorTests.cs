@@ -4,6 +4,7 @@ using Elvavex.Authentication;
 using Elvavex.Helpers;
 using Elvavex.Web.Components;
 using Elvavex.Web.Components.Admin;
+using Elvavex.Web.Helpers;
 using Elvavex.Web.Models;
 using Elvavex.Web.Services;
 using Microsoft.AspNetCore.Components;
@@ -127,6 +128,15 @@ namespace Elvavex.Web.Tests
 
             Assert.False(await js.CheckIsDefined("webTools.afterRender"));
             Assert.True(await js.CheckIsDefined("webTools"));
+        }
+
+        [Fact]
+        public void NavigationParam_ReadsARepeatedParameterAsAnArrayOrAList()
+        {
+            var navigation = bunit.Services.GetRequiredService<NavigationManager>();
+            navigation.NavigateTo("/components?tag=a&tag=b");
+            Assert.Equal(new[] { "a", "b" }, navigation.GetParam<string[]>("tag"));
+            Assert.Equal(new List<string> { "a", "b" }, navigation.GetParam<List<string>>("tag"));
         }
 
         [Fact]

@@ -111,6 +111,10 @@ namespace Elvavex.Web.Tests
             var wrong = await client.PostAsync("/post-login", new FormUrlEncodedContent(new Dictionary<string, string> { ["username"] = "tester", ["password"] = "bad" }));
             Assert.Equal(HttpStatusCode.Redirect, wrong.StatusCode);
             Assert.Contains("loginError=1", wrong.Headers.Location.ToString());
+            // From a page whose query repeats a parameter, each value stays its own parameter.
+            var fromPage = new HttpRequestMessage(HttpMethod.Post, "/post-login") { Content = new FormUrlEncodedContent(new Dictionary<string, string> { ["username"] = "tester", ["password"] = "bad" }) };
+            fromPage.Headers.Referrer = new Uri("http://localhost/about?tag=a&tag=b");
+            Assert.Equal("http://localhost/about?tag=a&tag=b&loginError=1", (await client.SendAsync(fromPage)).Headers.Location.ToString());
 
             var right = await client.PostAsync("/post-login?redirect=/auth/info", new FormUrlEncodedContent(new Dictionary<string, string> { ["username"] = "tester", ["password"] = "Secret123" }));
             Assert.Equal(HttpStatusCode.Redirect, right.StatusCode);

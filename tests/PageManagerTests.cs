@@ -28,6 +28,10 @@ namespace Elvavex.Web.Tests
             var client = host.CreateClient();
             var pages = Service<IPageManager>();
             var site = new Site("base");
+            var routes = Service<Routing.DynamicEndpointDataSource>();
+            var published = routes.Endpoints;
+            var count = published.Count;
+            var changed = routes.GetChangeToken();
 
             var page = pages.CreateNewPage(new Page(site, null, null) { PageTitle = "Naše služby", PageType = PageType.Dynamic });
 
@@ -35,12 +39,35 @@ namespace Elvavex.Web.Tests
             Assert.Equal("BaseLayout", page.Layout);
             Assert.True(File.Exists(Path.Combine(host.CmsData, "Sites/base/Pages/nase-sluzby/page.json")));
             Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("/nase-sluzby")).StatusCode);
+            // The route comes in a new list with a new token; the list that readers hold stays as it was.
+            Assert.True(changed.HasChanged);
+            Assert.Equal(count, published.Count);
 
             pages.Unpublish(page);
             Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync("/nase-sluzby")).StatusCode);
 
             var ex = Assert.Throws<Exception>(() => pages.CreateNewPage(new Page(site, null, null) { PageTitle = "Naše služby" }));
             Assert.Contains("již existuje", ex.Message);
+        }
+
+        [Fact]
+        public void Routes_HaveAChangeTokenBeforeTheFirstRead_AndAFailedBuildIsTriedAgain()
+        {
+            Assert.NotNull(new Routing.DynamicEndpointDataSource().GetChangeToken());
+
+            // A route builder without the DynamicPage endpoint fails the build.
+            var builder = new Moq.Mock<Microsoft.AspNetCore.Routing.IEndpointRouteBuilder>();
+            builder.Setup(it => it.DataSources).Returns(new List<Microsoft.AspNetCore.Routing.EndpointDataSource>());
+            var routes = new Routing.DynamicEndpointDataSource(builder.Object, null);
+            Assert.Throws<Exception>(() => routes.Endpoints);
+            Assert.Throws<Exception>(() => routes.Endpoints);
+        }
+
+        [Fact]
+        public void ThemeDataFile_SitsInTheThemeFolder()
+        {
+            var themes = (Elvavex.Persistency.FilePersistableServiceBase<Theme>)Service<Elvavex.Persistency.IPersistableService<Theme>>();
+            Assert.Equal(Path.Combine(host.CmsData, "Sites", "base", "Themes", "dark", "theme.data"), themes.GetDataFilePath(new Theme(site: new Site("base"), "dark")));
         }
 
         [Fact]

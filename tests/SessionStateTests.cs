@@ -54,6 +54,8 @@ namespace Elvavex.Web.Tests
 
             var first = await client.GetAsync("/session-value?set=blue");
             var key = Assert.Single(first.Headers.GetValues("Set-Cookie"), it => it.StartsWith(SessionHelpers.MEMORY_SESSION_COOKIE + "="));
+            // A key of 128 random bits, so that one session's key is not guessed.
+            Assert.Matches("^" + SessionHelpers.MEMORY_SESSION_COOKIE + "=[0-9a-f]{32};", key);
             Assert.Contains("<p id=\"color\">blue</p>", await first.Content.ReadAsStringAsync());
             Assert.Contains("<p id=\"color\">blue</p>", await client.GetStringAsync("/session-value"));
 

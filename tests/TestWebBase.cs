@@ -68,7 +68,7 @@ public abstract class TestWebBase : ContentTestBase
 
         CoreWebHelper.RegisterWebServices(services);
         // The test accessor has no HttpContext until a test assigns one.
-        services.AddTransient<IHttpContextAccessor, Testing.HttpContextAccessor>();
+        services.AddSingleton<IHttpContextAccessor, Testing.HttpContextAccessor>();
         services.AddTransient<HttpContextService>();
         services.Configure<RazorViewEngineOptions>(opts =>
         {

@@ -61,7 +61,8 @@ Auth.Username: {authService.LoggedUsername()} <br />");
         }
 
         [Authorize(Roles = "SystemAdmin")]
-        public async Task<IActionResult> CreateAdmin(string username, string email, string name, string password)
+        [HttpPost]
+        public async Task<IActionResult> CreateAdmin([FromForm] string username, [FromForm] string email, [FromForm] string name, [FromForm] string password)
         {
             if (string.IsNullOrWhiteSpace(username) || string.IsNullOrWhiteSpace(email) || string.IsNullOrWhiteSpace(name) || string.IsNullOrWhiteSpace(password))
                 throw new ArgumentException("All parameters are required.");

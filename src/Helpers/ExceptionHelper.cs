@@ -49,6 +49,7 @@ namespace Elvavex.Web.Helpers
                                 ["Referrer"] = info.Referer
                             }))
                                 logger.LogError(exception, string.IsNullOrEmpty(message) ? exception.Message : message, msgFormats);
+                            return;
                         }
                     }
                 }

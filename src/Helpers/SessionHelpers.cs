@@ -1,5 +1,6 @@
 using Elvavex.Helpers;
 using Microsoft.AspNetCore.Http;
+using System.Security.Cryptography;
 using System.Text.Json;
 
 namespace Elvavex.Web.Helpers
@@ -18,7 +19,7 @@ namespace Elvavex.Web.Helpers
             if (string.IsNullOrEmpty(sessionKey))
             {
                 isNewSessionKey = true;
-                sessionKey = Guid.NewGuid().ToString().Substring(0, 8).ToLower(); //id session
+                sessionKey = Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLower(); //id session
                 context.Response.Cookies.Append(MEMORY_SESSION_COOKIE, sessionKey, new CookieOptions() { Expires = DateTimeOffset.Now.AddMinutes(CoreWebHelper.options.SessionTimeout) });
             }
 

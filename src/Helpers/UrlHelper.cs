@@ -57,7 +57,7 @@ namespace Elvavex.Web.Helpers
             else if (values.Count == 0)
                 return default(T);
             else if (typeof(IEnumerable<string>).IsAssignableFrom(typeof(T)))
-                return (T)(object)values;
+                return (T)(typeof(T) == typeof(string[]) ? values.ToArray() : typeof(T) == typeof(List<string>) ? values.ToList() : (object)values);
 
             throw new NotImplementedException();
         }
@@ -117,7 +117,7 @@ namespace Elvavex.Web.Helpers
 
             builder.Query = "";
             var query = builder.ToString();
-            string url = QueryHelpers.AddQueryString(query, queryParams.ToDictionary(it => it.Key, it => it.Value.ToString()));
+            string url = QueryHelpers.AddQueryString(query, queryParams);
             return url;
         }
 

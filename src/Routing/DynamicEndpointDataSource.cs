@@ -57,10 +57,10 @@ public class DynamicEndpointDataSource : EndpointDataSource {
 
 
   /// <summary>
-  /// The token is null until the first UpdateEndpoints call.
+  /// The token is made on the first call when no UpdateEndpoints call has made one yet.
   /// </summary>
   public override IChangeToken GetChangeToken() {
-    return this._changeToken;
+    lock (Lock) { return this._changeToken ??= new CancellationChangeToken((_cancellationTokenSource = new CancellationTokenSource()).Token); }
   }
   private RouteEndpoint addEndpoint(List<Endpoint> endpoints, Site site, Page page, RouteEndpoint rp = null) {
     var rpReq = rp;
@@ -196,12 +196,14 @@ public class DynamicEndpointDataSource : EndpointDataSource {
 
   public void UpdateEndpoints(Action<List<Endpoint>>? action) {
     lock (Lock) {
-      var updatedEndpoints = _endpoints;
+      // The action changes a copy, so readers of the published list never see it change.
+      var updatedEndpoints = _endpoints?.ToList();
       // The empty list is set before building, so a read of Endpoints during the build does not
-      // start a second build.
+      // start a second build. A failed build sets it back, so the next read builds again.
       if (_endpoints == null) {
         _endpoints = new List<Endpoint>();
-        updatedEndpoints = createEndpoints();
+        try { updatedEndpoints = createEndpoints(); }
+        catch { _endpoints = null; throw; }
       }
 
       action?.Invoke(updatedEndpoints);

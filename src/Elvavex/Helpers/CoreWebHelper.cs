@@ -487,7 +487,7 @@ namespace Elvavex.Helpers
                                 yield return item;
                             }
                         }
-                        else
+                        else if (rootPage != null)
                         {
                             // A non-root page with no parent is placed directly under the root
                             // page. The root call yields only the root's own item, so First()
@@ -529,10 +529,10 @@ namespace Elvavex.Helpers
                 foreach(var repo in options.PreloadContexts)
                 {
                     // These tasks run without being awaited. Creating each repository context
-                    // warms it up, and the instance itself is discarded.
+                    // warms it up, and the instance itself is disposed.
                     Task.Run(() =>
                     {
-                        var db = RepositoryDbContext.Create(repo);
+                        using var db = RepositoryDbContext.Create(repo);
                     });
                 }
             }
@@ -545,8 +545,8 @@ namespace Elvavex.Helpers
                     // Assigned here, before any request, so the SQL cache options registered in
                     // AddElvavexWeb can read it when they are first resolved.
                     sessionConnectionString = Helpers.SqlHelpers.GetConnectionString(options.SqlSessionRepository);
-                    // The table and index are created on a background task that startup does not
-                    // wait for. CheckOrCreateTable receives both scripts.
+                    // The table and index are created on a background task that startup waits
+                    // for. CheckOrCreateTable receives both scripts.
                     Task.Run(() =>
                     {
                         SqlHelpers.CheckOrCreateTable(sessionConnectionString, "__SessionCache", "dbo",
@@ -572,7 +572,7 @@ CREATE NONCLUSTERED INDEX [Index_ExpiresAtTime] ON [dbo].[__SessionCache]
 )WITH (PAD_INDEX = OFF, STATISTICS_NORECOMPUTE = OFF, SORT_IN_TEMPDB = OFF, DROP_EXISTING = OFF, ONLINE = OFF, ALLOW_ROW_LOCKS = ON, ALLOW_PAGE_LOCKS = ON) ON [PRIMARY]
 "
                             });
-                    });
+                    }).GetAwaiter().GetResult();
                 }
             }
             app.UseMiddleware<SessionKeyMiddleware>(options);

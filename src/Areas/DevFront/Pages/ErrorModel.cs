@@ -13,6 +13,8 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.RazorPages;
 
 namespace Elvavex.Web.Areas.DevFront.Pages {
+    // A failed post is re-executed here as a post too, with no antiforgery token to check.
+    [IgnoreAntiforgeryToken]
     public class ErrorModel : PageModel {
         [BindProperty(SupportsGet = true)]
         public int? Code { get; set; }
@@ -50,5 +52,8 @@ namespace Elvavex.Web.Areas.DevFront.Pages {
                 Description = Exception?.Message;
             }
         }
+
+        // A failed post is re-executed as a post, and shows the same page.
+        public void OnPost() => OnGet();
     }
 }

@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Caching.Memory;
@@ -16,6 +17,7 @@ namespace Elvavex.DevAdmin.Controllers {
             return Content("Ok.");
         }
 
+        [Authorize(Roles = "SystemAdmin")]
         [HttpGet("/system-info")]
         public IActionResult Info() {
 
@@ -24,7 +26,7 @@ namespace Elvavex.DevAdmin.Controllers {
             var hostEnv = Environment.GetService<IWebHostEnvironment>(null, false);
             sb.AppendLine($"Environment: {Environment.Current.EnvironmentType} ({hostEnv?.EnvironmentName})");
             sb.AppendLine($"GC memory total: {GC.GetTotalMemory(true) / divider:N1} Mb");
-            var process = Process.GetCurrentProcess();
+            using var process = Process.GetCurrentProcess();
             sb.AppendLine($"Private memory: {process.PrivateMemorySize64 / divider:N1} Mb");
             sb.AppendLine($"Working set memory: {process.WorkingSet64 / divider:N1} Mb");
             var mems = process.Modules.Cast<ProcessModule>().Sum(it => (long)it.ModuleMemorySize);
