@@ -76,7 +76,7 @@ namespace Elvavex.Web.Services
                         var seg = segments[i];
                         if (i == segments.Length - 1) //the segment may be file name
                         {
-                            var corretFileNameCase = Directory.GetFiles(currentFolder).FirstOrDefault(it => it.ToLower() == seg.ToLower());
+                            var corretFileNameCase = Directory.GetFiles(currentFolder).FirstOrDefault(it => Path.GetFileName(it).ToLower() == seg.ToLower());
                             if (corretFileNameCase == null)
                             {
                                 if (Environment.Current.AllowDebug)
@@ -89,7 +89,7 @@ namespace Elvavex.Web.Services
                                 Console.WriteLine($"EnvironmentBase.CheckOSFilePath: {path} => {currentFolder} ");
                             return currentFolder;
                         }
-                        var corretFolderNameCase = Directory.GetDirectories(currentFolder).FirstOrDefault(it => it.ToLower() == seg.ToLower());
+                        var corretFolderNameCase = Directory.GetDirectories(currentFolder).FirstOrDefault(it => Path.GetFileName(it).ToLower() == seg.ToLower());
                         if (corretFolderNameCase == null) return path;
                         currentFolder = Path.Combine(currentFolder, corretFolderNameCase);
                     }
@@ -127,8 +127,11 @@ namespace Elvavex.Web.Services
                     return new Microsoft.Extensions.FileProviders.NotFoundFileInfo(subpath);
 
                 // The request path is split on both separators and recombined with the platform
-                // separator before it is joined to CmsDataPhysicalPath.
+                // separator before it is joined to CmsDataPhysicalPath. A parent segment would lead
+                // out of the allowed folder, so such a path is not found.
                 subpath = Path.Combine(CoreHelper.TrimPathStart.Replace(subpath, "").Split('/', '\\') );
+                if (subpath.Split(Path.DirectorySeparatorChar).Contains(".."))
+                    return new Microsoft.Extensions.FileProviders.NotFoundFileInfo(subpath);
                 var filePath = Elvavex.Environments.Environment.Current.CmsDataPhysicalPath;
                 var fileInfo = new FileInfo(Path.Combine((filePath!), subpath));
                 return new Microsoft.Extensions.FileProviders.Physical.PhysicalFileInfo(fileInfo);
@@ -137,8 +140,8 @@ namespace Elvavex.Web.Services
             {
                 res = rootProvider.GetFileInfo(subpath);
                 // Falls back to MapVirtualPath only for "/files/" paths that the root provider
-                // does not have.
-                if (!res.Exists && subpath.StartsWith("/files/", StringComparison.OrdinalIgnoreCase)) //include cse-insentive here because its from the code not URL
+                // does not have and that hold no parent segment.
+                if (!res.Exists && subpath.StartsWith("/files/", StringComparison.OrdinalIgnoreCase) && !subpath.Split('/', '\\').Contains("..")) //include cse-insentive here because its from the code not URL
                 {
                     var filePath = Environment.Current.MapVirtualPath(subpath);
                     var fileInfo = new FileInfo(filePath);
