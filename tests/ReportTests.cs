@@ -1,3 +1,4 @@
+using Elvavex.Web.Models;
 using Elvavex.Web.Services;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -31,6 +32,16 @@ namespace Elvavex.Web.Tests
             var file = await reports.GetAsPdfFile(cfg, model);
             Assert.Matches("^/tmp/[^/]+\\.pdf$", file);
             Assert.True(new FileInfo(Elvavex.Environment.Current.MapVirtualPath(file)).Length > 0);
+        }
+
+        [Fact]
+        public async Task Report_WithExternalDataFile_RendersThatSiteView()
+        {
+            using var scope = host.Services.CreateScope();
+            var reports = scope.ServiceProvider.GetRequiredService<ReportService>();
+            var cfg = new ReportConfig(new Elvavex.Sites.Site("base"), "Contact") { DataFile = "Contact" };
+
+            Assert.Contains("<p>Write to us at info@example.test.</p>", await reports.GetAsHtml(cfg, null, false));
         }
     }
 }

@@ -112,10 +112,13 @@ public class ReportService : FilePersistableServiceBase<ReportConfig>
     {
 
         string viewSrc;
-        using (StreamReader rd = new StreamReader(GetReportSource(cfg)))
-        {
-            viewSrc = rd.ReadToEnd();
-        }
+        // An external DataFile is a view of the site, rendered below; GetReportSource reads only
+        // the stored source.
+        if (string.IsNullOrEmpty(cfg.DataFile))
+            using (StreamReader rd = new StreamReader(GetReportSource(cfg)))
+            {
+                viewSrc = rd.ReadToEnd();
+            }
 
         // Preview data is only built when no model was given. It is deserialized from PreviewData
         // or "{}" into ModelType, and then the datasource can prepare it for preview.
