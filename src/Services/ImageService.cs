@@ -252,19 +252,22 @@ namespace Elvavex.Web.Services
         private string GetMimeType(string imageUrl)
         {
             var url = checkImageUrl(imageUrl);
-            // Throws when the url has no dot, and that includes an "ERROR: " result.
-            var fileEXT = url.Substring(url.LastIndexOf("."));
+            // A url without an extension, such as an "ERROR: " result, or with an unknown one gives
+            // an empty type, so browsers skip that source and the picture still renders.
+            var fileEXT = Path.GetExtension(url);
             switch (fileEXT.ToLower().Trim())
             {
                 case ".jpg":
                 case ".jpeg":
-                    return "image/jpg";
+                    return "image/jpeg";
                 case ".png":
                     return "image/png";
                 case ".webp":
                     return "image/webp";
+                case ".gif":
+                    return "image/gif";
                 default:
-                    throw new Exception("Cannot determine MIME from url " + imageUrl);
+                    return "";
             }
         }
 
