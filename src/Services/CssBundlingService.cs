@@ -20,7 +20,7 @@ namespace Elvavex.Web.Services
         {
             //remove last path from url
             var i = relativeUrl.LastIndexOf("/");
-            if (i > 0)
+            if (i >= 0)
                 relativeUrl = relativeUrl.Substring(0, i);
             MatchEvaluator topathsEvaluator = m => {
                 var url = m.Value;
@@ -48,7 +48,7 @@ namespace Elvavex.Web.Services
             if (result.HasErrors)
             {
                 var ex = new Exception("Error bundling CSS '" + relativeUrl + "': " + string.Join(",", result.Errors.Select(it => it.ToString())));
-                ex.LogException<JsBundlingService>();
+                ex.LogException<CssBundlingService>();
                 // The CSS that failed, already rewritten, is written to /errors.css so the error
                 // can be looked at.
                 File.WriteAllText(Environment.Current.MapVirtualPath("/errors.css"), data);
