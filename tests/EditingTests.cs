@@ -81,6 +81,10 @@ namespace Elvavex.Web.Tests
 
             Assert.Equal("Dobrý den", label.Find(".editable-label").TextContent);
             Assert.Equal("Dobrý den", editables.LabelValue("greeting", "Ahoj", "base", "front"));
+            // The same label through FrontHtmlService's custom control, which gets it as its parameters.
+            var stored = new Label(new Site("base"), "front", "greeting", "Ahoj").AsActual();
+            var control = bunit.Render(bunit.Services.GetRequiredService<FrontHtmlService>().CustomControl("Label", stored));
+            Assert.Equal("Dobrý den", control.Find(".editable-label").TextContent);
         }
 
         [Fact]

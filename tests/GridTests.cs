@@ -60,6 +60,16 @@ namespace Elvavex.Web.Tests
         private static string[] cells(IRenderedComponent<DevContentGrid<Language>> grid, string column = "LanguageName") =>
             grid.FindAll("tbody td.dev-grid-col-" + column).Select(td => td.TextContent.Trim()).ToArray();
 
+        [Fact, Obsolete("Calls the obsolete GetContentDataFunc")]
+        public async Task ContentDataFunc_WithAParentAndACustomSort_ListsItsChildren()
+        {
+            seed(("gf-1", "Rodič", null), ("gf-2", "Dítě", "gf-1"), ("gf-3", "Jiný", null));
+            var data = bunit.Services.GetRequiredService<Elvavex.Web.Services.DevGridService>()
+                .GetContentDataFunc<Language>((q, db) => q.Where(l => l.UUID.StartsWith("gf-")), (q, db, sort, direction) => null, "base");
+            var rows = await data(new Elvavex.Web.Services.GetDataContext<Language> { Parent = stored("gf-1"), RepositoryName = "base" });
+            Assert.Equal(new[] { "gf-2" }, rows.Select(l => l.UUID));
+        }
+
         [Fact]
         public void Grid_SortsByAColumnAndPages()
         {

@@ -1,4 +1,5 @@
 using System.Net;
+using Elvavex.Helpers;
 using Elvavex.Web.Models;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.Extensions.DependencyInjection;
@@ -77,6 +78,42 @@ namespace Elvavex.Web.Tests
             var client = host.CreateClient();
             Assert.Contains("<title>Home</title>", await client.GetStringAsync("/"));
             Assert.Contains("<title>Welcome</title>", await client.GetStringAsync("/en"));
+        }
+
+        [Fact]
+        public async Task Layout_OfOneNameInTwoSites_EachSiteRendersItsOwn()
+        {
+            void layout(string folder, string name, string body)
+            {
+                var dir = Directory.CreateDirectory(Path.Combine(host.CmsData, folder, "Layouts", name)).FullName;
+                File.WriteAllText(Path.Combine(dir, "layout.json"), "{ \"UUID\": \"" + name + "\" }");
+                File.WriteAllText(Path.Combine(dir, name + ".cshtml"), body);
+            }
+            // The page's layout (in base only) names its own layout, which each site holds.
+            layout("Sites/base", "SiteMarkPage", "@{ Layout = \"SiteMark\"; }@RenderBody()");
+            layout("Sites/base", "SiteMark", "<p>layout of base</p>@RenderBody()");
+            layout("Sites/base/Sites/en", "SiteMark", "<p>layout of en</p>@RenderBody()");
+            using (var scope = host.Services.CreateScope())
+                foreach (var site in new[] { "base", "base~en" })
+                    scope.ServiceProvider.GetRequiredService<IPageManager>().Save(new Page(new Elvavex.Sites.Site(site), "sitemark") { PageType = PageType.Dynamic, Layout = "SiteMarkPage", IsPublished = true });
+            var client = host.CreateClient();
+            Assert.Contains("layout of base", await client.GetStringAsync("/sitemark"));
+            Assert.Contains("layout of en", await client.GetStringAsync("/en/sitemark"));
+        }
+
+        [Fact]
+        public void PageSeo_KeepsATitleSetEarlierInTheRequest_AndElseTakesTheMetaTitle()
+        {
+            using var scope = host.Services.CreateScope();
+            var front = scope.ServiceProvider.GetRequiredService<Elvavex.Web.Services.FrontHtmlService>();
+            var site = new Elvavex.Sites.Site("base").AsActual();
+            var page = new Page(site, "about") { PageTitle = "About us", HtmlMeta = new HtmlMeta { HtmlTitle = "About the example" } };
+            var earlier = new Elvavex.Web.Models.Mvc.FrontSeo { HtmlTitle = "Set by a component", Canonical = "https://www.example.test/about" };
+            front.SetPageSeo(earlier, earlier.HtmlTitle, page, site);
+            Assert.Equal("Set by a component", earlier.GetHtmlTitle());
+            var none = new Elvavex.Web.Models.Mvc.FrontSeo { Canonical = "https://www.example.test/about" };
+            front.SetPageSeo(none, null, page, site);
+            Assert.Equal("About the example", none.GetHtmlTitle());
         }
 
         [Fact]

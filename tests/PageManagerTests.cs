@@ -64,6 +64,14 @@ namespace Elvavex.Web.Tests
         }
 
         [Fact]
+        public void ParseFromPath_AFileDirectlyUnderPagesIsNoPage()
+        {
+            var pages = Service<Elvavex.Web.Services.PageService>();
+            Assert.Equal("about", pages.ParseFromPath("Sites/base/Pages/about/page.json").FullName);
+            Assert.Null(pages.ParseFromPath("Sites/base/Pages/page.json", false));
+        }
+
+        [Fact]
         public void ThemeDataFile_SitsInTheThemeFolder()
         {
             var themes = (Elvavex.Persistency.FilePersistableServiceBase<Theme>)Service<Elvavex.Persistency.IPersistableService<Theme>>();

@@ -35,8 +35,9 @@ namespace Elvavex.Web.Services
         public ComponentContentService(IMemoryCache cache)
         {
             var entryAssembly = Assembly.GetEntryAssembly();
-            if (!ComponentAssemblies.Contains(entryAssembly))
-                ComponentAssemblies.Add(entryAssembly);
+            lock (ComponentAssemblies)
+                if (!ComponentAssemblies.Contains(entryAssembly))
+                    ComponentAssemblies.Add(entryAssembly);
             this.cache = cache;
         }
         public IEnumerable<string> GetAllContentNames()

@@ -106,7 +106,7 @@ public class DevGridService
                 var custom  = customFilter;
                 // T is only constrained to class here, so the cast goes through object to reach
                 // ContentBase.
-                if (dataCtx.Parent != null) custom = (q, ctx) => custom(q, ctx).Where(it => ((ContentBase)(Object)it).ParentUUID == ((ContentBase)(Object)dataCtx.Parent).UUID);
+                if (dataCtx.Parent != null) custom = (q, ctx) => customFilter(q, ctx).Where(it => ((ContentBase)(Object)it).ParentUUID == ((ContentBase)(Object)dataCtx.Parent).UUID);
                 if (customsort != null)
                 {
                     var customCustom = custom;

@@ -92,7 +92,7 @@ namespace Elvavex.Web.Services
         protected virtual void setSeo(FrontSeo seo, HtmlMeta meta)
         {
             if (meta == null) return;
-            if (!String.IsNullOrEmpty(meta.HtmlTitle)) seo.HtmlTitle = meta.HtmlTitle;
+            if (!String.IsNullOrEmpty(meta.HtmlTitle) && String.IsNullOrEmpty(seo.HtmlTitle)) seo.HtmlTitle = meta.HtmlTitle;
             if (!String.IsNullOrEmpty(meta.Author)) seo.Author = meta.Author;
             if (!String.IsNullOrEmpty(meta.Canonical)) seo.Canonical = meta.Canonical;
             if (!String.IsNullOrEmpty(meta.Description)) seo.HtmlDescription = meta.Description;
@@ -494,8 +494,8 @@ namespace Elvavex.Web.Services
         {
             var customControl = editableService.GetCustomControl(controlType);
             if (customControl == null) throw new Exception("Cannot find registered control '" + controlType + "'");
-            // The parameters argument is not passed on; the control renders with null arguments.
-            return customControl.Render(null, null, null, null);
+            // The parameters are the control's target, as EditableService.Label passes its label.
+            return customControl.Render(null, null, new EditableContext(parameters), null);
         }
 
         public MarkupString GetLabel(string siteName, string code, string defaultValue = null, string category = null)

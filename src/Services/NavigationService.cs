@@ -33,7 +33,7 @@ public class NavigationService
     {
         lock (items)
         {
-            return items;
+            return items.ToList();
         }
     }
 

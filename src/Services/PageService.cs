@@ -165,6 +165,10 @@ public class PageService
         // The last segment is treated as a file name and dropped. The page name is everything
         // between "pages/" and the final "/".
         i = path.LastIndexOf("/");
+        if (i < 0)
+        {
+            if (!throwOnError) return null; throw new Exception("Invalid path $" + parsePath + " for page parsing.");
+        }
 
         var res = new Models.Page(site, path.Substring(0, i));
 

@@ -32,7 +32,7 @@ public class ViewLocationExpander : IViewLocationExpander
             {
                 string? LPath = GetRelativePath(LView);
                 if (!string.IsNullOrEmpty(LPath)) 
-                    viewLocations = new[] { LView.GetRelativeDataPath() }.Union(viewLocations);
+                    viewLocations = new[] { LPath }.Union(viewLocations);
             }
         }
 
@@ -58,5 +58,6 @@ public class ViewLocationExpander : IViewLocationExpander
         return sitePersistable.GetRelativeDataPath();
     }
 
-    public void PopulateValues(ViewLocationExpanderContext context) { context.ToString(); }
+    // The site enters the cache key, so locations expanded for one site are not reused for another.
+    public void PopulateValues(ViewLocationExpanderContext context) { context.Values["site"] = Environment.GetService<HttpContextService>().GetSiteFromContext(context.ActionContext.HttpContext)?.FullName; }
 }

@@ -67,7 +67,7 @@ namespace Elvavex.Web.Services
       // A missing view throws here. ViewExist is the check that does not throw.
       if (viewResult.View == null)
       {
-        throw new ArgumentNullException($"{viewName} does not match any available view");
+        throw new ArgumentNullException(nameof(viewName), $"{viewName} does not match any available view");
       }
 
       return await renderView(getModel, actionContext, viewResult);

@@ -80,7 +80,8 @@ public abstract class PageItemFactory : IPageItemFactory {
 			pitem.Init(page, item);
 
 			// handel editor
-			var auth = provider.CreateScope().ServiceProvider.GetRequiredService<IElvavexAuthService>();
+			using var scope = provider.CreateScope();
+			var auth = scope.ServiceProvider.GetRequiredService<IElvavexAuthService>();
 			if (auth.IsAdmin()) {
 				// Administrators get the block wrapped in the editor service. Init runs again so
 				// the wrapper holds the page and item, and this re-initialises the inner service.
