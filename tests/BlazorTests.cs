@@ -170,10 +170,76 @@ namespace Elvavex.Web.Tests
 
                 Assert.DoesNotContain("debug component entry", component.Markup);
                 Assert.Contains("Log cleared.", component.Markup);
+
+                // Parameters set again subscribe it once: one log entry re-renders it once.
+                component.Render();
+                component.Render();
+                var renders = component.RenderCount;
+                Elvavex.Helpers.DebugHelper.Debug(this, "one more entry");
+                Assert.Equal(renders + 1, component.RenderCount);
             }
             finally
             {
                 debug.IsEnabled = false;
+            }
+        }
+
+        [Fact]
+        public void DevRenderFragmentComponent_ShowsTheFetchedContent()
+        {
+            var component = bunit.Render<DevRenderFragmentComponent>(p => p.Add(it => it.GetContent, async () =>
+            {
+                await Task.Delay(10);
+                return (RenderFragment)(b => b.AddMarkupContent(0, "<p>fetched</p>"));
+            }));
+
+            component.WaitForAssertion(() => component.MarkupMatches("<dev-renderfragment><p>fetched</p></dev-renderfragment>"));
+        }
+
+        [Fact]
+        public void DevNavigation_WithAHomeUrl_LinksHomeThere()
+        {
+            var nav = bunit.Render<DevNavigation>(p => p.Add(it => it.RequestInfo, requestInfo()).Add(it => it.HomeUrl, "/start"));
+
+            Assert.Contains("<a class=\"nav-item symbol-home\" href=\"/start\">Domů</a>", nav.Markup);
+        }
+
+        [Fact]
+        public async Task FrontComponent_PersistsItsDataSavedAsynchronously()
+        {
+            bunit.AddBunitPersistentComponentState();
+            bunit.Render<PersistingComponent>(p => p.Add(it => it.RequestInfo, requestInfo()));
+            var store = new StateStore();
+
+            await bunit.Services.GetRequiredService<Microsoft.AspNetCore.Components.Infrastructure.ComponentStatePersistenceManager>().PersistStateAsync(store, bunit.Renderer);
+
+            Assert.Equal("\"saved\"", System.Text.Encoding.UTF8.GetString(store.State["persisting"]));
+        }
+
+        private class StateStore : IPersistentComponentStateStore
+        {
+            public IReadOnlyDictionary<string, byte[]> State { get; private set; }
+
+            public Task<IDictionary<string, byte[]>> GetPersistedStateAsync() => Task.FromResult<IDictionary<string, byte[]>>(new Dictionary<string, byte[]>());
+
+            public Task PersistStateAsync(IReadOnlyDictionary<string, byte[]> state)
+            {
+                State = state;
+                return Task.CompletedTask;
+            }
+        }
+
+        /// <summary>
+        /// A front component whose prerender data is saved after an await.
+        /// </summary>
+        private class PersistingComponent : FrontComponentBase
+        {
+            protected override string getPrerenderCacheKey() => "persisting";
+
+            protected override async Task saveDataInPrerender(string key)
+            {
+                await Task.Delay(10);
+                PrerenderState.PersistAsJson(key, "saved");
             }
         }
     }

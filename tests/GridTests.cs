@@ -57,7 +57,7 @@ namespace Elvavex.Web.Tests
                 .Add(g => g.Actions, actions));
         }
 
-        private static string[] cells(IRenderedComponent<DevContentGrid<Language>> grid, string column = "LanguageName") =>
+        private static string[] cells<TGrid>(IRenderedComponent<TGrid> grid, string column = "LanguageName") where TGrid : Microsoft.AspNetCore.Components.IComponent =>
             grid.FindAll("tbody td.dev-grid-col-" + column).Select(td => td.TextContent.Trim()).ToArray();
 
         [Fact, Obsolete("Calls the obsolete GetContentDataFunc")]
@@ -116,6 +116,58 @@ namespace Elvavex.Web.Tests
             g.Find("td.dev-grid-tree button").Click();
 
             Assert.Equal(new[] { "gt-c", "gt-c1", "gt-c2" }, cells(g, "UUID"));
+        }
+
+        [Fact]
+        public void TreeRow_Expanded_KeepsThePagerOfTheTopLevel()
+        {
+            seed(("gx-a", "A", null), ("gx-b", "B", null), ("gx-c", "C", null), ("gx-a1", "A1", "gx-a"));
+            var g = grid("gx-", column<DevGridColumn<Language>>(l => l.UUID, ListSortDirection.Ascending), pageSize: 2, tree: GridTree.Expand);
+
+            g.Find("td.dev-grid-tree button").Click();
+
+            Assert.Equal(new[] { "gx-a", "gx-a1", "gx-b" }, cells(g, "UUID"));
+            Assert.Equal("1 - 2 z 3", g.Find(".page-stats").TextContent);
+        }
+
+        /// <summary>
+        /// An identifiable row of a load-more grid: five top-level rows, the first with one child.
+        /// </summary>
+        private record Row(int Key, int? Parent) : Elvavex.Common.IIdentifiable
+        {
+            public object Id => Key;
+        }
+
+        private IRenderedComponent<DevGrid<Row>> loadMoreGrid() => bunit.Render<DevGrid<Row>>(p => p
+            .Add(g => g.PageSize, 2)
+            .Add(g => g.PagingType, GridPaging.LoadMore)
+            .Add(g => g.TreeStyle, GridTree.Expand)
+            .Add(g => g.OnGetDataAsync, c =>
+            {
+                var level = Enumerable.Range(1, 5).Select(i => new Row(i, null)).Append(new Row(11, 1)).Where(r => r.Parent == c.Parent?.Key);
+                level = c.Sort == null || c.Direction == ListSortDirection.Ascending ? level : level.Reverse();
+                return Task.FromResult<IEnumerable<Row>>(new PagedList<Row>(level.ToList().AsQueryable(), c.Parent == null ? c.Page : 0, c.PageSize));
+            })
+            .Add(g => g.Columns, (RenderFragment)(b =>
+            {
+                b.OpenComponent<DevGridColumn<Row>>(0);
+                b.AddComponentParameter(1, nameof(DevGridColumn<Row>.Property), (Expression<Func<Row, object>>)(r => r.Key));
+                b.CloseComponent();
+            })));
+
+        [Fact]
+        public void LoadMoreGrid_KeepsLoadMoreAfterAnExpand_AndSortsFromTheFirstPage()
+        {
+            var g = loadMoreGrid();
+            g.Find("td.dev-grid-tree button").Click();
+            Assert.Equal(new[] { "1", "11", "2" }, cells(g, "Key"));
+            g.Find(".btn-load-more").Click();
+            Assert.Equal(new[] { "1", "11", "2", "3", "4" }, cells(g, "Key"));
+
+            g.Find("th a").Click();
+
+            Assert.Equal(new[] { "1", "11", "2" }, cells(g, "Key"));
+            Assert.NotEmpty(g.FindAll(".btn-load-more"));
         }
 
         [Fact]

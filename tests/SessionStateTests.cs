@@ -76,10 +76,15 @@ namespace Elvavex.Web.Tests
             bunit.Services.AddFallbackServiceProvider(scope.ServiceProvider);
             var view = bunit.Render<ColorView>();
             var picker = bunit.Render<ColorPicker>();
+            // Parameters set again subscribe it once: one change reaches it once.
+            var counting = bunit.Render<CountingStateComponent>();
+            counting.Render();
+            counting.Render();
 
             picker.Find("button.color-green").Click();
 
             Assert.Equal("green", view.Find(".color-view").TextContent);
+            Assert.Equal(1, counting.Instance.Changes);
         }
 
         [Fact]
@@ -108,6 +113,17 @@ namespace Elvavex.Web.Tests
             return new DefaultStateManager(sp.GetRequiredService<IMemoryCache>(), accessor.Object, sp.GetRequiredService<AuthenticationStateProvider>(),
                 sp.GetRequiredService<ProtectedLocalStorage>(), sp.GetRequiredService<IScopedEventBus>(),
                 new JavascriptService(bunit.JSInterop.JSRuntime, NullLogger<JavascriptService>.Instance), sp.GetRequiredService<FrontRequestInfoService>());
+        }
+
+        private class CountingStateComponent : Elvavex.Web.Components.StateComponent<ColorState>
+        {
+            public int Changes { get; private set; }
+
+            protected override Task StateHasChanged(ColorState arg, string key)
+            {
+                Changes++;
+                return base.StateHasChanged(arg, key);
+            }
         }
 
         private class StartedResponse : HttpResponseFeature

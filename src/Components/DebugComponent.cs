@@ -29,10 +29,12 @@ namespace Elvavex.Web.Components
 		}
 
 		/// <summary>
-		/// This subscribes on every parameter set, so later sets add another handler for each call.
+		/// Parameters are set many times, so the handler is removed before it is added again and
+		/// stays subscribed once, for Dispose to remove.
 		/// </summary>
 		public override Task SetParametersAsync(ParameterView parameters)
 		{
+			DebugHelper.OnLog -= onlog;
 			DebugHelper.OnLog += onlog;
 			return base.SetParametersAsync(parameters);
 		}

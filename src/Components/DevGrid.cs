@@ -144,14 +144,14 @@ namespace Elvavex.Web.Components
                 // Ids must be read before data is replaced, since the old rows are the only record
                 // of what was expanded.
                 expand = getSelection(null);
-                pageIndex = setPage.HasValue ? setPage.GetValueOrDefault() : Math.Max(pageIndex, 0);
+                pageIndex = setPage.HasValue ? setPage.GetValueOrDefault() : PagingType == GridPaging.LoadMore ? 0 : Math.Max(pageIndex, 0);
             }else
             {
                 pageIndex = setPage ?? 0;
             }
 
-            // Only the current page is kept, so after a load-more sequence a refresh drops the
-            // extra pages while pageIndex still points at the last one loaded.
+            // Only one page is kept, so with LoadMore paging a refresh starts again at the first
+            // page and drops the extra pages loaded after it.
             data = (await loadData()).ToList();
 
             if (preserveSelection && ReflectionHelper.IsAssignableTo<TItem, IIdentifiable>() && (expand?.Any() ?? false))
@@ -197,19 +197,22 @@ namespace Elvavex.Web.Components
 
         /// <summary>
         /// Fetches one page for the top level, or the children of current when it is given, and
-        /// wraps each item in a row linked to its parent. IsMoreItems is recomputed on every call,
-        /// child loads included.
+        /// wraps each item in a row linked to its parent. IsMoreItems and rawData are recomputed on
+        /// every top-level load; a child load leaves them to the top level.
         /// </summary>
         private async Task<IEnumerable<DevGridRow<TItem>>> loadData(DevGridRow<TItem> current = null)
         {
+            IEnumerable<TItem> items = new List<TItem>();
+            var currentItem = current == null ? default : current.Item;
+            if (OnGetDataAsync != null)
+                items = await OnGetDataAsync(createDataContext(currentItem));
+            if (current != null)
+                return items.Select(it => new DevGridRow<TItem>(it, current));
+
             // Reset to null so the block below always recomputes it; nothing between the two lines
             // sets it.
             IsMoreItems = null;
-
-            rawData = new List<TItem>();
-            var currentItem = current == null ? default : current.Item;
-            if (OnGetDataAsync != null)
-                rawData = await OnGetDataAsync(createDataContext(currentItem));
+            rawData = items;
 
             // An IPagedList reports the full total; otherwise the returned count is used. Example:
             // PageSize 50, pageIndex 1, TotalCount 120 gives 120 > 100, so there is more.

@@ -112,24 +112,23 @@ public class DevNavigation : FrontComponentBase, IHandle<NavigationChaneEvent>
         if (!string.IsNullOrEmpty(HomeTitle) && site != null)
         {
             var url = HomeUrl;
-            // An explicit HomeUrl leaves the items untouched; only an empty one triggers the home
-            // lookup.
+            // An explicit HomeUrl is used as is; only an empty one triggers the home lookup.
             if (string.IsNullOrEmpty(url))
             {
                 var p = new Page(site, "home").AsActual();
                 // If the home page cannot be resolved, url stays empty and matches or creates an
                 // item with an empty Url.
                 if (p != null) url = p.GetPageUrl(site);
-                // An existing item with the home URL is relabelled instead of adding a duplicate.
-                var h = items.FirstOrDefault(it => it.Url == url);
-                if (h == null)
-                {
-                    h = new NavigationItem() { Level = 0, Url = url };
-                    items.Insert(0, h);
-                }
-                h.Title = HomeTitle;
-                h.Type = "home";
             }
+            // An existing item with the home URL is relabelled instead of adding a duplicate.
+            var h = items.FirstOrDefault(it => it.Url == url);
+            if (h == null)
+            {
+                h = new NavigationItem() { Level = 0, Url = url };
+                items.Insert(0, h);
+            }
+            h.Title = HomeTitle;
+            h.Type = "home";
         }
     }
 

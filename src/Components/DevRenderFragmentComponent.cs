@@ -22,6 +22,8 @@ public class DevRenderFragmentComponent : ComponentBase
         var contentTask = GetContent?.Invoke();
         // A null factory or a factory returning a null task leaves the element empty.
         content = contentTask != null ? await contentTask : null;
+        // The base call above rendered before the content was fetched.
+        StateHasChanged();
     }
 
     protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)

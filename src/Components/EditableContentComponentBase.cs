@@ -39,7 +39,7 @@ namespace Elvavex.Web.Components
                     }
                     else ObjectName = ContentHelper.GetSchemaName(t.GetGenericArguments().FirstOrDefault());
                 }
-                else ObjectName = Content.SchemaName;
+                else ObjectName = Content?.SchemaName;
             }
             // Must follow the fallbacks above, since getNonFieldValue reads Content and
             // PropertyName. A DefaultValue given by the caller wins over the current value.

@@ -82,6 +82,7 @@ namespace Elvavex.Web.Components
 						var e = ReflectionHelper.InvokeMemberExpression<TModel, string>(property, model);
 
 						b.OpenComponent<InputTextArea>(16);
+						b.AddComponentParameter(83, "placeholder", placeholder);
 						b.AddComponentParameter(17, "Value", e.Compile().Invoke());
 						b.AddComponentParameter(18, "ValueExpression", e);
 						b.AddComponentParameter(19, "ValueChanged", EventCallback.Factory.Create<string>(this, async v => await setValue(property, v)));

@@ -154,23 +154,22 @@ namespace Elvavex.Web.Components
 		/// Persisting runs only when a subclass returns a non-empty cache key. With the default
 		/// null key, nothing is saved.
 		/// </summary>
-		protected virtual Task persistDataInPrerender()
+		protected virtual async Task persistDataInPrerender()
 		{
 			var key = getPrerenderCacheKey();
 			if (!string.IsNullOrEmpty(key))
 			{
 				try
 				{
-					// The returned task is not awaited. An exception raised after the first await
-					// therefore escapes this catch.
-					saveDataInPrerender(key);
+					// Awaited, so the state is persisted before the callback completes and an
+					// exception of the save is caught here.
+					await saveDataInPrerender(key);
 				}
 				catch (Exception e)
 				{
 					LogHelper.LogException<FrontComponentBase>(e);
 				}
 			}
-			return Task.CompletedTask;
 		}
 		protected virtual async Task afterComponentRender()
 		{

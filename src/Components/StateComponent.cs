@@ -28,8 +28,9 @@ namespace Elvavex.Web.Components
 
 			await base.SetParametersAsync(parameters);
 
-			// This subscribes on every parameter set, so repeated calls add duplicate handlers and
-			// Dispose removes only one.
+			// Parameters are set many times, so the handler is removed before it is added again and
+			// stays subscribed once, for Dispose to remove.
+			this.stateManager.OnStateChanged -= StateHasChanged;
 			this.stateManager.OnStateChanged += StateHasChanged;
 		}
 
