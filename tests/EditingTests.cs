@@ -173,6 +173,35 @@ namespace Elvavex.Web.Tests
         }
 
         [Fact]
+        public async Task DescendantEditable_PassesEventsToTheWrappedEditable()
+        {
+            var descendant = new LanguageNameEditable { VetoSave = true }.CreateDescendantEditable(typeof(Language));
+
+            Assert.False(await descendant.CallEvent(EditableEventType.BeforeSave, new EditableContext(new Language())));
+        }
+
+        [Fact]
+        public void ContentField_OfATargetThatIsNoContent_ReadsItsValue()
+        {
+            var page = new Page(new Site("base"), "about").AsActual();
+            var field = bunit.Render<EditableContentComponentBase>(p => p
+                .Add(it => it.RequestInfo, new FrontRequestInfo { SiteName = "base", PageName = "about" })
+                .Add(it => it.Field, EditableHelper.CreateField<Page>(it => it.PageTitle))
+                .Add(it => it.EditableContext, new EditableContext(page)));
+
+            Assert.Equal(page.PageTitle, field.Instance.DefaultValue);
+        }
+
+        [Fact]
+        public void EmailAndMetaText_TakeALongTopLevelDomainAndSkipALineWithoutEquals()
+        {
+            Assert.True(EmailValidation.ValidateEmail("jana@example.museum"));
+
+            var seo = FrontSeo.Create(new Seo { Meta = "robots=noindex\nplain text" }, null);
+            Assert.Equal(new[] { "robots" }, seo.GetMetaTags().Select(it => it.Key));
+        }
+
+        [Fact]
         public async Task EditAndSave_TypeWithoutEditable_Throws()
         {
             var ex = await Assert.ThrowsAsync<Exception>(() => editables.EditAndSaveAsync(modalService, new Theme()));

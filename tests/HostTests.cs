@@ -78,6 +78,12 @@ namespace Elvavex.Web.Tests
             var client = host.CreateClient();
             Assert.Contains("<title>Home</title>", await client.GetStringAsync("/"));
             Assert.Contains("<title>Welcome</title>", await client.GetStringAsync("/en"));
+
+            // A theme of the child site alone has only its own styles.
+            var dir = Directory.CreateDirectory(Path.Combine(host.CmsData, "Sites/base/Sites/en/Themes/only-en")).FullName;
+            File.WriteAllText(Path.Combine(dir, "theme.json"), "{ \"UUID\": \"only-en\" }");
+            File.WriteAllText(Path.Combine(dir, "en.css"), "body{}");
+            Assert.Equal(new[] { "en.css" }, new Theme(new Elvavex.Sites.Site("base~en"), "only-en").AsActual().GetStyles().Select(it => it.Name));
         }
 
         [Fact]

@@ -24,5 +24,6 @@ namespace Elvavex.Web.Models
       public override IEnumerable<IEditableAction> GetCustomActions(EditableContext context) => baseEditable?.GetCustomActions(context);
       public override IEnumerable<EditableFieldInfo> ListFields(EditableContext context) => baseEditable.ListFields(context);
       public override void RefreshTarget(EditableContext context) => baseEditable.RefreshTarget(context);
+      public override Task OnEvent(EditableEventArgs e) => baseEditable.OnEvent(e);
    }
 }

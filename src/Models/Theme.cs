@@ -41,9 +41,10 @@ namespace Elvavex.Web.Models
 
             //Jestli je zděděné načíst eště rodičovské ale nepřepsané
             var site = new Site(base.SiteName).AsActual(false);
-            if (site.Parent != null)
+            // A theme that the parent site does not have inherits nothing.
+            var parentTheme = site.Parent == null ? null : new Theme(site.Parent, UUID).AsActual(false);
+            if (parentTheme != null)
             {
-               var parentTheme = new Theme(site.Parent, UUID).AsActual(false);
                var parentStyles = parentTheme.GetStyles();
                var dirLength = dir.FullName.Length;
                var parentDirLength = new FileInfo(PersistableHelper.GetFilePath(parentTheme)).Directory.FullName.Length;

@@ -60,10 +60,11 @@ namespace Elvavex.Web.Models.Mvc
          if (!string.IsNullOrEmpty(SeoContent?.Meta))
          {
             // Each line is "key=value" and replaces any tag with the same key. A line without '='
-            // gives index -1 and Substring throws.
+            // is skipped.
             foreach (var meta in SeoContent.Meta.Split(System.Environment.NewLine.ToCharArray(), StringSplitOptions.RemoveEmptyEntries))
             {
                var index = meta.IndexOf('=');
+               if (index < 0) continue;
                var mt = new MetaTag(meta.Substring(0, index), meta.Substring(index + 1));
                metaDist.SetValue(mt.Key, mt);
             }
