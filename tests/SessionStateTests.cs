@@ -88,6 +88,29 @@ namespace Elvavex.Web.Tests
         }
 
         [Fact]
+        public async Task StateComponent_AStateSetBeforeStorage_StaysInItsSession()
+        {
+            // Picked before session storage is on, so kept in the memory cache: the next scope of that session
+            // (the circuit after prerender) sees it, another session does not.
+            var first = Guid.NewGuid().ToString("N");
+            Assert.Equal("green", await colorOf(first, "button.color-green"));
+            Assert.Equal("none", await colorOf(Guid.NewGuid().ToString("N")));
+            Assert.Equal("green", await colorOf(first));
+        }
+
+        private async Task<string> colorOf(string sessionKey, string click = null)
+        {
+            using var scope = host.Services.CreateScope();
+            new HttpContextAccessor().HttpContext = new DefaultHttpContext { Items = { [SessionHelpers.MEMORY_SESSION_COOKIE] = sessionKey } };
+            await scope.ServiceProvider.GetRequiredService<DistributedSessionCreator>().SetSessionAsync(sessionKey);
+            using var bunit = new BunitContext();
+            bunit.Services.AddFallbackServiceProvider(scope.ServiceProvider);
+            if (click != null)
+                bunit.Render<ColorPicker>().Find(click).Click();
+            return bunit.Render<ColorView>().Find(".color-view").TextContent;
+        }
+
+        [Fact]
         public async Task DefaultStateManager_SetsCookiesOnThePrerenderResponse_AndInTheCircuitThroughWebTools()
         {
             using var scope = host.Services.CreateScope();

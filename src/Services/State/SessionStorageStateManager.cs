@@ -22,6 +22,7 @@ public class SessionStorageStateManager<T> : IStateManager_old<T>, IBlazorRender
     private IStateOption<T> options;
     private BlazorRenderDependService blazorRenderDependService;
     private IScopedEventBus eventBus;
+    private SessionStateService session;
     private bool retrySet = false;
     public virtual bool StateLoaded { get; protected set; } = false;
     private bool storageEnabled = false;
@@ -37,6 +38,7 @@ public class SessionStorageStateManager<T> : IStateManager_old<T>, IBlazorRender
         this.blazorRenderDependService = blazorRenderDependService;
         blazorRenderDependService.Register(this);
         this.eventBus = eventBus;
+        session = serviceProvider.GetService<SessionStateService>();
         // The storage key is "BSSM_" plus the option key, or the type name when no option key is
         // set, so two managers of one T share entries.
         stateKey = KEY_PREFIX + "_" + (string.IsNullOrEmpty(options?.Key) ? typeof(T).Name : options.Key);
@@ -46,6 +48,12 @@ public class SessionStorageStateManager<T> : IStateManager_old<T>, IBlazorRender
     {
         return options?.InitialState != null ? options.InitialState(key) : new T();
     }
+
+    /// <summary>
+    /// The memory cache is shared by the app, so its key adds the session key; one session's
+    /// state never reaches another's.
+    /// </summary>
+    private string cacheKey(string k) => session?.IsAvaible() == true ? k + "." + session.GetSessionKey() : k;
 
     /// <summary>
     /// Writes go to session storage only after the first render; before that, or when storage
@@ -64,17 +72,17 @@ public class SessionStorageStateManager<T> : IStateManager_old<T>, IBlazorRender
                 retrySet = false;
                 // The cached copy is dropped once storage holds the value, so storage is read from
                 // then on.
-                cache.Remove(k);
+                cache.Remove(cacheKey(k));
             }
             catch (NotSupportedException ex)
             {
                 ex.ToString();
 
-                cache.Set(k, scopedState, TimeSpan.FromSeconds(CACHE_EXPIRATION_SECONDS));
+                cache.Set(cacheKey(k), scopedState, TimeSpan.FromSeconds(CACHE_EXPIRATION_SECONDS));
             }
         }
         else
-            cache.Set(k, scopedState, TimeSpan.FromSeconds(CACHE_EXPIRATION_SECONDS));
+            cache.Set(cacheKey(k), scopedState, TimeSpan.FromSeconds(CACHE_EXPIRATION_SECONDS));
     }
 
     public virtual async Task<T> GetStateAsync(string? key = null)
@@ -84,7 +92,7 @@ public class SessionStorageStateManager<T> : IStateManager_old<T>, IBlazorRender
         // made before storage was usable.
         if (scopedState == null || !StateLoaded)
         {
-            if (cache.TryGetValue(k, out scopedState))
+            if (cache.TryGetValue(cacheKey(k), out scopedState))
             {
                 StateLoaded = true;
                 await notifyChange(key);
