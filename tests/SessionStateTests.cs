@@ -98,6 +98,19 @@ namespace Elvavex.Web.Tests
             Assert.Equal("green", await colorOf(first));
         }
 
+        [Fact]
+        public async Task BlazorRenderDepend_AfterAFailingAfterRender_StillRemoves()
+        {
+            var service = new BlazorRenderDependService();
+            var failing = new Mock<IBlazorRenderDepend>();
+            failing.Setup(it => it.AfterRenderAsync(true, null)).ThrowsAsync(new InvalidOperationException());
+            service.Register(failing.Object);
+
+            await Assert.ThrowsAsync<InvalidOperationException>(() => service.AfterRenderAsync(true));
+
+            Assert.True(Task.Run(() => service.Remove(failing.Object)).Wait(5000));
+        }
+
         private async Task<string> colorOf(string sessionKey, string click = null)
         {
             using var scope = host.Services.CreateScope();

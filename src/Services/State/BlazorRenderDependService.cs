@@ -42,13 +42,19 @@ namespace Elvavex.Web.Services.State
         public async Task AfterRenderAsync(bool firstRender)
         {
             // The lock is held for every notification, so a Register or Remove called from inside
-            // AfterRenderAsync waits on it.
+            // AfterRenderAsync waits on it; it is released also when a notification throws.
             await locker.WaitAsync();
-            foreach (var service in services)
+            try
             {
-                await service.Item1.AfterRenderAsync(firstRender, service.Item2);
+                foreach (var service in services)
+                {
+                    await service.Item1.AfterRenderAsync(firstRender, service.Item2);
+                }
             }
-            locker.Release();
+            finally
+            {
+                locker.Release();
+            }
         }
     }
 }
