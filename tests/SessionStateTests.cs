@@ -9,6 +9,7 @@ using Elvavex.Web.Services;
 using Elvavex.Web.Services.State;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Server.ProtectedBrowserStorage;
+using Microsoft.AspNetCore.DataProtection;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Http.Features;
 using Microsoft.Extensions.Caching.Memory;
@@ -141,13 +142,55 @@ namespace Elvavex.Web.Tests
             Assert.Equal(new object[] { "theme", "light" }, call.Arguments.Take(2));
         }
 
+        [Fact]
+        public async Task DefaultStateManager_ASessionValueSetInPrerender_IsReadAfterTheFirstRender()
+        {
+            using var scope = host.Services.CreateScope();
+            using var bunit = new BunitContext();
+            bunit.JSInterop.Mode = JSRuntimeMode.Loose;
+            var context = new DefaultHttpContext();
+            var manager = stateManager(scope, context, bunit);
+
+            await manager.SetSessionAsync("color", "blue");
+            context.Features.Set<IHttpResponseFeature>(new StartedResponse());
+            await manager.AfterRenderAsync(true);
+
+            var stored = Assert.Single(bunit.JSInterop.Invocations, it => it.Identifier == "localStorage.setItem").Arguments;
+            bunit.JSInterop.Setup<string>("localStorage.getItem", stored[0]).SetResult((string)stored[1]);
+            Assert.Equal("blue", await manager.GetSessionAsync<string>("color", null));
+        }
+
+        [Fact]
+        public async Task DefaultStateManager_LetsOneCallerAtATimeHoldAKey()
+        {
+            using var scope = host.Services.CreateScope();
+            using var bunit = new BunitContext();
+            var manager = stateManager(scope, new DefaultHttpContext(), bunit);
+
+            await manager.LockKeyAsync("k", default);
+            var set = manager.SetSessionAsync("k", "v");
+            await Assert.ThrowsAsync<TimeoutException>(() => manager.LockKeyAsync("k", default, 10));
+            var next = manager.LockKeyAsync("k", default);
+            Assert.False(set.IsCompleted || next.IsCompleted);
+
+            // Each unlock hands the key on to one waiter: the set, then the next lock.
+            manager.UnlockKey("k");
+            await set;
+            await next.WaitAsync(TimeSpan.FromSeconds(5));
+            var last = manager.LockKeyAsync("k", default);
+            Assert.False(last.IsCompleted);
+            manager.UnlockKey("k");
+            await last.WaitAsync(TimeSpan.FromSeconds(5));
+            manager.UnlockKey("k");
+        }
+
         private static DefaultStateManager stateManager(IServiceScope scope, HttpContext context, BunitContext bunit)
         {
             var sp = scope.ServiceProvider;
             var accessor = new Mock<IHttpContextAccessor>();
             accessor.Setup(it => it.HttpContext).Returns(context);
             return new DefaultStateManager(sp.GetRequiredService<IMemoryCache>(), accessor.Object, sp.GetRequiredService<AuthenticationStateProvider>(),
-                sp.GetRequiredService<ProtectedLocalStorage>(), sp.GetRequiredService<IScopedEventBus>(),
+                new ProtectedLocalStorage(bunit.JSInterop.JSRuntime, sp.GetRequiredService<IDataProtectionProvider>()), sp.GetRequiredService<IScopedEventBus>(),
                 new JavascriptService(bunit.JSInterop.JSRuntime, NullLogger<JavascriptService>.Instance), sp.GetRequiredService<FrontRequestInfoService>());
         }
 

@@ -241,9 +241,10 @@ namespace Elvavex.Web.Services.State
             if (StateLoaded)
                 return;
 
+            // Stored under the session key without the "L_" prefix, where GetSessionAsync reads it.
             foreach (var kvp in PrerenderKeys)
             {
-                await protectedLocalStorage.SetAsync(kvp.Key, kvp.Value);
+                await protectedLocalStorage.SetAsync(kvp.Key.Substring("L_".Length), kvp.Value);
             }
 
             StateLoaded = true;
@@ -253,12 +254,15 @@ namespace Elvavex.Web.Services.State
 
         Dictionary<string, SemaphoreSlim> lockedKeys = new Dictionary<string, SemaphoreSlim>();
         /// <summary>
-        /// Waits up to timeout milliseconds, where -1 means no limit. On timeout the key's entry is
-        /// removed and TimeoutException is thrown. UnlockKey releases and removes the entry.
+        /// Waits up to timeout milliseconds, where -1 means no limit. On timeout TimeoutException is
+        /// thrown; the key's entry is removed only when nobody holds it. UnlockKey releases the entry
+        /// and removes it when no waiter took it. The wait starts under the map's lock, so an entry
+        /// being removed has no waiter.
         /// </summary>
         public async Task LockKeyAsync(string key, CancellationToken cancelationToken, int timeout = -1)
         {
             SemaphoreSlim semaphore;
+            Task<bool> wait;
             lock (lockedKeys)
             {
                 if (!lockedKeys.TryGetValue(key, out semaphore))
@@ -266,12 +270,14 @@ namespace Elvavex.Web.Services.State
                     semaphore = new SemaphoreSlim(1, 1);
                     lockedKeys.Add(key, semaphore);
                 }
+                wait = semaphore.WaitAsync(timeout, cancelationToken);
             }
-            if (!await semaphore.WaitAsync(timeout, cancelationToken))
+            if (!await wait)
             {
                 lock (lockedKeys)
                 {
-                    lockedKeys.Remove(key);
+                    if (semaphore.CurrentCount == 1 && lockedKeys.GetValueOrDefault(key) == semaphore)
+                        lockedKeys.Remove(key);
                 }
 
                 throw new TimeoutException();
@@ -286,29 +292,31 @@ namespace Elvavex.Web.Services.State
                 if (lockedKeys.ContainsKey(key))
                 {
                     lockedKeys[key].Release();
-                    lockedKeys.Remove(key);
+                    if (lockedKeys[key].CurrentCount == 1)
+                        lockedKeys.Remove(key);
 
                 }
             }
         }
         /// <summary>
-        /// The call that creates the semaphore waits on it and releases it on Dispose through
-        /// UnlockKey. A call that finds an existing entry gets a locker whose Dispose does nothing.
+        /// Every call waits on the key's semaphore, created by the first, and releases it on
+        /// Dispose through UnlockKey.
         /// </summary>
         async Task<AsyncLocker> lockKeyAsync(string key)
         {
             SemaphoreSlim semaphore;
+            Task wait;
             lock (lockedKeys)
             {
-                if (lockedKeys.TryGetValue(key, out semaphore))
+                if (!lockedKeys.TryGetValue(key, out semaphore))
                 {
-                    return new asyncLocker(semaphore, null);
+                    semaphore = new SemaphoreSlim(1, 1);
+                    lockedKeys.Add(key, semaphore);
                 }
-                semaphore = new SemaphoreSlim(1, 1);
-                lockedKeys.Add(key, semaphore);
+                wait = semaphore.WaitAsync();
             }
 
-            await semaphore.WaitAsync();
+            await wait;
             return new asyncLocker(semaphore, () => UnlockKey(key));
         }
 
