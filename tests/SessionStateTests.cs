@@ -100,6 +100,19 @@ namespace Elvavex.Web.Tests
         }
 
         [Fact]
+        public async Task SessionStateManager_ReadsTheStateOfEachKey()
+        {
+            using var scope = host.Services.CreateScope();
+            await scope.ServiceProvider.GetRequiredService<DistributedSessionCreator>().SetSessionAsync(Guid.NewGuid().ToString("N"));
+            var session = scope.ServiceProvider.GetRequiredService<SessionStateService>();
+            await new SessionStateManager<ColorState>(session).SetStateAsync(new ColorState { Color = "blue" }, "b");
+
+            var manager = new SessionStateManager<ColorState>(session);
+            Assert.Equal("none", (await manager.GetStateAsync("a")).Color);
+            Assert.Equal("blue", (await manager.GetStateAsync("b")).Color);
+        }
+
+        [Fact]
         public async Task BlazorRenderDepend_AfterAFailingAfterRender_StillRemoves()
         {
             var service = new BlazorRenderDependService();

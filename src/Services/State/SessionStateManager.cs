@@ -27,6 +27,7 @@ namespace Elvavex.Web.Services.State
         }
 
         private T scopedState;
+        private string scopedKey;
 
 
         public async Task SetStateAsync(T state, string key = null)
@@ -34,6 +35,7 @@ namespace Elvavex.Web.Services.State
             var k = stateKey + "." + key;
             await session.SetValueAsync<T>(k, state);
             scopedState = state;
+            scopedKey = k;
             if (OnStateChanged != null)
             {
                 // Handlers are awaited one at a time in subscription order.
@@ -47,10 +49,10 @@ namespace Elvavex.Web.Services.State
         public Task<T> GetStateAsync(string key = null)
         {
             var k = stateKey + "." + key;
-            // The first resolved state is cached for the lifetime of this instance and returned
-            // for every key afterwards. Resolution falls back from the session value to
-            // GetInitialState.
-            scopedState = scopedState ?? session.GetValue<T>(k, null) ?? GetInitialState(key);
+            // The resolved state is cached on this instance for its key; another key is read
+            // anew. Resolution falls back from the session value to GetInitialState.
+            scopedState = (scopedKey == k ? scopedState : null) ?? session.GetValue<T>(k, null) ?? GetInitialState(key);
+            scopedKey = k;
 
             return Task.FromResult(scopedState);
         }
