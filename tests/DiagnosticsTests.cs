@@ -59,6 +59,27 @@ namespace Elvavex.Web.Tests
         }
 
         [Fact]
+        public void StandardError_OtherWrites_ReachTheOriginalWriter()
+        {
+            var original = Console.Error;
+            var decorated = new StringWriter();
+            Console.SetError(decorated);
+            try
+            {
+                var notifications = new ExceptionNotificationService();
+                notifications.Write('x');
+                notifications.Write(new[] { 'y', 'z' });
+                notifications.WriteLine();
+            }
+            finally
+            {
+                Console.SetError(original);
+            }
+
+            Assert.Contains("xyz" + System.Environment.NewLine, decorated.ToString());
+        }
+
+        [Fact]
         public async Task DebugLog_RecordsWhileDebugIsAllowed_ShowsOnThePageAndClears()
         {
             DebugHelper.ClearLog();

@@ -27,7 +27,7 @@ namespace Elvavex.Web.Services
 
         /// <summary>
         /// WriteLine(string) and Write(string) raise the event; other Write overloads fall back to
-        /// TextWriter defaults.
+        /// TextWriter defaults, which end in Write(char): passed on to the original writer, no event.
         /// </summary>
         public override void WriteLine(string value)
         {
@@ -38,6 +38,11 @@ namespace Elvavex.Web.Services
         public override void Write(string value)
         {
             OnException?.Invoke(this, value);
+            _decorated.Write(value);
+        }
+
+        public override void Write(char value)
+        {
             _decorated.Write(value);
         }
     }
