@@ -289,7 +289,7 @@ namespace Elvavex.Web.Services
                 info = new FrontRequestInfo(site, null);
                 initInfo(info, contextAccessor.HttpContext);
             }
-            else if (info != null) info.SiteName = site.FullName;
+            else if (info != null) info.SiteName = site?.FullName;
         }
 
         public virtual Site? GetSiteFromContext(HttpContext context) => GetRequestInfo(context)?.GetSite();

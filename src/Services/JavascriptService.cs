@@ -142,6 +142,7 @@ namespace Elvavex.Web.Services
             catch(TaskCanceledException tex)
             {
                 ExceptionHelper.LogException<JavascriptService>(tex);
+                if (throwException) throw;
             }
             catch (Exception ex)
             {

@@ -168,7 +168,7 @@ namespace Elvavex.Web.Services
                 }
                 else
                 {
-                    var client = smtp.ToSmtpClient();
+                    using var client = smtp.ToSmtpClient();
                     client.Send(mm);
                 }
                 mm.Dispose();

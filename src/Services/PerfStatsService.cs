@@ -75,7 +75,7 @@ namespace Elvavex.Web.Services
             var time = DateTime.Now;
 
             // get process statistics
-            var process = Process.GetCurrentProcess();
+            using var process = Process.GetCurrentProcess();
 
             // The CPU total is process CPU seconds divided by wall-clock seconds since start. For
             // example, 30 s of CPU over 600 s of runtime gives 5.0%. On multi-core machines this

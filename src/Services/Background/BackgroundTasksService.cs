@@ -58,8 +58,8 @@ public class BackgroundTasksService : BackgroundService
                     }
                 }
             }
-            // The delay ignores stoppingToken, so shutdown is noticed only after it ends.
-            await Task.Delay(backgroundTasks.RunTasksDelay);
+            // The delay ends when shutdown is requested.
+            await Task.Delay(backgroundTasks.RunTasksDelay, stoppingToken);
         }
     }    
 }
