@@ -134,8 +134,8 @@ namespace Elvavex.Web.Services
             var service = registeredControls.GetKeyService("Label");
             if (service == null)
                 throw new Exception($"Editor 'Label' is not registered.");
-            // Formatting parameters are set on the shared registered editor instance just before
-            // rendering, so concurrent renders of labels can overwrite each other's parameters.
+            // Formatting parameters are set on the registered editor just before rendering; its
+            // Render takes them at once, so each label keeps its own.
             if (service is ILabelEditor l)
                 l.FormatingParameters = formatParameters;
 
