@@ -122,16 +122,14 @@ namespace Elvavex.Web.Services
             else if (subpath.StartsWith("/Cms_Data/", StringComparison.OrdinalIgnoreCase))
             {
                 // A rejected path comes back as NotFoundFileInfo, so static file middleware treats
-                // it as missing rather than forbidden.
-                if (!isAllowedPath(subpath))
+                // it as missing rather than forbidden. A parent segment would lead out of the allowed
+                // folder, so such a path is rejected too.
+                if (!isAllowedPath(subpath) || subpath.Split('/', '\\').Contains(".."))
                     return new Microsoft.Extensions.FileProviders.NotFoundFileInfo(subpath);
 
                 // The request path is split on both separators and recombined with the platform
-                // separator before it is joined to CmsDataPhysicalPath. A parent segment would lead
-                // out of the allowed folder, so such a path is not found.
+                // separator before it is joined to CmsDataPhysicalPath.
                 subpath = Path.Combine(CoreHelper.TrimPathStart.Replace(subpath, "").Split('/', '\\') );
-                if (subpath.Split(Path.DirectorySeparatorChar).Contains(".."))
-                    return new Microsoft.Extensions.FileProviders.NotFoundFileInfo(subpath);
                 var filePath = Elvavex.Environments.Environment.Current.CmsDataPhysicalPath;
                 var fileInfo = new FileInfo(Path.Combine((filePath!), subpath));
                 return new Microsoft.Extensions.FileProviders.Physical.PhysicalFileInfo(fileInfo);
