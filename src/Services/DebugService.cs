@@ -16,7 +16,7 @@ namespace Elvavex.Web.Services
         /// One builder is shared by Log, Clear and GetLog. Each of them locks it because requests
         /// may log at the same time.
         /// </summary>
-        private StringBuilder StaticLogger = new();
+        private StringBuilder logBuilder = new();
         /// <summary>
         /// Nothing is recorded while IsEnabled is false. Each line starts with the local time to
         /// the millisecond, as in "14:03:07.125 msg".
@@ -25,25 +25,25 @@ namespace Elvavex.Web.Services
         {
             if (IsEnabled)
             {
-                lock (StaticLogger)
+                lock (logBuilder)
                 {
-                    StaticLogger.AppendLine($"{DateTime.Now:HH:mm:ss.fff} {msg}");
+                    logBuilder.AppendLine($"{DateTime.Now:HH:mm:ss.fff} {msg}");
                 }
                 DebugHelper.LogChange(sender, new EventArgs());
             }
         }
         public void Clear()
         {
-            lock (StaticLogger)
+            lock (logBuilder)
             {
-                StaticLogger.Clear();
+                logBuilder.Clear();
             }
         }
 
         public string GetLog()
         {
-            lock (StaticLogger)
-                return StaticLogger.ToString();
+            lock (logBuilder)
+                return logBuilder.ToString();
         }
 
 
