@@ -152,7 +152,7 @@ public class FrontRequestInfoService : IDisposable, IAdminContext
 		{
 			if (state.Values == null)
 				state.Values = new Dictionary<string, object>();
-			state.Values.SetValue(key, (object)value);
+			state.Values.SetValue(key, value);
 		}
 	}
 

@@ -83,14 +83,12 @@ namespace Elvavex.Web.Services
         {
             var info = await this.GetStateAsync();
 
-            // Compared as object so a user-defined equality operator on Site cannot affect the
-            // null check.
-            if((object)site == null )
+            if(site == null )
             {
                 var siteName = await this.GetValue<string>(SiteKey);
                 if(!string.IsNullOrEmpty(siteName))
                 {
-                    if((object)site == null)
+                    if(site == null)
                         site = new Site(siteName).AsActual(false);
                 }
             }
@@ -104,7 +102,7 @@ namespace Elvavex.Web.Services
         /// </summary>
         public async Task<Page?> GetPage()
         {
-            if ((object)page == null)
+            if (page == null)
             {
                 await this.GetSite();
                 if (site is not null)
@@ -112,7 +110,7 @@ namespace Elvavex.Web.Services
                     var pageName = await this.GetValue<string>(PageKey);
                     if (!string.IsNullOrEmpty(pageName))
                     {
-                        if ((object)page == null)
+                        if (page == null)
                             page = new Page(site, pageName).AsActual(false);
                     }
                 }
@@ -157,7 +155,7 @@ namespace Elvavex.Web.Services
                 || ep.DisplayName.Contains("_blazor"))
                 return;
 
-            if((object)site == null)
+            if(site == null)
                 site = contextService.GetSite();
 
             if(site != null)
@@ -168,7 +166,7 @@ namespace Elvavex.Web.Services
                 {
                     await this.SetValue(SiteKey, site.FullName);
 
-                    if ((object)page == null)
+                    if (page == null)
                         page = contextService.GetCurrentPage();
 
                     // Address and route values are stored only with a page; a site without a
