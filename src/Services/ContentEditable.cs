@@ -91,7 +91,7 @@ namespace Elvavex.Web.Services
                     {
                         // After deletion the target is cleared and the dialog closed so the
                         // deleted item is not edited further.
-                        PersistableHelper.DeleteDescendant((IPersistable)(ContentBase)context.Target);
+                        PersistableHelper.DeleteDescendant((ContentBase)context.Target);
                         t.Target = null;
                         t.ModalResult = ModalButtonType.Close;
                         return Task.CompletedTask;

@@ -200,7 +200,7 @@ namespace Elvavex.Web.Services
 
             // ForCreate lets the editable know CreateNew is building a fresh item for the given
             // module.
-            T item = (T)((IEditable)itemEditable).CreateNew(new EditableContext() { ForCreate = true, ModuleKey = pageContext?.ModuleKey });
+            T item = (T)itemEditable.CreateNew(new EditableContext() { ForCreate = true, ModuleKey = pageContext?.ModuleKey });
             if (onCreate != null) item = onCreate(item);
 
             // The context for the dialog wraps the item after onCreate, so values set there are

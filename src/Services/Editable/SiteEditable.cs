@@ -52,7 +52,7 @@ namespace Elvavex.Web.Services.Editable {
 				return true;
 
 			var siteName = new Site(target.Parent, value);
-			var other = siteName.AsActual() as Site;
+			var other = siteName.AsActual();
 			return other == null;
 		}
 	}
