@@ -160,8 +160,7 @@ namespace Elvavex.Web.Services
         /// </summary>
         public bool TryGetContentType(string subpath, out string contentType)
         {
-            bool res = contentTypeProvider.TryGetContentType(subpath, out contentType);
-            return res;
+            return contentTypeProvider.TryGetContentType(subpath, out contentType);
         }
 
     }

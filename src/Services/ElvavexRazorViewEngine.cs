@@ -59,8 +59,7 @@ namespace Elvavex.Web.Services
         /// </summary>
         public ViewEngineResult FindView(ActionContext context, string viewName, bool isMainPage)
         {
-            ViewEngineResult res = baseEngine.FindView(context, viewName, isMainPage);
-            return res;
+            return baseEngine.FindView(context, viewName, isMainPage);
         }
         /// <summary>
         /// Relative page paths resolve against executingFilePath exactly as the base engine
@@ -68,19 +67,16 @@ namespace Elvavex.Web.Services
         /// </summary>
         public string GetAbsolutePath(string executingFilePath, string pagePath)
         {
-            string res = baseEngine.GetAbsolutePath(executingFilePath, pagePath);
-            return res;
+            return baseEngine.GetAbsolutePath(executingFilePath, pagePath);
 
         }
         public RazorPageResult GetPage(string executingFilePath, string pagePath)
         {
-            RazorPageResult res = baseEngine.GetPage(executingFilePath, pagePath);
-            return res;
+            return baseEngine.GetPage(executingFilePath, pagePath);
         }
         public ViewEngineResult GetView(string executingFilePath, string viewPath, bool isMainPage)
         {
-            ViewEngineResult res = baseEngine.GetView(executingFilePath, viewPath, isMainPage);
-            return res;
+            return baseEngine.GetView(executingFilePath, viewPath, isMainPage);
         }
 
     }

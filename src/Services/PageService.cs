@@ -170,9 +170,7 @@ public class PageService
             if (!throwOnError) return null; throw new Exception("Invalid path $" + parsePath + " for page parsing.");
         }
 
-        var res = new Models.Page(site, path.Substring(0, i));
-
-        return res;
+        return new Models.Page(site, path.Substring(0, i));
     }
 
     public virtual string ParseUrlParameters(string url, out List<UrlParameter> pars)
@@ -243,9 +241,7 @@ public class PageService
         Dictionary<Site, Page> pages = sites.Where(it => it != null).OrderBy(it => it.Parent == null ? 0 : 1).ThenBy(it => it.GetTitle()).Select(it => new { s = it, p = new Models.Page(it, page.FullName).AsActual() }).ToDictionary(it => it.s, it => it.p);
         // When notNullOnly is false, sites without the page are kept. GetPageUrl then yields ""
         // for them.
-        var res = pages.Where(it => !notNullOnly || it.Value != null).ToDictionary(it => it.Key, it => GetPageUrl(it.Value, it.Key, routeValues));
-
-        return res;
+        return pages.Where(it => !notNullOnly || it.Value != null).ToDictionary(it => it.Key, it => GetPageUrl(it.Value, it.Key, routeValues));
     }
 
 }

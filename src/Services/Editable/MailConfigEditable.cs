@@ -56,8 +56,7 @@ namespace Elvavex.Web.Services.Editable {
 
 					// AllowNull adds an empty entry so the template can be left unset, unlike the
 					// site lookup above.
-					var lOpts = new SitePersistableLookupOptions<TemplateView>(persistableService) { GetSiteName = getSiteName, AllowNull = true };
-					return lOpts;
+					return new SitePersistableLookupOptions<TemplateView>(persistableService) { GetSiteName = getSiteName, AllowNull = true };
 				});
 
 			yield return
