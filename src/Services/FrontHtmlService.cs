@@ -526,13 +526,13 @@ namespace Elvavex.Web.Services
             var newHtmlBlock = new HtmlBlock(new Site(siteName ?? "base"), code);
             // The block is saved with the default body only when none exists; an existing block is
             // returned as stored.
-            var label = newHtmlBlock.AsActual();
-            if (label == null)
+            var htmlBlock = newHtmlBlock.AsActual();
+            if (htmlBlock == null)
             {
                 newHtmlBlock.Body = defaultValue;
                 newHtmlBlock.Save();
             }
-            return label ?? newHtmlBlock;
+            return htmlBlock ?? newHtmlBlock;
         }
 
 

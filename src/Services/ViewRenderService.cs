@@ -134,11 +134,11 @@ namespace Elvavex.Web.Services
       }
 
       var site = new Site(siteName).AsActual();
-      var templateFilePath = new TemplateView(site, viewName).AsActual();
+      var templateView = new TemplateView(site, viewName).AsActual();
 
       ViewEngineResult viewResult = null;
-      if (templateFilePath != null)
-        viewResult = _razorViewEngine.GetView("", templateFilePath.GetRelativeDataPath(), false);
+      if (templateView != null)
+        viewResult = _razorViewEngine.GetView("", templateView.GetRelativeDataPath(), false);
 
       if (viewResult?.View == null)
         viewResult = _razorViewEngine.GetView("", viewName, false);

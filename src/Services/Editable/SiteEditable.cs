@@ -51,8 +51,8 @@ namespace Elvavex.Web.Services.Editable {
 			if (string.IsNullOrEmpty(value))
 				return true;
 
-			var siteName = new Site(target.Parent, value);
-			var other = siteName.AsActual();
+			var site = new Site(target.Parent, value);
+			var other = site.AsActual();
 			return other == null;
 		}
 	}
