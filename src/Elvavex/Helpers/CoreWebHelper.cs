@@ -441,7 +441,7 @@ namespace Elvavex.Helpers
                 // requested.
                 if (rootPage?.FullName == page.FullName && type.HasFlag(SeoSetType.Microdata))
                 {
-                     // https://elvavexrs.google.com/search/docs/appearance/site-names
+                     // https://developers.google.com/search/docs/appearance/site-names
 
                     seo.AddMicrodata<WebSiteJsonLd>(s =>
                     {
@@ -452,7 +452,7 @@ namespace Elvavex.Helpers
                 // The root page gets no breadcrumb list, because its trail would be just itself.
                 if (type.HasFlag(SeoSetType.Microdata) && !page.IsRootPage)
                 {
-                    // https://elvavexrs.google.com/search/docs/appearance/breadcrumb
+                    // https://developers.google.com/search/docs/appearance/breadcrumb
 
 
                     seo.AddMicrodata<BreadcrumbListJsonLd>(bcl =>
