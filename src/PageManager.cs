@@ -104,7 +104,7 @@ namespace Elvavex.Web
 
         protected virtual IEnumerable<Page> addParentPages(IEnumerable<Page> pages, Site site, Site parent)
         {
-            var parentPagess = allDescendants(parent, null)
+            var parentPages = allDescendants(parent, null)
                 .Where(it => !pages.Any(p => p.UUID == it.UUID))
                 .Select(it => {
                     // The clone is re-labelled as belonging to the child site, keeping its full
@@ -118,8 +118,8 @@ namespace Elvavex.Web
                     return page;
                 }).ToList();
 
-            if (parentPagess.Any())
-                pages = pages.Union(parentPagess);
+            if (parentPages.Any())
+                pages = pages.Union(parentPages);
 
             if (parent.Parent != null)
                 pages = addParentPages(pages, site, parent.Parent);

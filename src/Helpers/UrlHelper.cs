@@ -86,7 +86,7 @@ namespace Elvavex.Web.Helpers
         public static Uri ChangeQuery(this Uri uri, Dictionary<string, object> queryValues)
         {
             UriBuilder build = new UriBuilder(uri);
-            return new Uri(cahngeUriBuilder(build, queryValues));
+            return new Uri(changeUriBuilder(build, queryValues));
         }
         public static string ChangeUrl(string baseUrl, string path, Dictionary<string, object> queryValues)
         {
@@ -98,10 +98,10 @@ namespace Elvavex.Web.Helpers
             if (!string.IsNullOrEmpty(path))
                 builder.Path = path;
 
-            return cahngeUriBuilder(builder, queryValues);
+            return changeUriBuilder(builder, queryValues);
         }
 
-        private static string cahngeUriBuilder(UriBuilder builder, Dictionary<string, object> queryValues)
+        private static string changeUriBuilder(UriBuilder builder, Dictionary<string, object> queryValues)
         {
             var queryParams = QueryHelpers.ParseNullableQuery(builder.Query) ?? new Dictionary<string, StringValues>();
             foreach (var value in queryValues)
