@@ -84,8 +84,7 @@ namespace Elvavex.Web
 
         protected override string getCacheKey(Page item)
         {
-            var page = item;
-            var cacheKey = page.SiteName + "_Page_" + item.FullName;
+            var cacheKey = item.SiteName + "_Page_" + item.FullName;
 
             return cacheKey;
         }

@@ -17,12 +17,12 @@ namespace Elvavex.Web
         {
             switch(service)
             {
-                case FilePersistableServiceBase<Layout> o: return "{0}/Layouts/{1}/layout.json";
-                case FilePersistableServiceBase<Page> o: return "{0}/Pages/{1}/page.json";
-                case FilePersistableServiceBase<Theme> o: return "{0}/Themes/{1}/theme.json";
-                case FilePersistableServiceBase<TemplateView> o: return "{0}/Views/{1}/view.json";
-                case FilePersistableServiceBase<Config.MailConfig> o: return "{0}/Mails/{1}/mail.json";
-                case FilePersistableServiceBase<Models.ReportConfig> o: return "{0}/Reports/{1}/report.json";
+                case FilePersistableServiceBase<Layout> _: return "{0}/Layouts/{1}/layout.json";
+                case FilePersistableServiceBase<Page> _: return "{0}/Pages/{1}/page.json";
+                case FilePersistableServiceBase<Theme> _: return "{0}/Themes/{1}/theme.json";
+                case FilePersistableServiceBase<TemplateView> _: return "{0}/Views/{1}/view.json";
+                case FilePersistableServiceBase<Config.MailConfig> _: return "{0}/Mails/{1}/mail.json";
+                case FilePersistableServiceBase<Models.ReportConfig> _: return "{0}/Reports/{1}/report.json";
             }
 
             return base.GetPath(service);       

@@ -125,7 +125,7 @@ namespace Elvavex.Web.Authentication
                 if (user != null)
                 {
                     // The result is not used. The sign-in below checks the password again.
-                    var r = await userManager.CheckPasswordAsync(user, password);
+                    await userManager.CheckPasswordAsync(user, password);
                 }
                 // A null user still goes through sign-in, which fails for an unknown name.
                 var result = await signInAsync(user, userName, password);

@@ -32,7 +32,6 @@ namespace Elvavex.Web.Pages {
         public bool IsAdmin => HttpContext.User.IsAdmin(true);
 
         public Task OnGetAsync() {
-            var endpoint = HttpContext.GetEndpoint();
             Site = httpContextService.GetSiteFromContext(HttpContext);
             if (Site == null) {
                 throw new Exception("Cannot resolve site for dynamicpage");
