@@ -134,16 +134,16 @@ public class DynamicEndpointDataSource : EndpointDataSource {
 
     // Reads the endpoints of every data source on the builder, including any this source has
     // already produced, so existing page endpoints can be reused as templates.
-    var sitesd = routeBuilder.DataSources
+    var routeEndpoints = routeBuilder.DataSources
               .SelectMany(it => it.Endpoints)
               .Where(it => it is RouteEndpoint)
               .Cast<RouteEndpoint>()
               .ToList();
 
-    var sitesDynamic = sitesd
+    var dynamicPageEndpoints = routeEndpoints
         .Where(it => it.DisplayName == "Page: /DynamicPage" || it.DisplayName == "/DynamicPage"); ;
 
-    var dynamic_ep = dynamicPageEndpoint = sitesDynamic.FirstOrDefault();
+    var dynamic_ep = dynamicPageEndpoint = dynamicPageEndpoints.FirstOrDefault();
     if (dynamicPageEndpoint == null) { throw new Exception($"Cannot find default endpoint for DynamicPage. Chcheck if RazorPages are registered."); }
 
     ISiteManager siteManager = Environment.GetService<ISiteManager>()!;
@@ -155,7 +155,7 @@ public class DynamicEndpointDataSource : EndpointDataSource {
 
       foreach (var page in pages) {
 
-        var pageEps = sitesd.Where(it => it.Metadata.GetMetadata<FrontRequestMetadata>()?.Page?.FullName == page.FullName);
+        var pageEps = routeEndpoints.Where(it => it.Metadata.GetMetadata<FrontRequestMetadata>()?.Page?.FullName == page.FullName);
         // Pages with an OriginalSite reuse the endpoint built for the same page on that site, when
         // it exists.
         if (!string.IsNullOrEmpty(page.OriginalSite)) {
@@ -173,11 +173,11 @@ public class DynamicEndpointDataSource : EndpointDataSource {
           dynamic_ep = pageEps.FirstOrDefault(it => it.Metadata.GetMetadata<FrontRequestMetadata>()?.Site?.FullName == site.FullName);
 
           if (dynamic_ep == null) {
-            var sitesD = sitesd.Where(it => it.Metadata.Any(md => md is PageActionDescriptor));
+            var razorPageEndpoints = routeEndpoints.Where(it => it.Metadata.Any(md => md is PageActionDescriptor));
             // When no endpoint is found for this site, it falls back to the Razor page whose
             // relative path matches the page's view path, compared case-insensitively. A page with
             // no match gets no route.
-            dynamic_ep = sitesD.FirstOrDefault(it => it.Metadata.GetMetadata<PageActionDescriptor>().RelativePath.ToLower() == pageManager.GetViewPath(page).ToLower());
+            dynamic_ep = razorPageEndpoints.FirstOrDefault(it => it.Metadata.GetMetadata<PageActionDescriptor>().RelativePath.ToLower() == pageManager.GetViewPath(page).ToLower());
             if (dynamic_ep != null)
               dynamic_ep = addEndpoint(endpoints, site, page, dynamic_ep);
           }
