@@ -19,7 +19,6 @@ namespace Elvavex.Web
         public void Apply(PageRouteModel model)
         {
             model.ToString();
-            var siteService = Environment.GetService<ISiteManager>();
             var pageService = Environment.GetService<PageService>();
 
             // The dynamic page gets a fixed placeholder template. This code never reads its first

@@ -36,7 +36,6 @@ namespace Elvavex.Web.Helpers
                     var service = Environment.GetService<HttpContextService>(null, true);
                     if (service != null)
                     {
-                        HttpContext context = service.GetContext();
                         FrontRequestInfo info = service.GetRequestInfo(null);
                         if (info != null)
                         {

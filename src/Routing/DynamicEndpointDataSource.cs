@@ -88,10 +88,6 @@ public class DynamicEndpointDataSource : EndpointDataSource {
 
       // The route name joins site and page names so that it is unique for each site and page pair.
       builder.Metadata.Add(new RouteNameMetadata("site_" + site.FullName + "_page_" + page.FullName));
-      var frontRequestData = builder.Metadata.FirstOrDefault(it => it is FrontRequestMetadata);
-      if(frontRequestData != null) {
-        var str = frontRequestData.ToString();
-      }
       builder.Metadata.Add(new FrontRequestMetadata(routePattern, site, page));
       // Restricts matching to the site's domains, which keeps the same URL on different sites
       // apart. A site without domains answers on any host.
