@@ -61,7 +61,7 @@ public class DevNavigation : FrontComponentBase, IHandle<NavigationChaneEvent>
         }
         else
         {
-            var isFirst = 0;
+            var index = 0;
             __builder.OpenElement(1, "div");
             __builder.AddAttribute(2, "class", "nav");
     
@@ -69,7 +69,7 @@ public class DevNavigation : FrontComponentBase, IHandle<NavigationChaneEvent>
             {
                 // Post-increment makes the check false only for the first item, so separators go
                 // between links and never before the first.
-                if (isFirst++ > 0)
+                if (index++ > 0)
                 {
                     __builder.OpenElement(3, "span");
                     __builder.AddAttribute(4, "class", "nav-odd");

@@ -45,7 +45,7 @@ namespace Elvavex.Web.Components
 			args.ModalProgress = ModalProgress;
 			args.MaxUploadSize = MaxUploadSize;
 
-			args.Uploaded = un;
+			args.Uploaded = onUploaded;
 
 			return OnInit.InvokeAsync(args);
 		}
@@ -64,7 +64,7 @@ namespace Elvavex.Web.Components
 			__builder.AddContent(0, fileManager.RenderMultifileUpload(onInit));
 		}
 
-		private async Task un(IFileUploadInfo fi)
+		private async Task onUploaded(IFileUploadInfo fi)
 		{
 			await OnUpload.InvokeAsync(fi);
 		}

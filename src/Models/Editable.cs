@@ -380,7 +380,7 @@ namespace Elvavex.Web.Models
                 this.ErrorMessage = "Zadaný e-mail není platný";
         }
 
-        static bool validation(EditableFieldInfo arg1, object value, object arg3)
+        static bool validation(EditableFieldInfo field, object value, object target)
         {
             // The value must be a string or the cast throws. A null string makes Regex.IsMatch
             // throw ArgumentNullException.
