@@ -44,7 +44,7 @@ public class DevNavigation : FrontComponentBase, IHandle<NavigationChaneEvent>
     {
         // The request state must be loaded before the base class runs and before refresh reads the
         // site.
-        await frontRequestInfoService.GetStateAsync(10000, true);
+        await frontRequestInfoService.GetStateAsync(FrontRequestInfoService.DefaultLoadWaitTime, true);
         await base.OnInitializedAsync();
         refresh();
         eventBus.Subscribe(this);

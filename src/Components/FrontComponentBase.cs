@@ -124,7 +124,7 @@ namespace Elvavex.Web.Components
 				// When no request info was passed in, this waits for the shared state with a 10000
 				// timeout. This can block the first render until the state is available or the
 				// wait gives up.
-				var reqST = requ ?? await frontRequestInfoService.GetStateAsync(10000, true);
+				var reqST = requ ?? await frontRequestInfoService.GetStateAsync(FrontRequestInfoService.DefaultLoadWaitTime, true);
 				RequestInfo = reqST;
 				reqST = null;
 				requ = null;

@@ -152,7 +152,7 @@ public class HtmlEditor : EditableComponentBase
         // The implementation is initialized and request state awaited before the base class
         // applies the parameters.
         await implementation.Initialize(frontHtmlService, implementationArgs);
-        await frontRequestInfoService.GetStateAsync(10000, true);
+        await frontRequestInfoService.GetStateAsync(FrontRequestInfoService.DefaultLoadWaitTime, true);
         await base.SetParametersAsync(parameters);
     }
 
