@@ -86,7 +86,7 @@ namespace Elvavex.Web.Components
 				else
 					opts.SlidingExpiration = TimeSpan.FromMinutes(30);
 
-				var cm = new DynamicPageModel
+				return new DynamicPageModel
 				{
 					Header = this.RenderPageHead ? this.pageItemFactory.CreateService(this.DynamicPage, Elvavex.Web.Models.DynamicPageItem.PageHeadItem).RenderComponent() : null,
 					Items = this.DynamicPage.DynamicItems.OrderBy(it => it.Order).Select(it => new DynamicPageModelItem
@@ -98,8 +98,6 @@ namespace Elvavex.Web.Components
 
 					Empty = this.IsAdmin ? this.pageItemFactory.CreateService(this.DynamicPage, DynamicPageItem.EmptyItem).RenderComponent() : null
 				};
-
-				return cm;
 			}, this.IsAdmin);
 
 			// Logs -1 when Items is null.

@@ -120,14 +120,10 @@ namespace Elvavex.Web.Components
 				{
 					frontRequestInfoService.ForceState(RequestInfo);
 				}
-				var requ = RequestInfo;
 				// When no request info was passed in, this waits for the shared state with a 10000
 				// timeout. This can block the first render until the state is available or the
 				// wait gives up.
-				var reqST = requ ?? await frontRequestInfoService.GetStateAsync(FrontRequestInfoService.DefaultLoadWaitTime, true);
-				RequestInfo = reqST;
-				reqST = null;
-				requ = null;
+				RequestInfo = RequestInfo ?? await frontRequestInfoService.GetStateAsync(FrontRequestInfoService.DefaultLoadWaitTime, true);
 
 				// This is the last fallback: the request info that was persisted during
 				// prerendering, read only when both the parameter and the service produced
@@ -249,17 +245,16 @@ namespace Elvavex.Web.Components
 			if (contentType != null && contentType.IsAssignableTo(typeof(TImplementation)))
 			{
 
-				FrontComponentBase comp = this;
 				return (m) => new RenderFragment(b =>
 				{
 
 					b.OpenComponent(1, contentType);
 
-					b.AddAttribute(2, "OwnerComponent", comp);
+					b.AddAttribute(2, "OwnerComponent", this);
 
 					// When the template selector yields null for this implementation, the default
 					// fragment is rendered with the same model.
-					b.AddAttribute(3, "OnRender", (IDevComponentTemplate impl) => ((templateImplementation(comp, (TImplementation)impl)) ?? defaultRender)(m));
+					b.AddAttribute(3, "OnRender", (IDevComponentTemplate impl) => ((templateImplementation(this, (TImplementation)impl)) ?? defaultRender)(m));
 
 					b.CloseComponent();
 				});

@@ -74,8 +74,7 @@ namespace Elvavex.Web.Models.Mvc
       }
       public static FrontSeo Create(Seo seo, object setterModel)
       {
-         var seoModel = new FrontSeo() { SeoContent = seo, SetterModel = setterModel };
-         return seoModel;
+         return new FrontSeo() { SeoContent = seo, SetterModel = setterModel };
       }
       /// <summary>
       /// Without a repository, or with neither UUID given, no database is opened and the page acts
