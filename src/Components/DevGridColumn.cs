@@ -109,7 +109,7 @@ namespace Elvavex.Web.Components
 
                     // With no Format the value passes through "{0}". With "{0:N2}" and 3.5 the
                     // result is "3.50" under an English culture.
-                    value = string.Format(Format ?? "{0}", compilledProperty((TItem)item));
+                    value = string.Format(Format ?? "{0}", compilledProperty(item));
                 }
                 catch (NullReferenceException)
                 {

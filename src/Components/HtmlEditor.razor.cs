@@ -21,12 +21,12 @@ public class HtmlEditor : EditableComponentBase
     {
         __builder.OpenElement(0, "div");
         __builder.AddAttribute(1, "class", "dev-component");
-        __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(2, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, new System.Action<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((Microsoft.AspNetCore.Components.Web.MouseEventArgs e) =>
+        __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(2, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, (Microsoft.AspNetCore.Components.Web.MouseEventArgs e) =>
         {
-            if ((object)e == null)
+            if (e == null)
                 return;
             e.ToString();
-        })));
+        }));
         // Clicks stop bubbling only while an allowed edit is open, so clicks inside the editor
         // stay out of enclosing elements; otherwise they reach the page as usual.
         Microsoft.AspNetCore.Components.Web.WebRenderTreeBuilderExtensions.AddEventStopPropagationAttribute(__builder, 3, "onclick", isEditing && AllowEdit);
@@ -66,7 +66,7 @@ public class HtmlEditor : EditableComponentBase
                     __builder.OpenElement(17, "component-a");
                     __builder.AddAttribute(18, "class", "save");
                     __builder.AddAttribute(19, "title", "Uložit");
-                    __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(20, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, () => closeEditor(true)));
+                    __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(20, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => closeEditor(true)));
                     // Keeps the save click from reaching the outer block's onclick.
                     WebRenderTreeBuilderExtensions.AddEventStopPropagationAttribute(__builder, 21, "onclick", true);
                     __builder.AddContent(22, "SAVE");
@@ -76,7 +76,7 @@ public class HtmlEditor : EditableComponentBase
                     __builder.OpenElement(24, "component-a");
                     __builder.AddAttribute(25, "class", "exit");
                     __builder.AddAttribute(26, "title", "Zavřít");
-                    __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(27, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, () => closeEditor(false)));
+                    __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(27, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => closeEditor(false)));
                     WebRenderTreeBuilderExtensions.AddEventStopPropagationAttribute(__builder, 28, "onclick", true);
                     __builder.AddContent(29, "EXIT");
                     __builder.CloseElement();
@@ -85,7 +85,7 @@ public class HtmlEditor : EditableComponentBase
                     __builder.OpenElement(31, "component-a");
                     __builder.AddAttribute(32, "class", "clear");
                     __builder.AddAttribute(33, "title", "Vyčistit");
-                    __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(34, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, () => clearEditor()));
+                    __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(34, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => clearEditor()));
                     WebRenderTreeBuilderExtensions.AddEventStopPropagationAttribute(__builder, 35, "onclick", true);
                     __builder.AddContent(36, "CLEAR");
                     __builder.CloseElement();
@@ -225,7 +225,7 @@ public class HtmlEditor : EditableComponentBase
             __builder2.OpenElement(44, "component-a");
             __builder2.AddAttribute(45, "class", "edit");
             __builder2.AddAttribute(46, "title", "Upravit");
-            __builder2.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(47, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, blockClick));
+            __builder2.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(47, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, blockClick));
             // Keeps the edit click from bubbling to the outer block.
             WebRenderTreeBuilderExtensions.AddEventStopPropagationAttribute(__builder2, 48, "onclick", true);
 

@@ -178,7 +178,7 @@ namespace Elvavex.Web.Models
 
             if (propertyExpression != null && propertyExpression is LambdaExpression)
             {
-                var ex = (LambdaExpression)propertyExpression as LambdaExpression;
+                var ex = (LambdaExpression)propertyExpression;
                 if (target != null && target.GetType().IsAssignableTo(ex.Parameters[0].Type))
                 {
 

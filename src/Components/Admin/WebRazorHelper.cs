@@ -34,24 +34,24 @@ public class WebRazorHelper : ComponentBase
         {
             return (__builder3) => {
                 __builder3.OpenComponent<DevGridEditColumn<TItem>>(0);
-                __builder3.AddComponentParameter(1, "Property", (global::System.Object)(Expression<Func<TItem, object>>)f.GetProperty<TItem>());
-                __builder3.AddComponentParameter(2, "Title", (global::System.Object)(System.String)f.Title);
-                __builder3.AddComponentParameter(3, "Sortable", (global::System.Object)(System.Boolean)f.AllowSort);
-                __builder3.AddComponentParameter(4, "InitialSort", (global::System.Object)(System.Nullable<ListSortDirection>)f.DefaultSort);
-                __builder3.AddComponentParameter(5, "AllowFilter", (global::System.Object)(System.Boolean)f.AllowFilter);
-                __builder3.AddComponentParameter(6, "CustomSort", (global::System.Object)(Func<IQueryable<TItem>, DbContext, ListSortDirection, IQueryable<TItem>>)customSort);
+                __builder3.AddComponentParameter(1, "Property", f.GetProperty<TItem>());
+                __builder3.AddComponentParameter(2, "Title", f.Title);
+                __builder3.AddComponentParameter(3, "Sortable", f.AllowSort);
+                __builder3.AddComponentParameter(4, "InitialSort", f.DefaultSort);
+                __builder3.AddComponentParameter(5, "AllowFilter", f.AllowFilter);
+                __builder3.AddComponentParameter(6, "CustomSort", customSort);
                 __builder3.AddComponentParameter(7, "ColumnTemplate", (RenderFragment<ColumnTemplateModel<TItem>>)((ColumnTemplateModel<TItem> m) => GridColTemplate<TItem>(m, f)));
                 __builder3.CloseComponent();
             };
         }
         return (__builder3) => {
             __builder3.OpenComponent<DevGridColumn<TItem>>(8);
-            __builder3.AddComponentParameter(9, "Property", (global::System.Object)(Expression<Func<TItem, object>>)f.GetProperty<TItem>());
-            __builder3.AddComponentParameter(10, "Title", (global::System.Object)(System.String)f.Title);
-            __builder3.AddComponentParameter(11, "Sortable", (global::System.Object)(System.Boolean)f.AllowSort);
-            __builder3.AddComponentParameter(12, "InitialSort", (global::System.Object)(System.Nullable<ListSortDirection>)f.DefaultSort);
-            __builder3.AddComponentParameter(13, "AllowFilter", (global::System.Object)(System.Boolean)f.AllowFilter);
-            __builder3.AddComponentParameter(14, "CustomSort", (global::System.Object)(Func<IQueryable<TItem>, DbContext, ListSortDirection, IQueryable<TItem>>)customSort);
+            __builder3.AddComponentParameter(9, "Property", f.GetProperty<TItem>());
+            __builder3.AddComponentParameter(10, "Title", f.Title);
+            __builder3.AddComponentParameter(11, "Sortable", f.AllowSort);
+            __builder3.AddComponentParameter(12, "InitialSort", f.DefaultSort);
+            __builder3.AddComponentParameter(13, "AllowFilter", f.AllowFilter);
+            __builder3.AddComponentParameter(14, "CustomSort", customSort);
             __builder3.AddComponentParameter(15, "ColumnTemplate", (RenderFragment<ColumnTemplateModel<TItem>>)((ColumnTemplateModel<TItem> m) => GridColTemplate<TItem>(m, f)));
             __builder3.CloseComponent();
         };
