@@ -13,19 +13,19 @@ namespace Elvavex.Web.Components
 	// Test komponenty
 	public class DebugComponent : FrontComponentBase, IDisposable
 	{
-		protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+		protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
 		{
-			__builder.OpenElement(0, "div");
-			__builder.AddMarkupContent(1, "\r\n    Debug component\r\n    <br>\r\n    log: ");
-			__builder.OpenElement(2, "button");
-			__builder.AddAttribute(3, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, clearLog));
-			__builder.AddContent(4, "Clear");
-			__builder.CloseElement();
-			__builder.AddMarkupContent(5, "<br>\r\n    ");
+			builder.OpenElement(0, "div");
+			builder.AddMarkupContent(1, "\r\n    Debug component\r\n    <br>\r\n    log: ");
+			builder.OpenElement(2, "button");
+			builder.AddAttribute(3, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, clearLog));
+			builder.AddContent(4, "Clear");
+			builder.CloseElement();
+			builder.AddMarkupContent(5, "<br>\r\n    ");
 			// The log is inserted as raw markup with newlines turned into line breaks, so its HTML
 			// is not encoded.
-			__builder.AddContent(6, (MarkupString)DebugHelper.GetLog().Replace(System.Environment.NewLine, "<br />"));
-			__builder.CloseElement();
+			builder.AddContent(6, (MarkupString)DebugHelper.GetLog().Replace(System.Environment.NewLine, "<br />"));
+			builder.CloseElement();
 		}
 
 		/// <summary>

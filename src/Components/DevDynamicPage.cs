@@ -13,44 +13,44 @@ namespace Elvavex.Web.Components
 	public class DevDynamicPage : ComponentBase
 	{
 		protected DynamicPageModel pageModel;
-		protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+		protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
 		{
-			__builder.OpenElement(0, "div");
-			__builder.AddAttribute(1, "class", "dynamic-page");
+			builder.OpenElement(0, "div");
+			builder.AddAttribute(1, "class", "dynamic-page");
 
 			if (pageModel?.Items != null)
 			{
 				if (this.RenderPageHead && this.pageModel.Header != null)
 				{
-					__builder.OpenElement(2, "div");
-					__builder.AddAttribute(3, "class", "dynamic-page-head");
-					__builder.AddContent(4, this.pageModel.Header());
-					__builder.CloseElement();
+					builder.OpenElement(2, "div");
+					builder.AddAttribute(3, "class", "dynamic-page-head");
+					builder.AddContent(4, this.pageModel.Header());
+					builder.CloseElement();
 				}
 
 				foreach (DynamicPageModelItem item in this.pageModel.Items)
 				{
-					__builder.OpenElement(5, "div");
-					__builder.AddAttribute(6, "class", "dynamic-page-block dynamic-page-block-" + item.Type);
-					__builder.AddAttribute(7, "id", "dynamic-page-block-" + item.UUID);
+					builder.OpenElement(5, "div");
+					builder.AddAttribute(6, "class", "dynamic-page-block dynamic-page-block-" + item.Type);
+					builder.AddAttribute(7, "id", "dynamic-page-block-" + item.UUID);
 					// Keying by UUID lets the diff keep each block's element when the order
 					// changes.
-					__builder.SetKey(item.UUID);
-					__builder.AddContent(8, item.Render());
-					__builder.CloseElement();
+					builder.SetKey(item.UUID);
+					builder.AddContent(8, item.Render());
+					builder.CloseElement();
 				}
 
 				if (this.IsAdmin && this.pageModel.Empty != null)
 				{
-					__builder.OpenElement(9, "div");
-					__builder.AddAttribute(10, "class", "dynamic-page-block");
-					__builder.AddAttribute(11, "id", "dynamic-page-block-new");
-					__builder.AddContent(12, this.pageModel.Empty());
-					__builder.CloseElement();
+					builder.OpenElement(9, "div");
+					builder.AddAttribute(10, "class", "dynamic-page-block");
+					builder.AddAttribute(11, "id", "dynamic-page-block-new");
+					builder.AddContent(12, this.pageModel.Empty());
+					builder.CloseElement();
 				}
 			}
 
-			__builder.CloseElement();
+			builder.CloseElement();
 		}
 
 		[Parameter]

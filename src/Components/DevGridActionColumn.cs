@@ -62,52 +62,52 @@ namespace Elvavex.Web.Components
             }, null, null);
         }
 
-        protected RenderFragment colTemplate(ColumnTemplateModel<TItem> context) => (builder2) =>
+        protected RenderFragment colTemplate(ColumnTemplateModel<TItem> context) => (builder) =>
         {
             // NewDescendat is invoked without a null check, so it has to be set whenever the grid
             // uses a tree style.
             if (Grid.TreeStyle != GridTree.None)
             {
-                builder2.OpenElement(0, "button");
-                builder2.AddAttribute(1, "class", "btn float-right btn-sm");
-                builder2.AddAttribute(2, "title", NewDescendantTitle);
-                builder2.AddAttribute(3, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => NewDescendat(context)));
-                builder2.OpenElement(4, "i");
-                builder2.AddAttribute(5, "class", Grid.IconPrefix + " " + Grid.IconPrefix + "-plus");
-                builder2.CloseElement();
-                builder2.CloseElement();
+                builder.OpenElement(0, "button");
+                builder.AddAttribute(1, "class", "btn float-right btn-sm");
+                builder.AddAttribute(2, "title", NewDescendantTitle);
+                builder.AddAttribute(3, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => NewDescendat(context)));
+                builder.OpenElement(4, "i");
+                builder.AddAttribute(5, "class", Grid.IconPrefix + " " + Grid.IconPrefix + "-plus");
+                builder.CloseElement();
+                builder.CloseElement();
             }
             // The tree branch uses sequence numbers 0–5. The buttons that always render start at
             // 6, so their numbers stay the same whether or not that branch renders.
-            builder2.OpenElement(6, "button");
-            builder2.AddAttribute(7, "class", "btn float-right btn-sm");
+            builder.OpenElement(6, "button");
+            builder.AddAttribute(7, "class", "btn float-right btn-sm");
             // Without DeleteEnabled this evaluates to true, so the disabled attribute is false and
             // delete is allowed.
-            builder2.AddAttribute(8, "disabled", !(DeleteEnabled?.Invoke(context) ?? true));
-            builder2.AddAttribute(9, "title", DeleteTitle);
-            builder2.AddAttribute(10, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, async () =>
+            builder.AddAttribute(8, "disabled", !(DeleteEnabled?.Invoke(context) ?? true));
+            builder.AddAttribute(9, "title", DeleteTitle);
+            builder.AddAttribute(10, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, async () =>
             {
                 {
                     await deleteAction(context);
                 }
             }));
-            builder2.OpenElement(11, "i");
-            builder2.AddAttribute(12, "class", Grid.IconPrefix + " " + Grid.IconPrefix + "-trash");
-            builder2.CloseElement();
-            builder2.CloseElement();
-            builder2.AddMarkupContent(13, "\r\n        ");
-            builder2.OpenElement(14, "button");
-            builder2.AddAttribute(15, "class", "btn float-right btn-sm");
-            builder2.AddAttribute(16, "title", EditTitle);
-            builder2.AddAttribute(17, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, async () =>
+            builder.OpenElement(11, "i");
+            builder.AddAttribute(12, "class", Grid.IconPrefix + " " + Grid.IconPrefix + "-trash");
+            builder.CloseElement();
+            builder.CloseElement();
+            builder.AddMarkupContent(13, "\r\n        ");
+            builder.OpenElement(14, "button");
+            builder.AddAttribute(15, "class", "btn float-right btn-sm");
+            builder.AddAttribute(16, "title", EditTitle);
+            builder.AddAttribute(17, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, async () =>
             {
                 {
                     await editAction(context);
                 }
             }));
-            builder2.AddMarkupContent(18, "<i class=\"fa fa-edit\"></i>");
-            builder2.CloseElement();
-            builder2.AddMarkupContent(19, "\r\n\r\n    ");
+            builder.AddMarkupContent(18, "<i class=\"fa fa-edit\"></i>");
+            builder.CloseElement();
+            builder.AddMarkupContent(19, "\r\n\r\n    ");
         };
     }
 }

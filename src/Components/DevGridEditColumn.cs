@@ -65,25 +65,25 @@ namespace Elvavex.Web.Components
             b.AddContent(2, " ");
         } : base.ColumnTemplate(model);
 
-        protected RenderFragment colTemplate(ColumnTemplateModel<TItem> model) => (builder2) =>
+        protected RenderFragment colTemplate(ColumnTemplateModel<TItem> model) => (builder) =>
         {
             // Sequence numbers are unique across all branches so Blazor can diff the cell when
             // EditButtonType changes.
-            builder2.OpenElement(3, "div");
+            builder.OpenElement(3, "div");
             {
-                builder2.OpenElement(4, "div");
+                builder.OpenElement(4, "div");
                 {
-                    builder2.AddAttribute(5, "class", "hover-box");
+                    builder.AddAttribute(5, "class", "hover-box");
                     switch (EditButtonType)
                     {
                         // Text mode only shows the value and attaches no edit handler.
                         case EditType.Text:
-                            builder2.AddContent(6, renderValue(model));
+                            builder.AddContent(6, renderValue(model));
                             break;
                         case EditType.Button:
-                            builder2.OpenElement(7, "button");
-                            builder2.AddAttribute(8, "class", "btn btn-primary");
-                            builder2.AddAttribute(9, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, async (e) =>
+                            builder.OpenElement(7, "button");
+                            builder.AddAttribute(8, "class", "btn btn-primary");
+                            builder.AddAttribute(9, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, async (e) =>
                             {
                                 {
                                     // After the dialog finishes, the grid is refreshed as
@@ -94,19 +94,19 @@ namespace Elvavex.Web.Components
                                     }, null);
                                 }
                             }));
-                            builder2.AddContent(10, "edit");
-                            builder2.CloseElement();
-                            builder2.AddContent(11, " ");
-                            builder2.OpenElement(12, "span");
-                            builder2.AddContent(13, renderValue(model));
-                            builder2.CloseElement();
+                            builder.AddContent(10, "edit");
+                            builder.CloseElement();
+                            builder.AddContent(11, " ");
+                            builder.OpenElement(12, "span");
+                            builder.AddContent(13, renderValue(model));
+                            builder.CloseElement();
                             break;
                         case EditType.Link:
-                            builder2.OpenElement(14, "a");
+                            builder.OpenElement(14, "a");
                             // The href stops the link from navigating; the click handler opens the
                             // editor instead.
-                            builder2.AddAttribute(15, "href", "javascript:void(0)");
-                            builder2.AddAttribute(16, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, async () =>
+                            builder.AddAttribute(15, "href", "javascript:void(0)");
+                            builder.AddAttribute(16, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, async () =>
                             {
                                 {
                                     await devGridService.Edit(model.Item, async (c) =>
@@ -115,14 +115,14 @@ namespace Elvavex.Web.Components
                                     }, null);
                                 }
                             }));
-                            builder2.AddContent(17, renderValue(model));
-                            builder2.CloseElement();
+                            builder.AddContent(17, renderValue(model));
+                            builder.CloseElement();
                             break;
                     }
                 }
-                builder2.CloseElement();
+                builder.CloseElement();
             }
-            builder2.CloseElement();
+            builder.CloseElement();
         };
     }
 }

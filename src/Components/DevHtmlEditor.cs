@@ -32,23 +32,23 @@ namespace Elvavex.Web.Components
 
 		protected ElementReference elementRef { get; set; }
 
-		protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+		protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
 		{
-			__builder.OpenElement(0, "div");
-			__builder.AddAttribute(1, "class", "dev-component");
+			builder.OpenElement(0, "div");
+			builder.AddAttribute(1, "class", "dev-component");
 			// This handler only touches the event arguments and changes nothing.
-			__builder.AddAttribute(2, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, (MouseEventArgs e) =>
+			builder.AddAttribute(2, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, (MouseEventArgs e) =>
 			{
 				if (e == null)
 					return;
 				e.ToString();
 			}));
-			__builder.OpenElement(3, "dev-html-editor");
-			__builder.AddAttribute(4, "class", this.GetEditClasses() + " edit-hover");
-			__builder.AddElementReferenceCapture(5, __value => this.elementRef = __value);
-			__builder.AddContent(6, this.implementation.RenderFragment(this.implementationArgs));
-			__builder.CloseElement();
-			__builder.CloseElement();
+			builder.OpenElement(3, "dev-html-editor");
+			builder.AddAttribute(4, "class", this.GetEditClasses() + " edit-hover");
+			builder.AddElementReferenceCapture(5, reference => this.elementRef = reference);
+			builder.AddContent(6, this.implementation.RenderFragment(this.implementationArgs));
+			builder.CloseElement();
+			builder.CloseElement();
 		}
 
 		public override async Task SetParametersAsync(ParameterView parameters)

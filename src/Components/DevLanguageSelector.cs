@@ -36,9 +36,9 @@ namespace Elvavex.Web.Components
 
 		protected LanguageSelectorModel model { get; set; }
 
-		protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+		protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
 		{
-			__builder.AddContent(0, renderComponent()(this.model));
+			builder.AddContent(0, renderComponent()(this.model));
 		}
 
 		public override Task SetParametersAsync(ParameterView parameters)
@@ -66,43 +66,43 @@ namespace Elvavex.Web.Components
 
 		}
 
-		protected virtual RenderFragment<LanguageSelectorModel> renderComponent() => m => __builder2 =>
+		protected virtual RenderFragment<LanguageSelectorModel> renderComponent() => m => builder =>
 				{
 
-					__builder2.OpenElement(1, "div");
-					__builder2.AddAttribute(2, "class", "languages");
+					builder.OpenElement(1, "div");
+					builder.AddAttribute(2, "class", "languages");
 
 					if (m?.Languages != null)
 					{
 						foreach (var l in m.Languages)
 						{
-							__builder2.OpenElement(3, "a");
-							__builder2.AddAttribute(4, "href", l.Value);
+							builder.OpenElement(3, "a");
+							builder.AddAttribute(4, "href", l.Value);
 							// Sites are matched by FullName to mark the active one. The CSS class
 							// uses the lowercased Name.
-							__builder2.AddAttribute(5, "class", "site-" + l.Key.Name.ToLower() + " " + (m.CurrentSite.FullName == l.Key.FullName ? "active" : ""));
+							builder.AddAttribute(5, "class", "site-" + l.Key.Name.ToLower() + " " + (m.CurrentSite.FullName == l.Key.FullName ? "active" : ""));
 							// For admins with labels on, the link does not navigate, so the label
 							// can be edited.
-							__builder2.AddAttribute(6, "onclick", this.UseLabel && this.isAdmin ? "return false" : "");
+							builder.AddAttribute(6, "onclick", this.UseLabel && this.isAdmin ? "return false" : "");
 
 							if (this.UseLabel)
 							{
-								__builder2.OpenElement(7, "span");
-								__builder2.AddContent(8, this.Label("langselector-" + l.Key.Name, l.Key.GetTitle(), "front"));
-								__builder2.CloseElement();
+								builder.OpenElement(7, "span");
+								builder.AddContent(8, this.Label("langselector-" + l.Key.Name, l.Key.GetTitle(), "front"));
+								builder.CloseElement();
 							}
 							else
 							{
 
-								__builder2.OpenElement(9, "span");
-								__builder2.AddContent(10, l.Key.GetTitle());
-								__builder2.CloseElement();
+								builder.OpenElement(9, "span");
+								builder.AddContent(10, l.Key.GetTitle());
+								builder.CloseElement();
 							}
-							__builder2.CloseElement();
+							builder.CloseElement();
 						}
 					}
 
-					__builder2.CloseElement();
+					builder.CloseElement();
 				};
 
 

@@ -51,19 +51,19 @@ public class DevNavigation : FrontComponentBase, IHandle<NavigationChaneEvent>
         await InvokeAsync(StateHasChanged);
     }
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         if (Content != null)
         {
             // A supplied Content template receives the items and replaces the default markup
             // entirely.
-            __builder.AddContent(0, Content(items));
+            builder.AddContent(0, Content(items));
         }
         else
         {
             var index = 0;
-            __builder.OpenElement(1, "div");
-            __builder.AddAttribute(2, "class", "nav");
+            builder.OpenElement(1, "div");
+            builder.AddAttribute(2, "class", "nav");
     
             foreach (var item in items)
             {
@@ -71,23 +71,23 @@ public class DevNavigation : FrontComponentBase, IHandle<NavigationChaneEvent>
                 // between links and never before the first.
                 if (index++ > 0)
                 {
-                    __builder.OpenElement(3, "span");
-                    __builder.AddAttribute(4, "class", "nav-odd");
+                    builder.OpenElement(3, "span");
+                    builder.AddAttribute(4, "class", "nav-odd");
                     // Separator, and item titles below, are inserted as raw markup, not encoded
                     // text.
-                    __builder.AddMarkupContent(5, Separator);
-                    __builder.CloseElement();
+                    builder.AddMarkupContent(5, Separator);
+                    builder.CloseElement();
                 }
     
-                __builder.OpenElement(6, "a");
-                __builder.AddAttribute(7, "class", "nav-item symbol-" + item.Type);
-                __builder.AddAttribute(8, "href", item.Url);
-                __builder.AddMarkupContent(9, item.Title);
-                __builder.CloseElement();
+                builder.OpenElement(6, "a");
+                builder.AddAttribute(7, "class", "nav-item symbol-" + item.Type);
+                builder.AddAttribute(8, "href", item.Url);
+                builder.AddMarkupContent(9, item.Title);
+                builder.CloseElement();
             }
     
-            __builder.AddMarkupContent(10, "<div class=\"cl\"></div>");
-            __builder.CloseElement();
+            builder.AddMarkupContent(10, "<div class=\"cl\"></div>");
+            builder.CloseElement();
         }
     }
 

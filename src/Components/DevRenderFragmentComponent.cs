@@ -26,13 +26,13 @@ public class DevRenderFragmentComponent : ComponentBase
         StateHasChanged();
     }
 
-    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
     {
-        __builder.OpenElement(0, "dev-renderfragment");
+        builder.OpenElement(0, "dev-renderfragment");
         if (content != null)
         {
-            __builder.AddContent(1, content);
+            builder.AddContent(1, content);
         }
-        __builder.CloseElement();
+        builder.CloseElement();
     }
 }

@@ -45,14 +45,14 @@ public class DevViewComponent : ComponentBase
             // Rendering happens once at initialization, so later Model changes are not
             // re-rendered.
             var html = await viewRenderService.RenderToStringAsync(SiteName, ViewName, Model);
-            content = (__builder) => __builder.AddMarkupContent(0, html);
+            content = (builder) => builder.AddMarkupContent(0, html);
         }
     }
 
-    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
     {
-        __builder.OpenElement(0, "dev-view");
-        __builder.AddContent(1, content);
-        __builder.CloseElement();
+        builder.OpenElement(0, "dev-view");
+        builder.AddContent(1, content);
+        builder.CloseElement();
     }
 }

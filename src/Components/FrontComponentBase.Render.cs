@@ -126,28 +126,28 @@ namespace Elvavex.Web.Components
 			};
 		}
 
-		public virtual RenderFragment ComponentLoading() => __builder2 =>
+		public virtual RenderFragment ComponentLoading() => builder =>
 		{
-			__builder2.AddMarkupContent(38, "<component-loading><span>Načítám...</span>\r\n        <br>\r\n        <a href=\"javascript:document.location.reload();\">Obnovit stránku</a></component-loading>\r\n");
+			builder.AddMarkupContent(38, "<component-loading><span>Načítám...</span>\r\n        <br>\r\n        <a href=\"javascript:document.location.reload();\">Obnovit stránku</a></component-loading>\r\n");
 		};
 
-		public virtual RenderFragment ContentLoading(string className = "") => __builder2 =>
+		public virtual RenderFragment ContentLoading(string className = "") => builder =>
 		{
-			__builder2.OpenElement(39, "content-loading");
-			__builder2.AddAttribute(40, "class", className);
-			__builder2.OpenElement(41, "img");
-			__builder2.AddAttribute(42, "src", frontHtmlService.ThemeFileUrl("images/content-loader.gif"));
-			__builder2.AddAttribute(43, "alt", "loading");
-			__builder2.AddAttribute(44, "title");
-			__builder2.CloseElement();
-			__builder2.CloseElement();
+			builder.OpenElement(39, "content-loading");
+			builder.AddAttribute(40, "class", className);
+			builder.OpenElement(41, "img");
+			builder.AddAttribute(42, "src", frontHtmlService.ThemeFileUrl("images/content-loader.gif"));
+			builder.AddAttribute(43, "alt", "loading");
+			builder.AddAttribute(44, "title");
+			builder.CloseElement();
+			builder.CloseElement();
 		};
 
-		protected virtual RenderFragment AdminHover(RenderFragment content) => __builder2 =>
+		protected virtual RenderFragment AdminHover(RenderFragment content) => builder =>
 		{
-			__builder2.OpenElement(45, "component-admin-hover");
-			__builder2.AddContent(46, content);
-			__builder2.CloseElement();
+			builder.OpenElement(45, "component-admin-hover");
+			builder.AddContent(46, content);
+			builder.CloseElement();
 		};
 
 		protected virtual RenderFragment EditMenu(Func<Task> editClick, bool withAdminHover = true, string title = "Upravit", string cssClass = "edit")
@@ -156,16 +156,16 @@ namespace Elvavex.Web.Components
 			if (!isAdmin)
 				return null;
 
-			RenderFragment edit = __builder2 =>
+			RenderFragment edit = builder =>
 			{
-				__builder2.OpenElement(47, "component-a");
-				__builder2.AddAttribute(48, "class", cssClass);
-				__builder2.AddAttribute(49, "title", title);
-				__builder2.AddAttribute(50, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, editClick));
-				Microsoft.AspNetCore.Components.Web.WebRenderTreeBuilderExtensions.AddEventStopPropagationAttribute(__builder2, 51, "onclick", true);
-				Microsoft.AspNetCore.Components.Web.WebRenderTreeBuilderExtensions.AddEventPreventDefaultAttribute(__builder2, 52, "onclick", true);
-				__builder2.AddContent(53, title);
-				__builder2.CloseElement();
+				builder.OpenElement(47, "component-a");
+				builder.AddAttribute(48, "class", cssClass);
+				builder.AddAttribute(49, "title", title);
+				builder.AddAttribute(50, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, editClick));
+				Microsoft.AspNetCore.Components.Web.WebRenderTreeBuilderExtensions.AddEventStopPropagationAttribute(builder, 51, "onclick", true);
+				Microsoft.AspNetCore.Components.Web.WebRenderTreeBuilderExtensions.AddEventPreventDefaultAttribute(builder, 52, "onclick", true);
+				builder.AddContent(53, title);
+				builder.CloseElement();
 			};
 
 			return withAdminHover ? AdminHover(edit) : edit;
@@ -176,55 +176,55 @@ namespace Elvavex.Web.Components
 			if (!isAdmin)
 				return null;
 
-			return __builder2 =>
+			return builder =>
 			{
-				__builder2.OpenElement(54, "component-hover");
-				__builder2.OpenElement(55, "component-menu");
-				__builder2.OpenElement(56, "component-menu-name");
-				__builder2.AddContent(57, menuTitle);
-				__builder2.CloseElement();
+				builder.OpenElement(54, "component-hover");
+				builder.OpenElement(55, "component-menu");
+				builder.OpenElement(56, "component-menu-name");
+				builder.AddContent(57, menuTitle);
+				builder.CloseElement();
 				if (content != null)
 				{
-					__builder2.AddContent(58, content);
+					builder.AddContent(58, content);
 				}
 				// The settings button needs the caller to allow it and a sysadmin. Plain admins
 				// see only the name and the extra content.
 				if (allowEditConfig && isSysadmin)
 				{
-					__builder2.OpenElement(59, "component-button");
-					__builder2.AddAttribute(60, "class", "settings");
-					__builder2.AddAttribute(61, "title", "Nastavení");
-					__builder2.AddAttribute(62, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, editConfig));
-					Microsoft.AspNetCore.Components.Web.WebRenderTreeBuilderExtensions.AddEventStopPropagationAttribute(__builder2, 63, "onclick", true);
-					Microsoft.AspNetCore.Components.Web.WebRenderTreeBuilderExtensions.AddEventPreventDefaultAttribute(__builder2, 64, "onclick", true);
-					__builder2.AddContent(65, "SETTINGS");
-					__builder2.CloseElement();
+					builder.OpenElement(59, "component-button");
+					builder.AddAttribute(60, "class", "settings");
+					builder.AddAttribute(61, "title", "Nastavení");
+					builder.AddAttribute(62, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, editConfig));
+					Microsoft.AspNetCore.Components.Web.WebRenderTreeBuilderExtensions.AddEventStopPropagationAttribute(builder, 63, "onclick", true);
+					Microsoft.AspNetCore.Components.Web.WebRenderTreeBuilderExtensions.AddEventPreventDefaultAttribute(builder, 64, "onclick", true);
+					builder.AddContent(65, "SETTINGS");
+					builder.CloseElement();
 				}
-				__builder2.CloseElement();
-				__builder2.CloseElement();
+				builder.CloseElement();
+				builder.CloseElement();
 			};
 
 		}
-		protected virtual RenderFragment RenderContent<TModel>(TModel model, RenderFragment<TModel> render, RenderFragment componentMenu = null) where TModel : IComponentModel => __builder2 =>
+		protected virtual RenderFragment RenderContent<TModel>(TModel model, RenderFragment<TModel> render, RenderFragment componentMenu = null) where TModel : IComponentModel => builder =>
 		{
-			__builder2.OpenElement(66, "div");
-			__builder2.AddAttribute(67, "class", "dev-component");
-			__builder2.OpenElement(68, "div");
-			__builder2.AddAttribute(69, "class", GetEditClasses());
-			__builder2.AddContent(70, ComponentMenu(true, componentMenu));
+			builder.OpenElement(66, "div");
+			builder.AddAttribute(67, "class", "dev-component");
+			builder.OpenElement(68, "div");
+			builder.AddAttribute(69, "class", GetEditClasses());
+			builder.AddContent(70, ComponentMenu(true, componentMenu));
 			// The model is rendered only after request state has loaded. Before that, the loading
 			// placeholder is shown.
 			if (StateLoaded)
 			{
-				__builder2.AddContent(71, render(model));
+				builder.AddContent(71, render(model));
 			}
 			else
 			{
-				__builder2.AddContent(72, ComponentLoading());
+				builder.AddContent(72, ComponentLoading());
 			}
-			__builder2.CloseElement();
-			__builder2.CloseElement();
-			__builder2.AddMarkupContent(73, "\r\n");
+			builder.CloseElement();
+			builder.CloseElement();
+			builder.AddMarkupContent(73, "\r\n");
 		};
 
 		public RenderFragment LabelWithLink(string link, string linkClass, string key, string value, string category = null)
@@ -232,23 +232,23 @@ namespace Elvavex.Web.Components
 			// For administrators the link is disabled, so a click edits the label instead of
 			// navigating.
 			if (isAdmin)
-				return __builder2 =>
+				return builder =>
 				{
-					__builder2.OpenElement(74, "a");
-					__builder2.AddAttribute(75, "href", link);
-					__builder2.AddAttribute(76, "onclick", "return false;");
-					__builder2.AddAttribute(77, "class", linkClass);
-					__builder2.AddContent(78, editableService.Label(key, value, site.FullName, category));
-					__builder2.CloseElement();
+					builder.OpenElement(74, "a");
+					builder.AddAttribute(75, "href", link);
+					builder.AddAttribute(76, "onclick", "return false;");
+					builder.AddAttribute(77, "class", linkClass);
+					builder.AddContent(78, editableService.Label(key, value, site.FullName, category));
+					builder.CloseElement();
 				};
 			else
-				return __builder2 =>
+				return builder =>
 				{
-					__builder2.OpenElement(79, "a");
-					__builder2.AddAttribute(80, "href", link);
-					__builder2.AddAttribute(81, "class", linkClass);
-					__builder2.AddContent(82, editableService.RawLabel(key, value, site.FullName, category));
-					__builder2.CloseElement();
+					builder.OpenElement(79, "a");
+					builder.AddAttribute(80, "href", link);
+					builder.AddAttribute(81, "class", linkClass);
+					builder.AddContent(82, editableService.RawLabel(key, value, site.FullName, category));
+					builder.CloseElement();
 				};
 		}	
 	}

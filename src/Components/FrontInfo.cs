@@ -13,19 +13,19 @@ public class FrontInfo: FrontComponentBase
     [Parameter]
     public bool SysAdminOnly { get; set; } = true;
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         // Nothing renders until the request state has loaded; with SysAdminOnly false, any user
         // sees it.
         if (StateLoaded && (isSysadmin || !SysAdminOnly))
         {
-            __builder.OpenElement(0, "div");
-            __builder.AddMarkupContent(1, "\r\n        Site: ");
-            __builder.AddContent(2, site?.FullName ?? "(none)");
-            __builder.AddMarkupContent(3, "\r\n        <br>\r\n        Page: ");
-            __builder.AddContent(4, page?.FullName ?? "(none)");
-            __builder.AddMarkupContent(5, "\r\n        <br>");
-            __builder.CloseElement();
+            builder.OpenElement(0, "div");
+            builder.AddMarkupContent(1, "\r\n        Site: ");
+            builder.AddContent(2, site?.FullName ?? "(none)");
+            builder.AddMarkupContent(3, "\r\n        <br>\r\n        Page: ");
+            builder.AddContent(4, page?.FullName ?? "(none)");
+            builder.AddMarkupContent(5, "\r\n        <br>");
+            builder.CloseElement();
         }
     }
 }

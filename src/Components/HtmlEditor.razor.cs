@@ -17,11 +17,11 @@ public class HtmlEditor : EditableComponentBase
     protected IHtmlEditorImplementation implementation;
     protected HtmlEditorImplementationArgs implementationArgs;
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenElement(0, "div");
-        __builder.AddAttribute(1, "class", "dev-component");
-        __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(2, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, (Microsoft.AspNetCore.Components.Web.MouseEventArgs e) =>
+        builder.OpenElement(0, "div");
+        builder.AddAttribute(1, "class", "dev-component");
+        builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(2, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, (Microsoft.AspNetCore.Components.Web.MouseEventArgs e) =>
         {
             if (e == null)
                 return;
@@ -29,10 +29,10 @@ public class HtmlEditor : EditableComponentBase
         }));
         // Clicks stop bubbling only while an allowed edit is open, so clicks inside the editor
         // stay out of enclosing elements; otherwise they reach the page as usual.
-        Microsoft.AspNetCore.Components.Web.WebRenderTreeBuilderExtensions.AddEventStopPropagationAttribute(__builder, 3, "onclick", isEditing && AllowEdit);
-        __builder.OpenElement(4, "dev-html-editor");
-        __builder.AddAttribute(5, "class", GetEditClasses() + " edit-hover");
-        __builder.AddElementReferenceCapture(6, (__value) => { elementRef = __value; });
+        Microsoft.AspNetCore.Components.Web.WebRenderTreeBuilderExtensions.AddEventStopPropagationAttribute(builder, 3, "onclick", isEditing && AllowEdit);
+        builder.OpenElement(4, "dev-html-editor");
+        builder.AddAttribute(5, "class", GetEditClasses() + " edit-hover");
+        builder.AddElementReferenceCapture(6, (reference) => { elementRef = reference; });
 
         DebugHelper.Debug(this, $"HtmlEditor.Render() {GetType().Name} StateLoaded: '{StateLoaded}'");
         // Until state is loaded the wrapper elements render empty, with no menu, editor or
@@ -41,62 +41,62 @@ public class HtmlEditor : EditableComponentBase
         {
             if (isAdmin && AllowEdit)
             {
-                __builder.OpenElement(7, "dev-hidden");
-                __builder.AddAttribute(8, "style", "display: none;");
-                __builder.AddContent(9, "Site: ");
-                __builder.AddContent(10, site?.FullName);
-                __builder.AddContent(11, " Type: ");
-                __builder.AddContent(12, EditorType);
-                __builder.CloseElement();
-                __builder.AddContent(13, RenderMenu());
+                builder.OpenElement(7, "dev-hidden");
+                builder.AddAttribute(8, "style", "display: none;");
+                builder.AddContent(9, "Site: ");
+                builder.AddContent(10, site?.FullName);
+                builder.AddContent(11, " Type: ");
+                builder.AddContent(12, EditorType);
+                builder.CloseElement();
+                builder.AddContent(13, RenderMenu());
             }
 
             if (isEditing && AllowEdit)
             {
                 // The backdrop is emitted before the editing container.
-                __builder.AddMarkupContent(14, "<dev-editting-backdrop></dev-editting-backdrop>\r\n                ");
-                __builder.OpenElement(15, "dev-editting");
+                builder.AddMarkupContent(14, "<dev-editting-backdrop></dev-editting-backdrop>\r\n                ");
+                builder.OpenElement(15, "dev-editting");
 
                 // Save, exit and clear buttons appear only when the implementation asks for them;
                 // otherwise it closes through OnClose itself.
                 if (implementationArgs.ExternalButtons)
                 {
-                    __builder.OpenElement(16, "component-edit-menu");
+                    builder.OpenElement(16, "component-edit-menu");
 
-                    __builder.OpenElement(17, "component-a");
-                    __builder.AddAttribute(18, "class", "save");
-                    __builder.AddAttribute(19, "title", "Uložit");
-                    __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(20, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => closeEditor(true)));
+                    builder.OpenElement(17, "component-a");
+                    builder.AddAttribute(18, "class", "save");
+                    builder.AddAttribute(19, "title", "Uložit");
+                    builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(20, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => closeEditor(true)));
                     // Keeps the save click from reaching the outer block's onclick.
-                    WebRenderTreeBuilderExtensions.AddEventStopPropagationAttribute(__builder, 21, "onclick", true);
-                    __builder.AddContent(22, "SAVE");
-                    __builder.CloseElement();
+                    WebRenderTreeBuilderExtensions.AddEventStopPropagationAttribute(builder, 21, "onclick", true);
+                    builder.AddContent(22, "SAVE");
+                    builder.CloseElement();
 
-                    __builder.AddMarkupContent(23, "\r\n                        ");
-                    __builder.OpenElement(24, "component-a");
-                    __builder.AddAttribute(25, "class", "exit");
-                    __builder.AddAttribute(26, "title", "Zavřít");
-                    __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(27, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => closeEditor(false)));
-                    WebRenderTreeBuilderExtensions.AddEventStopPropagationAttribute(__builder, 28, "onclick", true);
-                    __builder.AddContent(29, "EXIT");
-                    __builder.CloseElement();
+                    builder.AddMarkupContent(23, "\r\n                        ");
+                    builder.OpenElement(24, "component-a");
+                    builder.AddAttribute(25, "class", "exit");
+                    builder.AddAttribute(26, "title", "Zavřít");
+                    builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(27, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => closeEditor(false)));
+                    WebRenderTreeBuilderExtensions.AddEventStopPropagationAttribute(builder, 28, "onclick", true);
+                    builder.AddContent(29, "EXIT");
+                    builder.CloseElement();
 
-                    __builder.AddMarkupContent(30, "\r\n                        ");
-                    __builder.OpenElement(31, "component-a");
-                    __builder.AddAttribute(32, "class", "clear");
-                    __builder.AddAttribute(33, "title", "Vyčistit");
-                    __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(34, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => clearEditor()));
-                    WebRenderTreeBuilderExtensions.AddEventStopPropagationAttribute(__builder, 35, "onclick", true);
-                    __builder.AddContent(36, "CLEAR");
-                    __builder.CloseElement();
+                    builder.AddMarkupContent(30, "\r\n                        ");
+                    builder.OpenElement(31, "component-a");
+                    builder.AddAttribute(32, "class", "clear");
+                    builder.AddAttribute(33, "title", "Vyčistit");
+                    builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(34, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => clearEditor()));
+                    WebRenderTreeBuilderExtensions.AddEventStopPropagationAttribute(builder, 35, "onclick", true);
+                    builder.AddContent(36, "CLEAR");
+                    builder.CloseElement();
 
-                    __builder.CloseElement();
+                    builder.CloseElement();
                 }
 
                 // Relies on implementation and implementationArgs having been set in
                 // SetParametersAsync before the first render.
-                __builder.AddContent(37, implementation.RenderFragment.Invoke(implementationArgs));
-                __builder.CloseElement();
+                builder.AddContent(37, implementation.RenderFragment.Invoke(implementationArgs));
+                builder.CloseElement();
             }
             else
             {
@@ -104,19 +104,19 @@ public class HtmlEditor : EditableComponentBase
                 // value get the raw markup branch instead.
                 if (AllowEdit && isAdmin && isEmpty())
                 {
-                    __builder.OpenElement(38, "span");
-                    __builder.AddAttribute(39, "class", "empty-text");
-                    __builder.AddContent(40, htmlEditorService.GetEmptyText(this.site));
-                    __builder.CloseElement();
+                    builder.OpenElement(38, "span");
+                    builder.AddAttribute(39, "class", "empty-text");
+                    builder.AddContent(40, htmlEditorService.GetEmptyText(this.site));
+                    builder.CloseElement();
                 }
-                else __builder.AddContent(41, getContent());
+                else builder.AddContent(41, getContent());
             }
         }
         else StateLoaded.ToString();
 
         // Closes dev-html-editor and then the outer div.
-        __builder.CloseElement();
-        __builder.CloseElement();
+        builder.CloseElement();
+        builder.CloseElement();
     }
 
     [Microsoft.AspNetCore.Components.Parameter]
@@ -218,21 +218,21 @@ public class HtmlEditor : EditableComponentBase
     protected RenderFragment RenderMenu()
     {
         // Sequence numbers 42–50 are kept distinct from those in BuildRenderTree.
-        return __builder2 =>
+        return builder =>
         {
-            __builder2.AddMarkupContent(42, "\r\n\r\n        ");
-            __builder2.OpenElement(43, "component-admin-hover");
-            __builder2.OpenElement(44, "component-a");
-            __builder2.AddAttribute(45, "class", "edit");
-            __builder2.AddAttribute(46, "title", "Upravit");
-            __builder2.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(47, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, blockClick));
+            builder.AddMarkupContent(42, "\r\n\r\n        ");
+            builder.OpenElement(43, "component-admin-hover");
+            builder.OpenElement(44, "component-a");
+            builder.AddAttribute(45, "class", "edit");
+            builder.AddAttribute(46, "title", "Upravit");
+            builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(47, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, blockClick));
             // Keeps the edit click from bubbling to the outer block.
-            WebRenderTreeBuilderExtensions.AddEventStopPropagationAttribute(__builder2, 48, "onclick", true);
+            WebRenderTreeBuilderExtensions.AddEventStopPropagationAttribute(builder, 48, "onclick", true);
 
-            __builder2.AddContent(49, "UPRAVIT");
-            __builder2.CloseElement();
-            __builder2.CloseElement();
-            __builder2.AddMarkupContent(50, "\r\n\r\n        ");
+            builder.AddContent(49, "UPRAVIT");
+            builder.CloseElement();
+            builder.CloseElement();
+            builder.AddMarkupContent(50, "\r\n\r\n        ");
         };
     }
 }

@@ -59,9 +59,9 @@ namespace Elvavex.Web.Components
 		}
 
 
-		protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+		protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
 		{
-			__builder.AddContent(0, fileManager.RenderMultifileUpload(onInit));
+			builder.AddContent(0, fileManager.RenderMultifileUpload(onInit));
 		}
 
 		private async Task onUploaded(IFileUploadInfo fi)

@@ -8,7 +8,7 @@ namespace Elvavex.Web.Components;
 /// </summary>
 public class PreRenderCacheComponent : Microsoft.AspNetCore.Components.ComponentBase
 {
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
     }
 }

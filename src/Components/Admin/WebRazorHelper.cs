@@ -32,28 +32,28 @@ public class WebRazorHelper : ComponentBase
     {
         if (createEditable)
         {
-            return (__builder3) => {
-                __builder3.OpenComponent<DevGridEditColumn<TItem>>(0);
-                __builder3.AddComponentParameter(1, "Property", f.GetProperty<TItem>());
-                __builder3.AddComponentParameter(2, "Title", f.Title);
-                __builder3.AddComponentParameter(3, "Sortable", f.AllowSort);
-                __builder3.AddComponentParameter(4, "InitialSort", f.DefaultSort);
-                __builder3.AddComponentParameter(5, "AllowFilter", f.AllowFilter);
-                __builder3.AddComponentParameter(6, "CustomSort", customSort);
-                __builder3.AddComponentParameter(7, "ColumnTemplate", (RenderFragment<ColumnTemplateModel<TItem>>)((ColumnTemplateModel<TItem> m) => GridColTemplate<TItem>(m, f)));
-                __builder3.CloseComponent();
+            return (builder) => {
+                builder.OpenComponent<DevGridEditColumn<TItem>>(0);
+                builder.AddComponentParameter(1, "Property", f.GetProperty<TItem>());
+                builder.AddComponentParameter(2, "Title", f.Title);
+                builder.AddComponentParameter(3, "Sortable", f.AllowSort);
+                builder.AddComponentParameter(4, "InitialSort", f.DefaultSort);
+                builder.AddComponentParameter(5, "AllowFilter", f.AllowFilter);
+                builder.AddComponentParameter(6, "CustomSort", customSort);
+                builder.AddComponentParameter(7, "ColumnTemplate", (RenderFragment<ColumnTemplateModel<TItem>>)((ColumnTemplateModel<TItem> m) => GridColTemplate<TItem>(m, f)));
+                builder.CloseComponent();
             };
         }
-        return (__builder3) => {
-            __builder3.OpenComponent<DevGridColumn<TItem>>(8);
-            __builder3.AddComponentParameter(9, "Property", f.GetProperty<TItem>());
-            __builder3.AddComponentParameter(10, "Title", f.Title);
-            __builder3.AddComponentParameter(11, "Sortable", f.AllowSort);
-            __builder3.AddComponentParameter(12, "InitialSort", f.DefaultSort);
-            __builder3.AddComponentParameter(13, "AllowFilter", f.AllowFilter);
-            __builder3.AddComponentParameter(14, "CustomSort", customSort);
-            __builder3.AddComponentParameter(15, "ColumnTemplate", (RenderFragment<ColumnTemplateModel<TItem>>)((ColumnTemplateModel<TItem> m) => GridColTemplate<TItem>(m, f)));
-            __builder3.CloseComponent();
+        return (builder) => {
+            builder.OpenComponent<DevGridColumn<TItem>>(8);
+            builder.AddComponentParameter(9, "Property", f.GetProperty<TItem>());
+            builder.AddComponentParameter(10, "Title", f.Title);
+            builder.AddComponentParameter(11, "Sortable", f.AllowSort);
+            builder.AddComponentParameter(12, "InitialSort", f.DefaultSort);
+            builder.AddComponentParameter(13, "AllowFilter", f.AllowFilter);
+            builder.AddComponentParameter(14, "CustomSort", customSort);
+            builder.AddComponentParameter(15, "ColumnTemplate", (RenderFragment<ColumnTemplateModel<TItem>>)((ColumnTemplateModel<TItem> m) => GridColTemplate<TItem>(m, f)));
+            builder.CloseComponent();
         };
     }
 
@@ -66,24 +66,24 @@ public class WebRazorHelper : ComponentBase
 
     public virtual RenderFragment GridColTemplate<TItem>(ColumnTemplateModel<TItem> model, EditableFieldInfo Field)
     {
-        return (__builder2) => {
-            __builder2.OpenElement(17, "div");
-            __builder2.OpenElement(18, "div");
-            __builder2.AddAttribute(19, "class", "field-column");
+        return (builder) => {
+            builder.OpenElement(17, "div");
+            builder.OpenElement(18, "div");
+            builder.AddAttribute(19, "class", "field-column");
             if (Field.EditFieldType == EditFieldType.Custom && Field.CustomEdit == "Image") {
                 var val = model.Column.getValue(model.Item);
                 if (!string.IsNullOrEmpty(val)) {
-                    __builder2.OpenElement(20, "img");
-                    __builder2.AddAttribute(21, "src", imageService.GetCachedImageUrl(val, 100, 100));
-                    __builder2.CloseElement();
+                    builder.OpenElement(20, "img");
+                    builder.AddAttribute(21, "src", imageService.GetCachedImageUrl(val, 100, 100));
+                    builder.CloseElement();
                 }
             } else if (Field.GridTemplate != null || Field.DisplayTemplate != null){
-                __builder2.AddContent(22, (MarkupString)Field.FormatTemplate(model.Item, Field.GridTemplate ?? Field.DisplayTemplate)); 
+                builder.AddContent(22, (MarkupString)Field.FormatTemplate(model.Item, Field.GridTemplate ?? Field.DisplayTemplate)); 
             } else {
-                __builder2.AddContent(23, (MarkupString)model.Column.RenderValue(model.Item)); 
+                builder.AddContent(23, (MarkupString)model.Column.RenderValue(model.Item)); 
             }
-            __builder2.CloseElement();
-            __builder2.CloseElement();
+            builder.CloseElement();
+            builder.CloseElement();
         };
     }
 }
