@@ -218,7 +218,7 @@ namespace Elvavex.Web.Components
             // PageSize 50, pageIndex 1, TotalCount 120 gives 120 > 100, so there is more.
             if (PageSize > 0 && IsMoreItems == null)
             {
-                var totalItems = rawData is IPagedList && rawData is IPagedList ? ((IPagedList)rawData).TotalCount : rawData.Count();
+                var totalItems = rawData is IPagedList ? ((IPagedList)rawData).TotalCount : rawData.Count();
                 IsMoreItems = totalItems > (pageIndex + 1) * PageSize;
             }
 
